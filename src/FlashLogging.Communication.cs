@@ -1,5 +1,4 @@
 using PriviDex.ValnedorIntLib;
-using PriviDex.MessageLib;
 
 
 namespace SolmeMex
@@ -120,7 +119,7 @@ namespace SolmeMex
                 {
                     // While erasing, the pages_total value from the device is passed on as the
                     // progress figure.
-                    OperationgProgressReport?.Invoke(state != ValnedorInt.LOGGING_STATUS_t.CS_LOGGING_IDLE, false, "Erasing", pages_total);
+                    OperationgProgressReport?.Invoke(state != ValnedorInt.LOGGING_STATUS_t.CC_LOGGING_STOPPED, false, "Erasing", pages_total);
                 }
             }
         }
@@ -149,7 +148,7 @@ namespace SolmeMex
 
                 // Sets are enumerated only while logging is idle. In any other state nothing is
                 // re-found, so the loop below clears the whole list.
-                if (ValnedorInt.CS_SUCCESS(status) && (logging_state == ValnedorInt.LOGGING_STATUS_t.CC_LOGGING_IDLE))
+                if (ValnedorInt.CS_SUCCESS(status) && (logging_state == ValnedorInt.LOGGING_STATUS_t.CC_LOGGING_STOPPED))
                 {
                     for (int j = 0; j < nr_of_sets; j++)
                     {

@@ -1,5 +1,4 @@
 using PriviDex.ValnedorIntLib;
-using PriviDex.MessageLib;
 
 
 namespace SolmeMex
@@ -57,7 +56,7 @@ namespace SolmeMex
         /// <summary>
         /// Get state of the flash logging state machine
         /// </summary>
-        public ValnedorInt.LOGGING_STATUS_t LoggingState { get; private set; } = ValnedorInt.LOGGING_STATUS_t.CS_LOGGING_IDLE;
+        public ValnedorInt.LOGGING_STATUS_t LoggingState { get; private set; } = ValnedorInt.LOGGING_STATUS_t.CC_LOGGING_STOPPED;
 
         /// <summary>
         /// Is the flash logging busy at the moment
@@ -67,7 +66,7 @@ namespace SolmeMex
             get
             {
                 // Busy if one of the operations logging, erasing, reading or corrupted that needs repairs are active
-                return LoggingState != ValnedorInt.LOGGING_STATUS_t.CS_LOGGING_IDLE && LoggingState != ValnedorInt.LOGGING_STATUS_t.CS_LOGGING_CORRUPTED || IsReading;
+                return LoggingState != ValnedorInt.LOGGING_STATUS_t.CC_LOGGING_STOPPED && LoggingState != ValnedorInt.LOGGING_STATUS_t.CS_LOGGING_CORRUPTED || IsReading;
             }
         }
 

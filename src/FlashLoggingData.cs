@@ -149,8 +149,6 @@ namespace SolmeMex
                                 break;
                             case ValnedorInt.CS_Type.VL_UINT16:
                             case ValnedorInt.CS_Type.VL_UINT32:
-                            case ValnedorInt.CS_Type.VL_UINT8:
-                            case ValnedorInt.CS_Type.VL_INT8:
                             case ValnedorInt.CS_Type.VL_BOOL:
                             default:
                                 // Unsigned, byte-sized and bool types are all read from the

@@ -90,14 +90,11 @@ namespace SolmeMex
 
         private void InitPlot(ref OxyPlot.WindowsForms.PlotView plot_flux)
         {
-            pm_phasevoltages = new PlotModel()
-            {
-                LegendSymbolLength = 30
-            };
+            pm_phasevoltages = new PlotModel();
     
             plot_flux.Padding = new System.Windows.Forms.Padding(0, 0, 0, 0);
             plot_flux.Margin = new System.Windows.Forms.Padding(0, 0, 0, 0);
-            pm_phasevoltages.LegendPosition = LegendPosition.RightTop;
+            pm_phasevoltages.Legends.Add(new OxyPlot.Legends.Legend { LegendSymbolLength = 30, LegendPosition = OxyPlot.Legends.LegendPosition.RightTop });
             pm_phasevoltages.IsLegendVisible = false;
 
             LinearAxis axis1 = new LinearAxis()

@@ -41,7 +41,6 @@ namespace SolmeMex
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.SetDefaultFont(new System.Drawing.Font("Microsoft Sans Serif", 8.25f));
             Application.Run(new frmMain(advanced_mode));
         }
     }

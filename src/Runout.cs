@@ -1,4 +1,4 @@
-using SolmeMex.PriviDex.DataProcessing;
+using PriviDex.DataProcessing;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Annotations;

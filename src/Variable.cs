@@ -305,7 +305,7 @@ internal class Variable
     {
         // Runs in the context in which the library calls it back; a success forwards the value to
         // the inverter variable, which raises evnt_ValueChanged through evnthndl_ValChanged.
-        if (status == PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CS_OK)
+        if (status == PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CC_OK)
         {
             _invVar.ValueUpdated(value, type);
         }
@@ -347,7 +347,7 @@ internal class Variable
             }
             // Only a fully successful read marks the enumeration as current; after a failure, the
             // next access asks the device again.
-            if (ret == PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CS_OK)
+            if (ret == PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CC_OK)
             {
                 _enumUpToDate = true;
             }
@@ -528,7 +528,7 @@ internal class Variable
                     tmp.ULInteger = (uint)value;
                     break;
             }
-            bool isUpdate = checkError(_invVar.Set(tmp));
+            bool isUpdate = checkError(_invVar.Set(tmp, null));
         }
     }
     /// <summary>
@@ -574,7 +574,7 @@ internal class Variable
                     break;
 
             }
-            bool isUpdate = checkError(_invVar.Set(tmp));
+            bool isUpdate = checkError(_invVar.Set(tmp, null));
         }
     }
     /// <summary>
@@ -618,7 +618,7 @@ internal class Variable
                     break;
 
             }
-            bool isUpdate = checkError(_invVar.Set(tmp));
+            bool isUpdate = checkError(_invVar.Set(tmp, null));
         }
     }
     /// <summary>
@@ -1016,7 +1016,7 @@ internal class Variable
     /// </summary>
     private bool checkError(PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS status)
     {
-        if ((status != PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CS_OK))
+        if ((status != PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CC_OK))
         {
             evnt_ErrorEvent?.Invoke(this, status);
             return false;

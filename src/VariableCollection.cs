@@ -294,7 +294,7 @@ namespace SolmeMex
             uint varid;
             // On failure the status is dropped and no variable is added.
             var status = ValnedorInt.AddLoggingVariabe(csHandle, var.Address, var.Type, out varid);
-            if (status == ValnedorInt.CS_STATUS.CC_NO_ERROR)
+            if (status == ValnedorInt.CS_STATUS.CC_OK)
             {
               // now add variable
                 Variable v = var.getVariableObject(ref _celDevice,varid);
@@ -310,14 +310,14 @@ namespace SolmeMex
             ValnedorInt.CS_STATUS status;
             uint varCount;
             status = ValnedorInt.GetVariableCount(csHandle, out varCount);
-            if (status == ValnedorInt.CS_STATUS.CC_NO_ERROR)
+            if (status == ValnedorInt.CS_STATUS.CC_OK)
             {
                 for (uint varN = 0; varN < varCount; varN++)
                 {
                     ValnedorInt.CS_VarInfo VarInfo;
                     // Indices are narrowed to UInt16, so a count above 65535 wraps.
                     status = ValnedorInt.GetVarInfo(csHandle, (UInt16)varN, out VarInfo);
-                    if (status == ValnedorInt.CS_STATUS.CC_NO_ERROR)
+                    if (status == ValnedorInt.CS_STATUS.CC_OK)
                     {
                         Variable v = new Variable(_celDevice,VarInfo);
                         v.evnt_ErrorEvent += evnthndl_ErrorEventHandler;

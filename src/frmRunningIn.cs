@@ -284,8 +284,7 @@ namespace SolmeMex
         void InitilizePlot(OxyPlot.WindowsForms.PlotView plot)
         {
             pmmodel = new OxyPlot.PlotModel();
-            pmmodel.LegendSymbolLength = 30;
-            pmmodel.LegendPosition = OxyPlot.LegendPosition.TopRight;
+            pmmodel.Legends.Add(new OxyPlot.Legends.Legend { LegendSymbolLength = 30, LegendPosition = OxyPlot.Legends.LegendPosition.TopRight });
             pmmodel.IsLegendVisible = false;
 
             ax_time = new OxyPlot.Axes.LinearAxis();

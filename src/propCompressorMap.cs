@@ -184,13 +184,11 @@ namespace SolmeMex
         private void InitilizePlot()
         {
             pmmodel1 = new PlotModel();
-            pmmodel1.LegendSymbolLength = 30.0;
-            pmmodel1.LegendPosition = LegendPosition.RightTop;
+            pmmodel1.Legends.Add(new OxyPlot.Legends.Legend { LegendSymbolLength = 30.0, LegendPosition = OxyPlot.Legends.LegendPosition.RightTop });
             pmmodel1.IsLegendVisible = true;
 
             pmmodel2 = new PlotModel();
-            pmmodel2.LegendSymbolLength = 30.0;
-            pmmodel2.LegendPosition = LegendPosition.RightTop;
+            pmmodel2.Legends.Add(new OxyPlot.Legends.Legend { LegendSymbolLength = 30.0, LegendPosition = OxyPlot.Legends.LegendPosition.RightTop });
             pmmodel2.IsLegendVisible = false;
 
             ax_massflow1 = new OxyPlot.Axes.LinearAxis();

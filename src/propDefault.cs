@@ -230,7 +230,7 @@ namespace SolmeMex
         {
             var CS_stat = ValnedorInt.GetStatus(_csHandle, out UInt32 status, out ValnedorInt.DSP_STATUS_t statusByte, out ValnedorInt.CS_Error CS_error, out ValnedorInt.FW_CONDITION_FLAGS_t fwCondition_flags);
             // Error while calling dll? Fire event
-            if (CS_stat != ValnedorInt.CS_STATUS.CS_OK)
+            if (CS_stat != ValnedorInt.CS_STATUS.CC_OK)
             {
                 evnt_Error?.Invoke(this, CS_stat);
                 return;
@@ -292,7 +292,7 @@ namespace SolmeMex
         public string getStateDescription()
         {
             var description = new StringBuilder(100);
-            if (ValnedorInt.GetStatusDescription(_csHandle, _dwStatus_shadow, description, 100) == ValnedorInt.CS_STATUS.CS_OK)
+            if (ValnedorInt.GetStatusDescription(_csHandle, _dwStatus_shadow, description, 100) == ValnedorInt.CS_STATUS.CC_OK)
             {
                 return description.ToString();
             }
@@ -338,7 +338,7 @@ namespace SolmeMex
                         // The vector flag is masked off so that only the element type decides how
                         // each union entry is read; any type other than float or signed int is
                         // read as unsigned.
-                        switch (varType & (~ValnedorInt.CS_Type.VL_IS_VECTOR))
+                        switch (varType & (~ValnedorInt.CS_Type.VL_ARRAY_FLAG))
                         {
                             case ValnedorInt.CS_Type.VL_FLOAT:
                                 retVal[i] = values[i].FloatVal;
@@ -454,7 +454,7 @@ namespace SolmeMex
             var description = new StringBuilder(100);
             var tmpError = (ValnedorInt.CS_Error)this._error_shadow.CS_Error;
             var Stat = ValnedorInt.GetErrorDescription(this._csHandle, ref tmpError, description, 100);
-            if (Stat == ValnedorInt.CS_STATUS.CS_OK)
+            if (Stat == ValnedorInt.CS_STATUS.CC_OK)
             {
                 return description.ToString();
             }
@@ -484,7 +484,7 @@ namespace SolmeMex
         public void ackDeviceError()
         {
             ValnedorInt.CS_STATUS Stat = ValnedorInt.AcknowledgeError(this._csHandle);
-            if (Stat != ValnedorInt.CS_STATUS.CS_OK)
+            if (Stat != ValnedorInt.CS_STATUS.CC_OK)
             {
                 evnt_Error?.Invoke(this, Stat);
             }

@@ -295,7 +295,7 @@ namespace SolmeMex
         /// </summary>
         private Boolean checkError(ValnedorInt.CS_STATUS Status)
         {
-            if (Status == ValnedorInt.CS_STATUS.CS_OK)
+            if (Status == ValnedorInt.CS_STATUS.CC_OK)
             {
                 return true;
             }
@@ -341,31 +341,31 @@ namespace SolmeMex
             ValnedorInt.CS_SystemInfo systemInfo;
             if (checkError(ValnedorInt.GetSystemInfo(this.csHandle, out systemInfo)))
             {
-                this.dev_description = ValnedorInt.FixedCharArrayToString(systemInfo.SystemDescription, 64);
+                this.dev_description = ValnedorInt.FixedCharArrayToString(&systemInfo.SystemDescription.FixedElementField, 64);
                 // A class ID of zero means no board is fitted in this slot, so its description is
                 // null.
                 if (systemInfo.Extbrd1FwClassID != 0)
-                    this.extbrd_description[0] = ValnedorInt.FixedCharArrayToString(systemInfo.Extbrd1Description, 64);
+                    this.extbrd_description[0] = ValnedorInt.FixedCharArrayToString(&systemInfo.Extbrd1Description.FixedElementField, 64);
                 else
                     this.extbrd_description[0] = null;
                 if (systemInfo.Extbrd2FwClassID != 0)
-                    this.extbrd_description[1] = ValnedorInt.FixedCharArrayToString(systemInfo.Extbrd2Description, 64);
+                    this.extbrd_description[1] = ValnedorInt.FixedCharArrayToString(&systemInfo.Extbrd2Description.FixedElementField, 64);
                 else
                     this.extbrd_description[1] = null;
                 if (systemInfo.Extbrd3FwClassID != 0)
-                    this.extbrd_description[2] = ValnedorInt.FixedCharArrayToString(systemInfo.Extbrd3Description, 64);
+                    this.extbrd_description[2] = ValnedorInt.FixedCharArrayToString(&systemInfo.Extbrd3Description.FixedElementField, 64);
                 else
                     this.extbrd_description[2] = null;
                 this.conv_assemblyVariant = (uint)systemInfo.AssemblyVariant;
                 this.extbrd_assemblyVariant[0] = (uint)systemInfo.Extbrd1AssemblyVariant;
                 this.extbrd_assemblyVariant[1] = (uint)systemInfo.Extbrd2AssemblyVariant;
                 this.extbrd_assemblyVariant[2] = (uint)systemInfo.Extbrd3AssemblyVariant;
-                this.conv_SN = ValnedorInt.FixedCharArrayToString(systemInfo.ConverterSerialNr, 21);
-                this.mot_SN = ValnedorInt.FixedCharArrayToString(systemInfo.MotorSerialNr, 21);
-                this.sys_SN = ValnedorInt.FixedCharArrayToString(systemInfo.SystemSerialNr, 21);
-                this.extbrd_SN[0] = ValnedorInt.FixedCharArrayToString(systemInfo.Extbrd1SerialNr, 21);
-                this.extbrd_SN[1] = ValnedorInt.FixedCharArrayToString(systemInfo.Extbrd2SerialNr, 21);
-                this.extbrd_SN[2] = ValnedorInt.FixedCharArrayToString(systemInfo.Extbrd3SerialNr, 21);
+                this.conv_SN = ValnedorInt.FixedCharArrayToString(&systemInfo.ConverterSerialNr.FixedElementField, 21);
+                this.mot_SN = ValnedorInt.FixedCharArrayToString(&systemInfo.MotorSerialNr.FixedElementField, 21);
+                this.sys_SN = ValnedorInt.FixedCharArrayToString(&systemInfo.SystemSerialNr.FixedElementField, 21);
+                this.extbrd_SN[0] = ValnedorInt.FixedCharArrayToString(&systemInfo.Extbrd1SerialNr.FixedElementField, 21);
+                this.extbrd_SN[1] = ValnedorInt.FixedCharArrayToString(&systemInfo.Extbrd2SerialNr.FixedElementField, 21);
+                this.extbrd_SN[2] = ValnedorInt.FixedCharArrayToString(&systemInfo.Extbrd3SerialNr.FixedElementField, 21);
                 this.conv_AN = systemInfo.ConverterArticleNr;
                 this.conv_REV = systemInfo.ConverterRevision;
                 this.mot_AN = systemInfo.MotorArticleNr;

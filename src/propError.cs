@@ -74,7 +74,7 @@ internal class propError
 			bool info_valid;
 			ValnedorInt.CS_STATUS status = ValnedorInt.GetEventHistoryEntry(csHandle, i, out event_item, out info_valid, sb, 100u);
 
-			if (status != ValnedorInt.CS_STATUS.OK)
+			if (status != ValnedorInt.CS_STATUS.CC_OK)
 			{
 				// Truncates the history at the first failing entry. For example, if entry 3 of 10
 				// fails, HistoryCount reports 3.
@@ -93,7 +93,7 @@ internal class propError
 		for (uint i = 0; i < 64; i++)
 		{
 			ValnedorInt.CS_STATUS status = ValnedorInt.GetErrorCount(csHandle, i, out uint cnt);
-			if (status != ValnedorInt.CS_STATUS.OK)
+			if (status != ValnedorInt.CS_STATUS.CC_OK)
 			{
 				cnt = 0;
 				break;
@@ -117,7 +117,7 @@ internal class propError
 		// The history length is written directly into the field. When the call fails, the previous
 		// snapshot is kept and no thread is started.
 		ValnedorInt.CS_STATUS status = ValnedorInt.GetEventHistoryInfo(csHandle, out _HistLength);
-		if (status != ValnedorInt.CS_STATUS.OK)
+		if (status != ValnedorInt.CS_STATUS.CC_OK)
 			return;
 
 		_upToDate = false;
@@ -170,7 +170,7 @@ internal class propError
 		ValnedorInt.CS_STATUS statusError = ValnedorInt.GetErrorDescription(csHandle, ref er, sb, 100u);
 
 
-		if (statusError == ValnedorInt.CS_STATUS.OK)
+		if (statusError == ValnedorInt.CS_STATUS.CC_OK)
 		{
 			return sb.ToString();
 		}

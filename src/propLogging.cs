@@ -1,5 +1,4 @@
 using PriviDex.ValnedorIntLib;
-using PriviDex.Logging;
 
 using OxyPlot;
 using OxyPlot.Axes;

@@ -5,7 +5,6 @@ using System.Text;
 using System.Diagnostics;
 using PriviDex.ValnedorIntLib;
 using static PriviDex.ValnedorIntLib.ValnedorInt;
-using PriviDex.ValnedorIntLib.variable;
 
 namespace SolmeMex
 {

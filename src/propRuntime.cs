@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using PriviDex.ValnedorIntLib;
 using static PriviDex.ValnedorIntLib.ValnedorInt;
-using PriviDex.ValnedorIntLib.variable;
 
 
 namespace SolmeMex
