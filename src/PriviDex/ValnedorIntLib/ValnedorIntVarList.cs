@@ -24,6 +24,19 @@ class ValnedorIntVarList
         VL_RUNOUT_LOGGING_DUR = ((int)VL_CAT.VAR_CONTROL | 16),
         VL_RUNOUT_SPEED_ARRAY = ((int)VL_CAT.VAR_STATUS | 0),
         VL_RUNOUT_SAMPLE_TIME = ((int)VL_CAT.VAR_STATUS | 2),
+        VL_MAXPHASECURRENT = ((int)VL_CAT.VAR_PARAM | 1),
+        VL_MAXROTSPEED = ((int)VL_CAT.VAR_PARAM | 2),
+        VL_SYNCCURRENT = ((int)VL_CAT.VAR_PARAM | 3),
+        VL_POLEPAIRS = ((int)VL_CAT.VAR_PARAM | 4),
+        VL_ACCRATIO_BELOWSYNC = ((int)VL_CAT.VAR_PARAM | 5),
+        VL_ACCRATIO_ABOVESYNC = ((int)VL_CAT.VAR_PARAM | 6),
+        VL_SYNCSPEED_HI = ((int)VL_CAT.VAR_PARAM | 7),
+        VL_SYNCSPEED_LO = ((int)VL_CAT.VAR_PARAM | 8),
+        VL_NEGATIVE_ROTDIR = ((int)VL_CAT.VAR_PARAM | 9),
+        VL_PMFLUXLINKAGE = ((int)VL_CAT.VAR_PARAM | 10),
+        VL_AXINERTIA = ((int)VL_CAT.VAR_PARAM | 11),
+        VL_PHASERESISTANCE = ((int)VL_CAT.VAR_PARAM | 12),
+        VL_PHASEINDUCTANCE = ((int)VL_CAT.VAR_PARAM | 13),
     }
 
     public static ushort VL_HEADER_CONFIG = VL_SYSTEM_ITEM(0);
