@@ -128,6 +128,7 @@ namespace SolmeMex
         public propRuntime RunTime { get; private set; }
         public propError Errors { get; private set; }
         public propDefault Default { get; private set; }
+        public propCompressorMap CompressorMap { get; private set; }
         public LoggingData LoggingDataObject { get; private set; }
 
         string strActualDeviceName = "Unknown device";
@@ -201,6 +202,9 @@ namespace SolmeMex
 
             DisposeObject(Default);
             Default = null;
+
+            DisposeObject(CompressorMap);
+            CompressorMap = null;
 
             DisposeObject(VarCollection);
             VarCollection = null;
@@ -470,11 +474,14 @@ namespace SolmeMex
 
             Monitor = new propMonitor(VarCollection);
 
+            DisposeObject(CompressorMap);
+            CompressorMap = new propCompressorMap(VarCollection);
+
             // Have to create this for default and expert page
             DisposeObject(LoggingDataObject);
             LoggingDataObject = new LoggingData(VarCollection.VarCollection(ValnedorInt.VL_FLAGS.VL_FLG_LOGGING), getActualDeviceName());
 
-            Logging.setInverter(this);
+            Logging?.setInverter(this);
 
             DisposeObject(RunTime);
             RunTime = new propRuntime(Handle);
@@ -1047,13 +1054,17 @@ namespace SolmeMex
         public LanbezaDevice ConnectAuxDevice(uint Nr, Form owner)
         {
             LanbezaDevice dev = new LanbezaDevice();
+            // An auxiliary device has no logging view of its own: its variables are logged
+            // through this device (AddAuxilaryLoggingVariable).
+            dev.Logging = null;
+            // Subscribed before the open, which raises the connect event.
+            dev.evnt_DeviceConnected += evnthndl_AuxDeviceConnected;
 
             var status = dev.openDevice(Nr, owner);
 
             if(status == CP_STATUS_VALUES.CP_OK)
             {
                 auxDevices.Add(dev);
-                dev.evnt_DeviceConnected += evnthndl_AuxDeviceConnected;
                 dev.evnt_Error += evnthndl_AuxError;
 
                 evnt_AuxilaryDeviceListChanged.Invoke(this, EventArgs.Empty);
@@ -1069,9 +1080,9 @@ namespace SolmeMex
 
         public void AddAuxilaryLoggingVariable(Variable var)
         {
-            // Duplicates and variables of this device itself are ignored. The logging object is
+            // No variable (null), duplicates and variables of this device itself are ignored. The logging object is
             // rebuilt in every case.
-            if (!_auxilaryLoggingVariables.Contains(var) && var.CelDevice != this)
+            if (var != null && !_auxilaryLoggingVariables.Contains(var) && var.CelDevice != this)
             {
                 var.FullName = true;
                 _auxilaryLoggingVariables.Add(var);

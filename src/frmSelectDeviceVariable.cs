@@ -46,12 +46,14 @@ namespace SolmeMex
 
         /// <summary>
         /// Because the class lists IDisposable again, a using block or an IDisposable cast runs
-        /// this method in place of the inherited Dispose.
+        /// this method in place of the inherited Dispose, so it hands on to it as well (which
+        /// stops the device-list timer).
         /// </summary>
         void IDisposable.Dispose()
         {
             // unregister from device event
             _mainCelDevice.evnt_AuxilaryDeviceListChanged -= evnthndl_AuxilaryDeviceListChanged;
+            Dispose();
         }
 
         public frmSelectDeviceVariable(string description, LanbezaDevice mainCelDevice, Variable selVariable, string expUnit, double ScaleFactor, double Offset)

@@ -1,4 +1,5 @@
 using PriviDex;
+using PriviDex.ValnedorIntLib;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
@@ -107,19 +108,19 @@ namespace SolmeMex
             arr_powerLstMaxInd = null;
             arr_pressureRatioLst = null;
             lastUpdate = DateTime.MinValue;
-            _speed = VarCollection.TryItemById(0x0A);
+            _speed = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_ACTUALSPEED);
             if (_speed != null)
             {
                 VarCollection.addVariableForUpdate(_speed);
                 _speed.evnt_ValueChanged += new VariableValueChangedFunc(evnthndl_VariableChanged);
             }
-            _speedRef = VarCollection.TryItemById(0x02);
+            _speedRef = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_SPEEDREF);
             if (_speedRef != null)
             {
                 VarCollection.addVariableForUpdate(_speedRef);
                 _speedRef.evnt_ValueChanged += new VariableValueChangedFunc(evnthndl_VariableChanged);
             }
-            _power = VarCollection.TryItemById(15);
+            _power = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER);
             if (_power != null)
             {
                 VarCollection.addVariableForUpdate(_power);
@@ -1013,7 +1014,7 @@ namespace SolmeMex
                 return _massflow;
             }
             // Setting a new variable unsubscribes the old one first, so the handler is never
-            // attached twice. The new value must not be null.
+            // attached twice. null (no variable chosen) only unsubscribes.
             set
             {
                 if (_massflow != null)
@@ -1021,6 +1022,8 @@ namespace SolmeMex
                     _massflow.evnt_ValueChanged -= evnthndl_VariableChanged;                    
                 }
                 _massflow = value;
+                if (_massflow == null)
+                    return;
                 _massflow.CelDevice.VarCollection.addVariableForUpdate(_massflow);
                 _massflow.evnt_ValueChanged += evnthndl_VariableChanged;
             }
@@ -1039,6 +1042,8 @@ namespace SolmeMex
                     _inletPressure.evnt_ValueChanged -= evnthndl_VariableChanged;
                 }
                 _inletPressure = value;
+                if (_inletPressure == null)
+                    return;
                 _inletPressure.CelDevice.VarCollection.addVariableForUpdate(_inletPressure);
                 _inletPressure.evnt_ValueChanged += evnthndl_VariableChanged;
             }
@@ -1057,6 +1062,8 @@ namespace SolmeMex
                     _outletPressure.evnt_ValueChanged -= evnthndl_VariableChanged;
                 }
                 _outletPressure = value;
+                if (_outletPressure == null)
+                    return;
                 _outletPressure.CelDevice.VarCollection.addVariableForUpdate(_outletPressure);
                 _outletPressure.evnt_ValueChanged += evnthndl_VariableChanged;
             }
