@@ -860,6 +860,9 @@ namespace SolmeMex
                                 ArrayList.Add(ArrayListEntry);
 
                                 parseDebugBranch(ref pReader, devId, prefix, ref VarListEntry, ref StructListEntry, ref PointerListEntry, ref BaseTypeEntry, ref EnumListEntry, ref ArrayListEntry);
+                                // parseDebugBranch has read the DEBUG end tag, so the block is closed here.
+                                DebugFound = false;
+                                prefix = "";
                             }
                             break;
                         }

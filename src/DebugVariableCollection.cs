@@ -79,8 +79,9 @@ namespace SolmeMex
             _structList = StructList;
             _arrayList = ArrayList;
             _enumList = EnumList;
+            // The owner's own collection: under Mono a new ListViewItemCollection(Owner) is a detached list.
             if (Owner != null)
-                _RowCollection = new ListView.ListViewItemCollection(Owner);
+                _RowCollection = Owner.Items;
             else
                 _RowCollection = null;
             _celDevice = celDevice;
