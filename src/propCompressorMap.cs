@@ -899,6 +899,8 @@ namespace SolmeMex
             // Curves are plotted before surge lines. plotSurgeLine only needs the map arrays, but
             // both methods depend on setPlot having been called first, because they use the
             // PlotView fields.
+            // A file that ends before its last section is no map either.
+            flag = flag && stage == 10;
             if (flag)
             {
                 _cmFilePath = path;
@@ -920,8 +922,6 @@ namespace SolmeMex
                 arr_surge_mfVsSpeed_red_real = null;
                 lst_massflow_red = null;
                 arr_powerLst = null;
-                ls_pressureMassflow = null;
-                ls_pressureMassflow = null;
                 arr_powerLstMinInd = null;
                 arr_powerLstMaxInd = null;
             }
