@@ -311,7 +311,7 @@ namespace SolmeMex {
                     if (ptr._linked == false) {
                         ptr._struct = _varCollection._structList[_fwId][ptr.TypeId];
                     }
-                    _TypeDesc = ptr._struct.TypeDesc;
+                    _TypeDesc = ptr._struct.Name;
                     setStruct(ptr._struct);
                     break;
                 case DebugParser.OFD_TYPE.OFD_ENUM:
@@ -787,8 +787,10 @@ namespace SolmeMex {
                             writeASword = true;
                         }
                     } else if ((string.Compare(value, 0, "0b", 0, 2) == 0)) {  //Binary value
-                        // Binary input replaces the whole value, without masking or shifting.
+                        // Binary input replaces the whole value, without masking or shifting; a
+                        // 16-bit type is written as one word like the hex input.
                         newValue.ULInteger =  Convert.ToUInt32(value.Substring(2), 2);
+                        writeASword = (_baseType == ValnedorInt.CS_Type.VL_UINT16) || (_baseType == ValnedorInt.CS_Type.VL_INT16);
                      } else {
                         switch (_baseType) {
                             case ValnedorInt.CS_Type.VL_UINT16:
