@@ -39,7 +39,7 @@ namespace SolmeMex
             }
             catch
             {
-                f.Dispose();
+                LanbezaDevice.DisposeObject(f);
                 return null;
             }
 
@@ -57,7 +57,7 @@ namespace SolmeMex
                 {
                     r.Close();
                     f.Close();
-                    f.Dispose();
+                    LanbezaDevice.DisposeObject(f);
                     return null;
 
                 }

@@ -1,0 +1,65 @@
+using OxyPlot;
+using OxyPlot.Series;
+using OxyPlot.WindowsForms;
+using PriviDex.ValnedorIntLib;
+
+namespace SolmeMex.Tests;
+
+public class CompressorMapTests
+{
+    static readonly string MapFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Examples", "CompressorMap.txt");
+
+    static propCompressorMap MapWithPlots(TestDevice t, out PlotView pvMap, out PlotView pvPower)
+    {
+        pvMap = new PlotView();
+        pvPower = new PlotView();
+        t.Owner.Controls.Add(pvMap);
+        t.Owner.Controls.Add(pvPower);
+        t.Device.CompressorMap.setPlot(pvMap, pvPower);
+        return t.Device.CompressorMap;
+    }
+
+    [Fact]
+    public void MapLoadsAndOperatingPointFollowsSpeedAndPower()
+    {
+        using var t = new TestDevice();
+        var map = MapWithPlots(t, out var pvMap, out var pvPower);
+        Assert.True(map.loadCompressorMap(MapFile));
+        Assert.Equal(MapFile, map.CompressorMapFilePath);
+        Assert.Contains(pvMap.Model.Series, s => s.Title == "30 krpm");
+
+        t.Device.Default.SpeedReference = 20000;
+        t.Device.Default.Start = true;
+        Assert.True(TestDevice.WaitFor(() => map.Speed > 10000 && map.Speed == t.Device.Default.ActualSpeed
+            && map.OutputPower == t.Device.VariableValueByID((uint)ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER), 30000));
+        // The example's motor losses are 0.02·krpm² + 0.5·krpm; the live cross shows the compressor power.
+        double krpm = map.Speed / 1000;
+        Assert.Equal(0.02 * krpm * krpm + 0.5 * krpm, map.MotorLoss, 6);
+        Assert.Equal(map.OutputPower - map.MotorLoss, map.CompPower, 6);
+        var cross = pvPower.Model.Series.OfType<LineSeries>().First(s => s.MarkerType == MarkerType.Cross);
+        Assert.Equal(new DataPoint(map.Massflow, map.CompPower), cross.Points.Single());
+        t.Device.Default.Start = false;
+    }
+
+    [Fact]
+    public void FileThatIsNotAMapIsRejected()
+    {
+        using var t = new TestDevice();
+        var map = MapWithPlots(t, out var pvMap, out _);
+        Assert.True(map.loadCompressorMap(MapFile));
+        int series = pvMap.Model.Series.Count;
+
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "time\tspeed\n0\t1000\n");
+        Assert.False(map.loadCompressorMap(file));
+        Assert.Equal("Select Compressor Map File", map.CompressorMapFilePath);
+        // A map cut off before its last sections is no map either.
+        File.WriteAllLines(file, File.ReadAllLines(MapFile).Take(20));
+        Assert.False(map.loadCompressorMap(file));
+        File.Delete(file);
+
+        // The curves of the earlier map are replaced, not stacked.
+        Assert.True(map.loadCompressorMap(MapFile));
+        Assert.Equal(series, pvMap.Model.Series.Count);
+    }
+}
