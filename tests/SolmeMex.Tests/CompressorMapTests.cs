@@ -62,4 +62,65 @@ public class CompressorMapTests
         Assert.True(map.loadCompressorMap(MapFile));
         Assert.Equal(series, pvMap.Model.Series.Count);
     }
+
+    /// <summary>
+    /// Presses a picker button of the settings form; the modal picker that opens is driven one step
+    /// a timer tick, and the last step presses Select.
+    /// </summary>
+    static frmSelectDeviceVariable Pick(Form settings, string button, params Action<ComboBox, ComboBox>[] steps)
+    {
+        frmSelectDeviceVariable picker = null;
+        int step = 0;
+        using var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        timer.Tick += (s, e) =>
+        {
+            picker = Application.OpenForms.OfType<frmSelectDeviceVariable>().FirstOrDefault();
+            if (picker == null)
+                return;
+            if (step < steps.Length)
+                steps[step++]((ComboBox)picker.Controls.Find("cb_device", true)[0], (ComboBox)picker.Controls.Find("cb_variable", true)[0]);
+            else
+            {
+                timer.Stop();
+                ((Button)picker.Controls.Find("b_select", true)[0]).PerformClick();
+            }
+        };
+        timer.Start();
+        ((Button)settings.Controls.Find(button, true)[0]).PerformClick();
+        return picker;
+    }
+
+    [Fact]
+    public void AuxiliaryVariablePickedFromSensorUnitIsScaledAndLogged()
+    {
+        using var t = new TestDevice();
+        var map = MapWithPlots(t, out _, out _);
+        using var settings = new frmCompressorMapSettings(t.Device);
+        settings.Show();
+        // Device 1, the sensor unit, is connected as auxiliary device from the picker's list.
+        var picker = Pick(settings, "b_selectMassflow",
+            (devices, vars) => devices.SelectedIndex = 1,
+            (devices, vars) =>
+            {
+                vars.SelectedIndex = vars.Items.Cast<object>().ToList().FindIndex(v => v.ToString() == "Analog input 1");
+                var scale = (TextBox)vars.Parent.Controls.Find("tb_scaleFactor", true)[0];
+                scale.Focus();
+                scale.Text = "0.02";
+                vars.Focus();
+            });
+        Variable mV = map.MassflowVariable;
+        Assert.Same(t.Device.auxDevices.Single(), mV.CelDevice);
+        Assert.Equal(0.02, map.MassflowScaleFactor);
+        Assert.True(picker.IsDisposed);
+
+        t.Device.Default.SpeedReference = 20000;
+        t.Device.Default.Start = true;
+        Assert.True(TestDevice.WaitFor(() => map.Massflow > 10 && map.Massflow == mV.CacheFltValue * 0.02, 30000));
+        t.Device.Default.Start = false;
+
+        // Select on "No variables" (the converter has no mV or g/s variable) clears the choice.
+        Pick(settings, "b_selectMassflow", (devices, vars) => devices.SelectedIndex = 0);
+        Assert.Null(map.MassflowVariable);
+        Assert.Equal("Select Variable", settings.Controls.Find("tb_massflowVar", true)[0].Text);
+    }
 }
