@@ -16,7 +16,6 @@ namespace SolmeMex
     class DisplayControl : IDisposable
     {
         static readonly string[] AccessNames = { "Hidden", "Read only", "Read/Write" };
-        const int ROW_HEIGHT = 30;
 
         Variable var;
 
@@ -34,8 +33,8 @@ namespace SolmeMex
         int _top;
         int _widthDesc, _widthInput, _widthUnit, _widthAccess;
 
-        // Value last read from the device, and the value the row holds (the same unless an edit is
-        // pending); both in the variable's own type, stored as double.
+        // The value last read from the device and the value the row holds (the same unless an
+        // edit is pending), in the variable's own type.
         double _deviceValue;
         double _newValue;
         double _rememberedValue;
@@ -59,7 +58,6 @@ namespace SolmeMex
             this.nameL = new Label();
             this.nameL.AutoEllipsis = true;
             this.nameL.Text = var.Name;
-
             if (_isEnum)
             {
                 ComboBox cb = new ComboBox();
@@ -77,12 +75,10 @@ namespace SolmeMex
                 tb.Leave += new EventHandler(this.tb_Value_Leave);
                 this.inputC = tb;
             }
-            // The input is found in the panel by the variable's name.
+            // The input can be found in its panel by the variable's name.
             this.inputC.Name = var.Name;
-
             this.unitL = new Label();
             this.unitL.Text = var.Unit;
-
             this.accessCB = new ComboBox();
             this.accessCB.DropDownStyle = ComboBoxStyle.DropDownList;
             this.accessCB.Items.AddRange(AccessNames);
@@ -93,15 +89,10 @@ namespace SolmeMex
             // columns of all rows first.
             ColumnlWidthInput = 100;
             foreach (string s in var.EnumArray)
-            {
                 ColumnlWidthInput = Math.Max(ColumnlWidthInput, TextRenderer.MeasureText(s ?? "", inputC.Font).Width + 30);
-            }
             ColumnlWidthUnit = TextRenderer.MeasureText(var.Unit, unitL.Font).Width + 10;
-            ColumnlWidthAccess = 0;
             foreach (string s in AccessNames)
-            {
                 ColumnlWidthAccess = Math.Max(ColumnlWidthAccess, TextRenderer.MeasureText(s, accessCB.Font).Width + 30);
-            }
             setColumnWidth(160, ColumnlWidthInput, ColumnlWidthUnit, 0);
 
             this.var.evnt_ValueChanged += new VariableValueChangedFunc(evnthndl_VariableChangedHandler);
@@ -125,14 +116,11 @@ namespace SolmeMex
 
         void IDisposable.Dispose()
         {
+            // Controls are removed on the thread that owns the panel.
             if ((varPanel != null) && varPanel.InvokeRequired)
-            {
                 varPanel.Invoke(new MethodInvoker(DisposeFunc));
-            }
             else
-            {
                 DisposeFunc();
-            }
         }
 
         private void DisposeFunc()
@@ -151,38 +139,18 @@ namespace SolmeMex
 
         /// <summary>
         /// When set, the variable follows virtual (not yet written) values of its condition
-        /// variable, and a committed edit of this row is published as such a value.
+        /// variable, and a committed edit of this row is published as such a value, so dependent
+        /// rows show or hide before download.
         /// </summary>
-        public bool VirtualChange
-        {
-            set
-            {
-                _virtualChange = value;
-                var.VirtualChange = value;
-            }
-        }
+        public bool VirtualChange { set { _virtualChange = value; var.VirtualChange = value; } }
 
-        public bool ShowAccess
-        {
-            set
-            {
-                _showAccess = value;
-                ApplyVisibility();
-            }
-        }
+        public bool ShowAccess { set { _showAccess = value; ApplyVisibility(); } }
 
         /// <summary>
         /// The device's permission to change parameters; without it only rows flagged
         /// VL_FLG_WRITE_ALWAYS stay editable. May be set from the polling thread.
         /// </summary>
-        public bool ModificationAllowed
-        {
-            set
-            {
-                _modificationAllowed = value;
-                OnUiThread(ApplyEnabled);
-            }
-        }
+        public bool ModificationAllowed { set { _modificationAllowed = value; OnUiThread(ApplyEnabled); } }
 
         /// <summary>
         /// The caller's permission to edit and write this row. May be set from the polling thread.
@@ -190,50 +158,26 @@ namespace SolmeMex
         public bool Enabled
         {
             get { return _enabled; }
-            set
-            {
-                _enabled = value;
-                OnUiThread(ApplyEnabled);
-            }
+            set { _enabled = value; OnUiThread(ApplyEnabled); }
         }
 
-        public bool Visible
-        {
-            get { return _visible; }
-        }
+        public bool Visible { get { return _visible; } }
 
         public int Top
         {
             get { return _top; }
-            set
-            {
-                _top = value;
-                Layout();
-            }
+            set { _top = value; Layout(); }
         }
 
-        public Color ForeColor
-        {
-            set { this.nameL.ForeColor = value; }
-        }
+        public Color ForeColor { set { this.nameL.ForeColor = value; } }
 
-        public int ControlHeight
-        {
-            get { return ROW_HEIGHT; }
-        }
+        // The parameters page stacks its rows 30 pixels apart.
+        public int ControlHeight { get { return 30; } }
 
         public int ColumnlWidthInput { get; private set; }
         public int ColumnlWidthUnit { get; private set; }
         public int ColumnlWidthAccess { get; private set; }
-
-        public int ColumnlWidthDesc
-        {
-            set
-            {
-                _widthDesc = value;
-                Layout();
-            }
-        }
+        public int ColumnlWidthDesc { set { _widthDesc = value; Layout(); } }
 
         public void setColumnWidth(int desc, int input, int unit, int access)
         {
@@ -249,22 +193,19 @@ namespace SolmeMex
             // Columns left to right: name, input, unit, access; the offsets line up the labels
             // with the text in the input boxes.
             this.nameL.SetBounds(0, _top + 4, Math.Max(_widthDesc - 5, 0), 20);
-            this.inputC.SetBounds(_widthDesc, _top + 1, _widthInput - 5, 21);
+            this.inputC.SetBounds(_widthDesc, _top + 1, Math.Max(_widthInput - 5, 0), 21);
             this.unitL.SetBounds(_widthDesc + _widthInput, _top + 4, _widthUnit, 20);
             this.accessCB.SetBounds(_widthDesc + _widthInput + _widthUnit, _top + 1, Math.Max(_widthAccess - 5, 0), 21);
         }
 
         /// <summary>
-        /// Places the row's controls in the panel; g is not needed, the widths are measured when
-        /// the row is made.
+        /// Places the row's controls in the panel; g is not needed, as the widths are measured
+        /// when the row is made.
         /// </summary>
         public void Add(Panel panel, Graphics g)
         {
             this.varPanel = panel;
-            panel.Controls.Add(this.nameL);
-            panel.Controls.Add(this.inputC);
-            panel.Controls.Add(this.unitL);
-            panel.Controls.Add(this.accessCB);
+            panel.Controls.AddRange(new Control[] { this.nameL, this.inputC, this.unitL, this.accessCB });
         }
 
         public void Remove(Panel panel)
@@ -277,37 +218,22 @@ namespace SolmeMex
                 panel.Controls.Remove(this.accessCB);
             }
             if (panel == varPanel)
-            {
                 varPanel = null;
-            }
         }
 
         /// <summary>
-        /// True while the row holds a committed value or access level that the device does not
-        /// have yet.
+        /// True while the row holds a committed value or access level the device does not have.
         /// </summary>
         public bool ValueModified
         {
-            get
-            {
-                return (_newValue != _deviceValue) || (_showAccess && (this.accessCB.SelectedIndex != (int)var.UserAccessLevel));
-            }
+            get { return (_newValue != _deviceValue) || (_showAccess && (this.accessCB.SelectedIndex != (int)var.UserAccessLevel)); }
         }
 
-        public bool RestartRequired
-        {
-            get { return (var.Flags & ValnedorInt.VL_FLAGS.VL_FLG_NEEDS_RESET) != 0; }
-        }
+        public bool RestartRequired { get { return (var.Flags & ValnedorInt.VL_FLAGS.VL_FLG_NEEDS_RESET) != 0; } }
 
-        public bool IsBasicControl
-        {
-            get { return (var.Flags & ValnedorInt.VL_FLAGS.VL_FLG_BASICCONTROL) != 0; }
-        }
+        public bool IsBasicControl { get { return (var.Flags & ValnedorInt.VL_FLAGS.VL_FLG_BASICCONTROL) != 0; } }
 
-        public bool IsBasicReference
-        {
-            get { return var.Id == (uint)ValnedorIntVarList.VL_IDS.VL_SPEEDREF; }
-        }
+        public bool IsBasicReference { get { return var.Id == (uint)ValnedorIntVarList.VL_IDS.VL_SPEEDREF; } }
 
         /// <summary>
         /// Writes the row's value to the device, with the chosen access level when the access
@@ -317,14 +243,10 @@ namespace SolmeMex
         {
             ValnedorInt.PL_USER_DISP? access = null;
             if (_showAccess)
-            {
                 access = (ValnedorInt.PL_USER_DISP)this.accessCB.SelectedIndex;
-            }
             var.WriteParameterValue(_newValue, access);
             if (access.HasValue)
-            {
                 var.RefreshUserAccessibility();
-            }
             _virtualPublished = false;
             _deviceValue = _newValue;
             this.accessCB.SelectedIndex = (int)var.UserAccessLevel;
@@ -364,16 +286,9 @@ namespace SolmeMex
 
         private double ReadDevice()
         {
-            switch (var.VarType)
-            {
-                case ValnedorInt.CS_Type.VL_FLOAT:
-                    return var.FltValue;
-                case ValnedorInt.CS_Type.VL_INT16:
-                case ValnedorInt.CS_Type.VL_INT32:
-                    return var.IntValue;
-                default:
-                    return var.UIntValue;
-            }
+            // The getter reads the device into the variable's cache and drops a virtual value.
+            _ = var.UIntValue;
+            return ValueOf(var.CacheValue);
         }
 
         private double ValueOf(ValnedorInt.CS_TypeUnion value)
@@ -393,25 +308,18 @@ namespace SolmeMex
         private uint RawValue(double value)
         {
             ValnedorInt.CS_TypeUnion u = new ValnedorInt.CS_TypeUnion();
-            switch (var.VarType)
-            {
-                case ValnedorInt.CS_Type.VL_FLOAT:
-                    u.FloatVal = (float)value;
-                    break;
-                case ValnedorInt.CS_Type.VL_INT16:
-                case ValnedorInt.CS_Type.VL_INT32:
-                    u.LInteger = (int)value;
-                    break;
-                default:
-                    u.ULInteger = (uint)value;
-                    break;
-            }
+            if (var.VarType == ValnedorInt.CS_Type.VL_FLOAT)
+                u.FloatVal = (float)value;
+            else if ((var.VarType == ValnedorInt.CS_Type.VL_INT16) || (var.VarType == ValnedorInt.CS_Type.VL_INT32))
+                u.LInteger = (int)value;
+            else
+                u.ULInteger = (uint)value;
             return u.ULInteger;
         }
 
         /// <summary>
-        /// Parses the typed text as the variable's type; false when it is not a number or lies
-        /// outside Minimum..Maximum.
+        /// Parses the typed text in the variable's type; false when it is not such a number or
+        /// lies outside Minimum..Maximum.
         /// </summary>
         private bool TryParse(string text, out double value)
         {
@@ -433,17 +341,11 @@ namespace SolmeMex
         {
             _updating = true;
             if (_isEnum)
-            {
                 ((ComboBox)this.inputC).SelectedIndex = var.getIndexForVal((uint)_newValue);
-            }
             else if (var.VarType == ValnedorInt.CS_Type.VL_FLOAT)
-            {
                 this.inputC.Text = ((float)_newValue).ToString(CultureInfo.CurrentCulture);
-            }
             else
-            {
                 this.inputC.Text = _newValue.ToString(CultureInfo.CurrentCulture);
-            }
             _updating = false;
         }
 
@@ -466,8 +368,8 @@ namespace SolmeMex
 
         private void OnUiThread(MethodInvoker action)
         {
-            // Called from the polling or a pool thread the work is queued to the UI thread, so
-            // that thread never waits for the UI.
+            // From the polling or a pool thread the work is queued to the UI thread, so that
+            // thread never waits for the UI.
             if (this.inputC.InvokeRequired)
             {
                 try
@@ -485,9 +387,18 @@ namespace SolmeMex
             }
         }
 
+        private void StartModifying()
+        {
+            if (!_editing)
+            {
+                _editing = true;
+                evnt_StartModifiying?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
         /// <summary>
-        /// Ends an edit: a valid value becomes the row's value (and is published as virtual value
-        /// when VirtualChange is set), an invalid one is refused and the previous value shown again.
+        /// Ends an edit: a valid value becomes the row's value (published as virtual value when
+        /// VirtualChange is set); without one the previous value is shown again.
         /// </summary>
         private void Commit(double? value)
         {
@@ -505,34 +416,20 @@ namespace SolmeMex
             evnt_EndModifying?.Invoke(this, ValueModified);
         }
 
-        private void StartModifying()
-        {
-            if (!_editing)
-            {
-                _editing = true;
-                evnt_StartModifiying?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
         private void tb_Value_TextChanged(object sender, EventArgs e)
         {
             if (!_updating)
-            {
                 StartModifying();
-            }
         }
 
         private void tb_Value_KeyDown(object sender, KeyEventArgs e)
         {
+            // Enter commits a valid value, Escape drops the typed text.
             if (_editing && ((e.KeyCode == Keys.Enter) || (e.KeyCode == Keys.Escape)))
             {
-                double? value = null;
-                if ((e.KeyCode == Keys.Enter) && TryParse(this.inputC.Text, out double v))
-                {
-                    value = v;
-                }
                 e.SuppressKeyPress = true;
-                Commit(value);
+                bool valid = TryParse(this.inputC.Text, out double v);
+                Commit(((e.KeyCode == Keys.Enter) && valid) ? v : (double?)null);
             }
         }
 
@@ -542,12 +439,8 @@ namespace SolmeMex
             // text is dropped.
             if (_editing)
             {
-                double? value = null;
-                if (_validateOnLeave && TryParse(this.inputC.Text, out double v))
-                {
-                    value = v;
-                }
-                Commit(value);
+                bool valid = TryParse(this.inputC.Text, out double v);
+                Commit((_validateOnLeave && valid) ? v : (double?)null);
             }
         }
 
@@ -573,13 +466,9 @@ namespace SolmeMex
                 bool modified = (_newValue != _deviceValue);
                 _deviceValue = ValueOf(value);
                 if (!modified)
-                {
                     _newValue = _deviceValue;
-                }
                 if (!_editing)
-                {
                     ShowValue();
-                }
             });
         }
 
