@@ -653,9 +653,9 @@ namespace SolmeMex
 
       if (RestartNecessary)
       {
-        // While firmware update is allowed the device is not restarted automatically; the user is
-        // only told.
-        if (!_celDev.Default.FWUpdateAllowed)
+        // The converter is only restarted while it allows a firmware update (motor stopped);
+        // while running the user is only told.
+        if (_celDev.Default.FWUpdateAllowed)
           _celDev.Restart();
         else
         {
