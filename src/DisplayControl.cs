@@ -248,7 +248,8 @@ namespace SolmeMex
             if (access.HasValue)
                 var.RefreshUserAccessibility();
             _virtualPublished = false;
-            _deviceValue = _newValue;
+            // The cache holds what the device took; after a failed write it keeps the old value.
+            _deviceValue = _newValue = ValueOf(var.CacheValue);
             this.accessCB.SelectedIndex = (int)var.UserAccessLevel;
             ShowValue();
         }
