@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using PriviDex.ValnedorIntLib;
 
@@ -18,6 +19,8 @@ namespace SolmeMex
         static readonly string[] AccessNames = { "Hidden", "Read only", "Read/Write" };
 
         Variable var;
+        Thread _uiThread;
+        SynchronizationContext _uiContext;
 
         bool _isEnum;
         bool _visible;
@@ -53,6 +56,7 @@ namespace SolmeMex
         {
             this.var = var;
             _modificationAllowed = true;
+            _uiThread = Thread.CurrentThread;
             _isEnum = ((var.VarType == ValnedorInt.CS_Type.VL_ENUM) || (var.VarType == ValnedorInt.CS_Type.VL_BOOL)) && (var.EnumArray.Length > 0);
 
             this.nameL = new Label();
@@ -84,6 +88,8 @@ namespace SolmeMex
             this.accessCB.Items.AddRange(AccessNames);
             this.accessCB.SelectedIndex = (int)var.UserAccessLevel;
             this.accessCB.SelectionChangeCommitted += new EventHandler(this.cb_Access_SelectionChangeCommitted);
+            // Making the first control installs the UI thread's context.
+            _uiContext = SynchronizationContext.Current;
 
             // The widths the row needs are known before it is added, so the caller can size the
             // columns of all rows first.
@@ -369,22 +375,23 @@ namespace SolmeMex
 
         private void OnUiThread(MethodInvoker action)
         {
-            // From the polling or a pool thread the work is queued to the UI thread, so that
-            // thread never waits for the UI.
-            if (this.inputC.InvokeRequired)
+            // From the polling or a pool thread the work is queued to the UI thread the row was
+            // made on, so that thread never waits for the UI. The row's own controls can't be used
+            // for this: they get a handle only once they are placed in a shown panel.
+            if ((_uiContext == null) || (Thread.CurrentThread == _uiThread))
             {
-                try
-                {
-                    this.inputC.BeginInvoke(action);
-                }
-                catch (Exception ex)
-                {
-                    // The controls are gone when the window closes.
-                }
+                action();
             }
             else
             {
-                action();
+                try
+                {
+                    _uiContext.Post(delegate { action(); }, null);
+                }
+                catch (Exception ex)
+                {
+                    // The UI thread is gone when the program closes.
+                }
             }
         }
 
