@@ -43,7 +43,7 @@ namespace SolmeMex
                 if (file.Exists)
                 {
                     // имя внутри архива
-                    string sFileNameInArchive = @".\" + file.Name;
+                    string sFileNameInArchive = Path.Combine(".", file.Name);
 
                     Uri uriFileInArchive = PackUriHelper.CreatePartUri(new Uri(sFileNameInArchive, UriKind.Relative));
                     // Part names must be unique; zipping the same file name twice throws.
