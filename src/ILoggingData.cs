@@ -36,6 +36,7 @@ namespace SolmeMex
         protected double _logInterval_s = 0.1;
         protected List<LoggingVariable> _LoggingVars;
 
+        private static readonly HashSet<string> _takenFileNames = new HashSet<string>();
         private string _tempFileName;
         /// <summary>
         /// Bytes before the first record; 0 while the file is not created yet.
@@ -60,8 +61,15 @@ namespace SolmeMex
                 description = description.Replace(c, '_');
             string dir = Path.Combine(Path.GetTempPath(), "SolmeMex");
             Directory.CreateDirectory(dir);
-            // The file itself is created with the first saved rows, so flash sets that are only listed leave none.
-            _tempFileName = Path.Combine(dir, DateTime.Now.ToString("yyMMddHHmm") + "#" + description + ".log");
+            // The file itself is created with the first saved rows, so flash sets that are only listed
+            // leave none; its name is taken now, apart from other logs begun in the same minute.
+            string name = Path.Combine(dir, DateTime.Now.ToString("yyMMddHHmm") + "#" + description);
+            lock (_takenFileNames)
+            {
+                _tempFileName = name + ".log";
+                for (int n = 2; File.Exists(_tempFileName) || !_takenFileNames.Add(_tempFileName); n++)
+                    _tempFileName = name + "#" + n + ".log";
+            }
         }
 
         /// <summary>
@@ -185,23 +193,10 @@ namespace SolmeMex
 
             string header = string.Join("\t", _LoggingVars.Select(v => v.ID + ":" + v.Name + "\t" + v.Unit)) + Environment.NewLine;
             byte[] headerBytes = Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(header)).ToArray();
-            string name = _tempFileName;
-            for (int n = 2; ; n++)
-            {
-                try
-                {
-                    FileStream fs = new FileStream(name, FileMode.CreateNew, FileAccess.Write, FileShare.Read);
-                    fs.Write(headerBytes, 0, headerBytes.Length);
-                    _headerSize = headerBytes.Length;
-                    _tempFileName = name;
-                    return fs;
-                }
-                catch (IOException) when (File.Exists(name))
-                {
-                    // Another log of this device started in the same minute.
-                    name = _tempFileName.Substring(0, _tempFileName.Length - 4) + "#" + n + ".log";
-                }
-            }
+            FileStream fs = new FileStream(_tempFileName, FileMode.CreateNew, FileAccess.Write, FileShare.Read);
+            fs.Write(headerBytes, 0, headerBytes.Length);
+            _headerSize = headerBytes.Length;
+            return fs;
         }
 
         /// <summary>
