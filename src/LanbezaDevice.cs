@@ -970,6 +970,8 @@ namespace SolmeMex
                 loggingVariables.Add(va);
             }
 
+            // The old log is closed first, so its file holds all of it for a later look.
+            DisposeObject(LoggingDataObject);
             LoggingDataObject = new LoggingData(loggingVariables, getActualDeviceName());
             _logDataMutex.ReleaseMutex();
 
