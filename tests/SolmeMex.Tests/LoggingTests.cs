@@ -1,0 +1,143 @@
+using System.IO.Packaging;
+using OxyPlot.Series;
+using SolmeMex.Properties;
+
+namespace SolmeMex.Tests;
+
+/// <summary>
+/// Logging jobs (J14-J18) through propLogging, LoggingControl and the logging data classes as the
+/// program joins them, against the device stand-in.
+/// </summary>
+public class LoggingTests
+{
+    const uint ActualSpeed = 8257;
+    const uint OutputPower = 8267;
+
+    static TestDevice OpenShown()
+    {
+        // No remembered axes: the control puts the first variable on axis 1 and the second on axis 2.
+        Settings.Default.Axis1Variables_ids = "";
+        Settings.Default.Axis2Variables_ids = "";
+        var t = new TestDevice();
+        t.Owner.Show();
+        return t;
+    }
+
+    static void Click(Control parent, string name) => ((Button)parent.Controls.Find(name, true)[0]).PerformClick();
+
+    static void RunMotor(TestDevice t)
+    {
+        t.Device.Default.SpeedReference = 1000;
+        t.Device.Default.Start = true;
+    }
+
+    [Fact]
+    public void J14_LiveSamplesReachTheSeriesOfTheChosenAxis()
+    {
+        using var t = OpenShown();
+        var vars = t.Device.LoggingDataObject.LoggingVariables;
+        int speed = vars.FindIndex(v => v.ID == ActualSpeed);
+        int power = vars.FindIndex(v => v.ID == OutputPower);
+        var grid = (DataGridView)t.LoggingControl.Controls.Find("dgv_variables", true)[0];
+        grid.Rows[speed].Cells["colAxis"].Value = "1";
+        grid.Rows[power].Cells["colAxis"].Value = "2";
+
+        Assert.Contains(ActualSpeed.ToString(), Settings.Default.Axis1Variables_ids.Split(','));
+        Assert.Equal(OutputPower.ToString(), Settings.Default.Axis2Variables_ids);
+        LineSeries series = t.LoggingControl.active_vars_axis1.Single(v => v.VarIndexX == speed).seriesX;
+        Assert.Equal("ax_prim", series.YAxisKey);
+        Assert.Equal("ax_sec", t.LoggingControl.active_vars_axis2.Single().seriesX.YAxisKey);
+        RunMotor(t);
+        Assert.True(TestDevice.WaitFor(() => series.Points.Count > 0 && series.Points.Max(p => p.Y) > 100));
+    }
+
+    [Fact]
+    public void J15_ExportWritesTheChosenSpanWithOneColumnPerVariable()
+    {
+        using var t = OpenShown();
+        LoggingData log = t.Device.LoggingDataObject;
+        Assert.True(TestDevice.WaitFor(() => log.NewestTs > 1.6));
+        string file = Path.GetTempFileName();
+
+        log.ExportData(file, 0.5, 1.5, 0.1);
+
+        string[] lines = File.ReadAllLines(file);
+        Assert.Equal(new[] { "Time [s]" }.Concat(log.LoggingVariables.Select(v => v.Name + " [" + v.Unit + "]")), lines[0].Split('\t'));
+        Assert.Equal(new[] { "0.5", "0.6", "0.7", "0.8", "0.9", "1", "1.1", "1.2", "1.3", "1.4", "1.5" }, lines.Skip(1).Select(l => l.Split('\t')[0]));
+        Assert.All(lines.Skip(1), l => Assert.Equal(log.LoggingVariables.Count + 1, l.Split('\t').Length));
+    }
+
+    [Fact]
+    public void J16_EarlierLogReopensFromTheTempFolder()
+    {
+        using var t = OpenShown();
+        t.Device.Logging.EnableReset = true;
+        LoggingData earlier = t.Device.LoggingDataObject;
+        Assert.True(TestDevice.WaitFor(() => earlier.NewestTs > 1));
+        // Reset starts a new live log; the earlier one stays complete in its file.
+        Click(t.LoggingControl, "b_reset");
+        Assert.NotSame(earlier, t.Device.LoggingDataObject);
+        var file = new TempLogFile(earlier.TemporaryFileName);
+        Assert.Contains(earlier.TemporaryFileName, Directory.GetFiles(Path.Combine(Path.GetTempPath(), "SolmeMex"), "*.log"));
+        Assert.Equal(earlier.NewestTs, file.LogDuration.TotalSeconds, 2);
+
+        t.Device.Logging.EnableReset = false;
+        Assert.True(t.Device.Logging.SetTempLogFile(file.FilePath));
+
+        LineSeries series = t.LoggingControl.active_vars_axis1[0].seriesX;
+        Assert.True(series.Points.Count > 5);
+        Assert.InRange(series.Points.Max(p => p.X), earlier.NewestTs - 0.1, earlier.NewestTs);
+    }
+
+    [Fact]
+    public void J17_SupportExportZipsTheLogs()
+    {
+        using var t = OpenShown();
+        Assert.True(TestDevice.WaitFor(() => t.Device.LoggingDataObject.NewestTs > 1));
+        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        t.Device.Logging.exportLogFiles(60, dir);
+        var zip = new ZipFile(dir + ".zip");
+        zip.Open();
+        zip.Zip(dir, "*.log");
+        zip.Close();
+
+        using Package package = Package.Open(dir + ".zip", FileMode.Open, FileAccess.Read);
+        string name = Path.GetFileName(t.Device.LoggingDataObject.TemporaryFileName).Replace('#', '_');
+        PackagePart part = package.GetParts().Single(p => p.Uri.ToString().EndsWith("/" + name));
+        using var reader = new StreamReader(part.GetStream());
+        Assert.StartsWith("Time [s]", reader.ReadLine());
+        Assert.NotNull(reader.ReadLine());
+    }
+
+    [Fact]
+    public void J18_FlashLoggingListsTheSetsAndShowsOneInThePlot()
+    {
+        using var t = OpenShown();
+        Click(t.LoggingControl, "b_flashLogging");
+        frmFlashLogging form = Application.OpenForms.OfType<frmFlashLogging>().Single();
+        try
+        {
+            var list = (ListView)form.Controls.Find("lv_flashLogging", true)[0];
+            var startStop = (Button)form.Controls.Find("b_startLogging", true)[0];
+            // Record a set: resume flash logging for a while, then pause it.
+            startStop.PerformClick();
+            Assert.True(TestDevice.WaitFor(() => startStop.Enabled && startStop.Text == "Pause logging"));
+            TestDevice.WaitFor(() => false, 1500);
+            startStop.PerformClick();
+            Assert.True(TestDevice.WaitFor(() => list.Items.Count > 0 && list.Items[0].Tag is FlashLoggingData));
+
+            var set = (FlashLoggingData)list.Items[0].Tag;
+            list.Items[0].Selected = true;
+            Click(form, "b_loadFlashLogging");
+
+            Assert.True(TestDevice.WaitFor(() => set.Status == FlashLoggingData.LoggingSetStatus.Loaded));
+            LineSeries series = t.LoggingControl.active_vars_axis1[0].seriesX;
+            Assert.True(TestDevice.WaitFor(() => series.Points.Count > 0));
+        }
+        finally
+        {
+            form.Close();
+        }
+    }
+}
