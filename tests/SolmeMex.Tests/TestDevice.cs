@@ -48,7 +48,7 @@ internal sealed class TestDevice : IDisposable
     public void Dispose()
     {
         Device.closeDevice(false, true);
-        Device.Dispose();
+        ((IDisposable)Device).Dispose();
         Owner.Dispose();
     }
 }

@@ -1,0 +1,775 @@
+namespace SolmeMex
+{
+    partial class frmMain
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            ms_main = new System.Windows.Forms.MenuStrip();
+            mi_file = new System.Windows.Forms.ToolStripMenuItem();
+            mi_loadParamSet = new System.Windows.Forms.ToolStripMenuItem();
+            mi_saveParamSet = new System.Windows.Forms.ToolStripMenuItem();
+            tss_file1 = new System.Windows.Forms.ToolStripSeparator();
+            mi_openLog = new System.Windows.Forms.ToolStripMenuItem();
+            mi_exportLogs = new System.Windows.Forms.ToolStripMenuItem();
+            tss_file2 = new System.Windows.Forms.ToolStripSeparator();
+            mi_exit = new System.Windows.Forms.ToolStripMenuItem();
+            mi_device = new System.Windows.Forms.ToolStripMenuItem();
+            mi_resetEEPROM = new System.Windows.Forms.ToolStripMenuItem();
+            mi_resetParameters = new System.Windows.Forms.ToolStripMenuItem();
+            mi_resetRuntime = new System.Windows.Forms.ToolStripMenuItem();
+            mi_resetErrorHistory = new System.Windows.Forms.ToolStripMenuItem();
+            mi_updateFirmware = new System.Windows.Forms.ToolStripMenuItem();
+            mi_restart = new System.Windows.Forms.ToolStripMenuItem();
+            mi_reconnect = new System.Windows.Forms.ToolStripMenuItem();
+            pnl_device = new System.Windows.Forms.Panel();
+            lab_device = new System.Windows.Forms.Label();
+            cb_devices = new System.Windows.Forms.ComboBox();
+            b_connect = new System.Windows.Forms.Button();
+            b_disconnect = new System.Windows.Forms.Button();
+            tc_main = new System.Windows.Forms.TabControl();
+            tp_control = new System.Windows.Forms.TabPage();
+            pnl_monitor = new System.Windows.Forms.Panel();
+            tb_bigView = new System.Windows.Forms.TextBox();
+            pnl_controlLeft = new System.Windows.Forms.Panel();
+            pnl_basic = new System.Windows.Forms.Panel();
+            gb_fault = new System.Windows.Forms.GroupBox();
+            lab_errors = new System.Windows.Forms.Label();
+            lv_faults = new System.Windows.Forms.ListView();
+            b_ackFailure = new System.Windows.Forms.Button();
+            pnl_motor = new System.Windows.Forms.Panel();
+            b_start = new System.Windows.Forms.Button();
+            b_stop = new System.Windows.Forms.Button();
+            lab_speedRefCaption = new System.Windows.Forms.Label();
+            nud_speedRef = new System.Windows.Forms.NumericUpDown();
+            lab_actualSpeedCaption = new System.Windows.Forms.Label();
+            lab_actualSpeed = new System.Windows.Forms.Label();
+            lab_stateCaption = new System.Windows.Forms.Label();
+            lab_state = new System.Windows.Forms.Label();
+            tp_parameters = new System.Windows.Forms.TabPage();
+            pnl_settings = new System.Windows.Forms.Panel();
+            lab_paramTitle = new System.Windows.Forms.Label();
+            pnl_paramButtons = new System.Windows.Forms.Panel();
+            b_download = new System.Windows.Forms.Button();
+            b_reload = new System.Windows.Forms.Button();
+            gb_paramSets = new System.Windows.Forms.GroupBox();
+            cb_paramSet = new System.Windows.Forms.ComboBox();
+            tb_description = new System.Windows.Forms.TextBox();
+            b_writeDescription = new System.Windows.Forms.Button();
+            pnl_paramSetExpert = new System.Windows.Forms.Panel();
+            tb_baseDescription = new System.Windows.Forms.TextBox();
+            chk_readonly = new System.Windows.Forms.CheckBox();
+            chk_serialNrBind = new System.Windows.Forms.CheckBox();
+            tv_parameters = new System.Windows.Forms.TreeView();
+            tp_logging = new System.Windows.Forms.TabPage();
+            plotView = new OxyPlot.WindowsForms.PlotView();
+            pnl_loggingSide = new System.Windows.Forms.Panel();
+            loggingControl = new LoggingControl();
+            pnl_basicLogging = new System.Windows.Forms.Panel();
+            tp_info = new System.Windows.Forms.TabPage();
+            lv_history = new System.Windows.Forms.ListView();
+            colTime = new System.Windows.Forms.ColumnHeader();
+            colRunTime = new System.Windows.Forms.ColumnHeader();
+            colEvent = new System.Windows.Forms.ColumnHeader();
+            colValue = new System.Windows.Forms.ColumnHeader();
+            lv_errorCounts = new System.Windows.Forms.ListView();
+            colError = new System.Windows.Forms.ColumnHeader();
+            colCount = new System.Windows.Forms.ColumnHeader();
+            lv_info = new System.Windows.Forms.ListView();
+            colProperty = new System.Windows.Forms.ColumnHeader();
+            colInfoValue = new System.Windows.Forms.ColumnHeader();
+            il_errors = new System.Windows.Forms.ImageList(components);
+            tmr_reconnect = new System.Windows.Forms.Timer(components);
+            ofd_paramSet = new System.Windows.Forms.OpenFileDialog();
+            sfd_paramSet = new System.Windows.Forms.SaveFileDialog();
+            ofd_firmware = new System.Windows.Forms.OpenFileDialog();
+            sfd_supportZip = new System.Windows.Forms.SaveFileDialog();
+            ms_main.SuspendLayout();
+            pnl_device.SuspendLayout();
+            tc_main.SuspendLayout();
+            tp_control.SuspendLayout();
+            pnl_controlLeft.SuspendLayout();
+            gb_fault.SuspendLayout();
+            pnl_motor.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)nud_speedRef).BeginInit();
+            tp_parameters.SuspendLayout();
+            pnl_paramButtons.SuspendLayout();
+            gb_paramSets.SuspendLayout();
+            pnl_paramSetExpert.SuspendLayout();
+            tp_logging.SuspendLayout();
+            pnl_loggingSide.SuspendLayout();
+            tp_info.SuspendLayout();
+            SuspendLayout();
+            // 
+            // ms_main
+            // 
+            ms_main.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { mi_file, mi_device });
+            ms_main.Name = "ms_main";
+            ms_main.Text = "Menu";
+            // 
+            // mi_file
+            // 
+            mi_file.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { mi_loadParamSet, mi_saveParamSet, tss_file1, mi_openLog, mi_exportLogs, tss_file2, mi_exit });
+            mi_file.Name = "mi_file";
+            mi_file.Text = "&File";
+            mi_file.DropDownOpening += mi_file_DropDownOpening;
+            // 
+            // mi_loadParamSet
+            // 
+            mi_loadParamSet.Name = "mi_loadParamSet";
+            mi_loadParamSet.Text = "Load parameter set...";
+            mi_loadParamSet.Click += mi_loadParamSet_Click;
+            // 
+            // mi_saveParamSet
+            // 
+            mi_saveParamSet.Name = "mi_saveParamSet";
+            mi_saveParamSet.Text = "Save parameter set...";
+            mi_saveParamSet.Click += mi_saveParamSet_Click;
+            // 
+            // mi_openLog
+            // 
+            mi_openLog.Name = "mi_openLog";
+            mi_openLog.Text = "Open earlier log";
+            // 
+            // mi_exportLogs
+            // 
+            mi_exportLogs.Name = "mi_exportLogs";
+            mi_exportLogs.Text = "Export logs for support...";
+            mi_exportLogs.Click += mi_exportLogs_Click;
+            // 
+            // mi_exit
+            // 
+            mi_exit.Name = "mi_exit";
+            mi_exit.Text = "Exit";
+            mi_exit.Click += mi_exit_Click;
+            // 
+            // mi_device
+            // 
+            mi_device.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { mi_resetEEPROM, mi_updateFirmware, mi_restart, mi_reconnect });
+            mi_device.Name = "mi_device";
+            mi_device.Text = "&Device";
+            // 
+            // mi_resetEEPROM
+            // 
+            mi_resetEEPROM.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { mi_resetParameters, mi_resetRuntime, mi_resetErrorHistory });
+            mi_resetEEPROM.Name = "mi_resetEEPROM";
+            mi_resetEEPROM.Text = "Reset EEPROM";
+            // 
+            // mi_resetParameters
+            // 
+            mi_resetParameters.Name = "mi_resetParameters";
+            mi_resetParameters.Text = "Parameters...";
+            mi_resetParameters.Click += mi_reset_Click;
+            // 
+            // mi_resetRuntime
+            // 
+            mi_resetRuntime.Name = "mi_resetRuntime";
+            mi_resetRuntime.Text = "Runtime...";
+            mi_resetRuntime.Click += mi_reset_Click;
+            // 
+            // mi_resetErrorHistory
+            // 
+            mi_resetErrorHistory.Name = "mi_resetErrorHistory";
+            mi_resetErrorHistory.Text = "Error history...";
+            mi_resetErrorHistory.Click += mi_reset_Click;
+            // 
+            // mi_updateFirmware
+            // 
+            mi_updateFirmware.Name = "mi_updateFirmware";
+            mi_updateFirmware.Text = "Update firmware...";
+            mi_updateFirmware.Click += mi_updateFirmware_Click;
+            // 
+            // mi_restart
+            // 
+            mi_restart.Name = "mi_restart";
+            mi_restart.Text = "Restart";
+            mi_restart.Click += mi_restart_Click;
+            // 
+            // mi_reconnect
+            // 
+            mi_reconnect.Name = "mi_reconnect";
+            mi_reconnect.Text = "Reconnect";
+            mi_reconnect.Click += mi_reconnect_Click;
+            // 
+            // pnl_device
+            // 
+            pnl_device.Controls.Add(lab_device);
+            pnl_device.Controls.Add(cb_devices);
+            pnl_device.Controls.Add(b_connect);
+            pnl_device.Controls.Add(b_disconnect);
+            pnl_device.Dock = System.Windows.Forms.DockStyle.Top;
+            pnl_device.Name = "pnl_device";
+            pnl_device.Size = new System.Drawing.Size(1000, 36);
+            // 
+            // lab_device
+            // 
+            lab_device.AutoSize = true;
+            lab_device.Location = new System.Drawing.Point(8, 10);
+            lab_device.Name = "lab_device";
+            lab_device.Text = "Device";
+            // 
+            // cb_devices
+            // 
+            cb_devices.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            cb_devices.Location = new System.Drawing.Point(64, 6);
+            cb_devices.Name = "cb_devices";
+            cb_devices.Size = new System.Drawing.Size(300, 23);
+            cb_devices.DropDown += cb_devices_DropDown;
+            // 
+            // b_connect
+            // 
+            b_connect.Location = new System.Drawing.Point(372, 4);
+            b_connect.Name = "b_connect";
+            b_connect.Size = new System.Drawing.Size(96, 27);
+            b_connect.Text = "Connect";
+            b_connect.UseVisualStyleBackColor = true;
+            b_connect.Click += b_connect_Click;
+            // 
+            // b_disconnect
+            // 
+            b_disconnect.Location = new System.Drawing.Point(474, 4);
+            b_disconnect.Name = "b_disconnect";
+            b_disconnect.Size = new System.Drawing.Size(96, 27);
+            b_disconnect.Text = "Disconnect";
+            b_disconnect.UseVisualStyleBackColor = true;
+            b_disconnect.Click += b_disconnect_Click;
+            // 
+            // tc_main
+            // 
+            tc_main.Controls.Add(tp_control);
+            tc_main.Controls.Add(tp_parameters);
+            tc_main.Controls.Add(tp_logging);
+            tc_main.Controls.Add(tp_info);
+            tc_main.Dock = System.Windows.Forms.DockStyle.Fill;
+            tc_main.Name = "tc_main";
+            tc_main.SelectedIndexChanged += tc_main_SelectedIndexChanged;
+            // 
+            // tp_control
+            // 
+            tp_control.Controls.Add(pnl_monitor);
+            tp_control.Controls.Add(tb_bigView);
+            tp_control.Controls.Add(pnl_controlLeft);
+            tp_control.Name = "tp_control";
+            tp_control.Text = "Control";
+            tp_control.UseVisualStyleBackColor = true;
+            // 
+            // pnl_monitor
+            // 
+            pnl_monitor.AutoScroll = true;
+            pnl_monitor.Dock = System.Windows.Forms.DockStyle.Fill;
+            pnl_monitor.Name = "pnl_monitor";
+            pnl_monitor.Padding = new System.Windows.Forms.Padding(8);
+            // 
+            // tb_bigView
+            // 
+            tb_bigView.Dock = System.Windows.Forms.DockStyle.Top;
+            tb_bigView.Font = new System.Drawing.Font("Microsoft Sans Serif", 24F);
+            tb_bigView.Name = "tb_bigView";
+            tb_bigView.ReadOnly = true;
+            tb_bigView.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
+            tb_bigView.Visible = false;
+            // 
+            // pnl_controlLeft
+            // 
+            pnl_controlLeft.Controls.Add(pnl_basic);
+            pnl_controlLeft.Controls.Add(gb_fault);
+            pnl_controlLeft.Controls.Add(pnl_motor);
+            pnl_controlLeft.Dock = System.Windows.Forms.DockStyle.Left;
+            pnl_controlLeft.Name = "pnl_controlLeft";
+            pnl_controlLeft.Size = new System.Drawing.Size(560, 600);
+            // 
+            // pnl_basic
+            // 
+            pnl_basic.AutoScroll = true;
+            pnl_basic.Dock = System.Windows.Forms.DockStyle.Top;
+            pnl_basic.Name = "pnl_basic";
+            pnl_basic.Size = new System.Drawing.Size(560, 10);
+            // 
+            // gb_fault
+            // 
+            gb_fault.Controls.Add(lab_errors);
+            gb_fault.Controls.Add(lv_faults);
+            gb_fault.Controls.Add(b_ackFailure);
+            gb_fault.Dock = System.Windows.Forms.DockStyle.Bottom;
+            gb_fault.Name = "gb_fault";
+            gb_fault.Size = new System.Drawing.Size(560, 150);
+            gb_fault.Text = "Fault";
+            // 
+            // lab_errors
+            // 
+            lab_errors.AutoSize = true;
+            lab_errors.Location = new System.Drawing.Point(8, 20);
+            lab_errors.Name = "lab_errors";
+            lab_errors.Text = "-";
+            // 
+            // lv_faults
+            // 
+            lv_faults.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            lv_faults.Location = new System.Drawing.Point(8, 40);
+            lv_faults.Name = "lv_faults";
+            lv_faults.Size = new System.Drawing.Size(544, 70);
+            lv_faults.SmallImageList = il_errors;
+            lv_faults.View = System.Windows.Forms.View.List;
+            // 
+            // b_ackFailure
+            // 
+            b_ackFailure.Enabled = false;
+            b_ackFailure.Location = new System.Drawing.Point(8, 116);
+            b_ackFailure.Name = "b_ackFailure";
+            b_ackFailure.Size = new System.Drawing.Size(110, 27);
+            b_ackFailure.Text = "Acknowledge";
+            b_ackFailure.UseVisualStyleBackColor = true;
+            b_ackFailure.Click += b_ackFailure_Click;
+            // 
+            // pnl_motor
+            // 
+            pnl_motor.Controls.Add(b_start);
+            pnl_motor.Controls.Add(b_stop);
+            pnl_motor.Controls.Add(lab_speedRefCaption);
+            pnl_motor.Controls.Add(nud_speedRef);
+            pnl_motor.Controls.Add(lab_actualSpeedCaption);
+            pnl_motor.Controls.Add(lab_actualSpeed);
+            pnl_motor.Controls.Add(lab_stateCaption);
+            pnl_motor.Controls.Add(lab_state);
+            pnl_motor.Dock = System.Windows.Forms.DockStyle.Top;
+            pnl_motor.Name = "pnl_motor";
+            pnl_motor.Size = new System.Drawing.Size(560, 80);
+            // 
+            // b_start
+            // 
+            b_start.Enabled = false;
+            b_start.Location = new System.Drawing.Point(8, 8);
+            b_start.Name = "b_start";
+            b_start.Size = new System.Drawing.Size(88, 27);
+            b_start.Text = "Start";
+            b_start.UseVisualStyleBackColor = true;
+            b_start.Click += b_start_Click;
+            // 
+            // b_stop
+            // 
+            b_stop.Enabled = false;
+            b_stop.Location = new System.Drawing.Point(102, 8);
+            b_stop.Name = "b_stop";
+            b_stop.Size = new System.Drawing.Size(88, 27);
+            b_stop.Text = "Stop";
+            b_stop.UseVisualStyleBackColor = true;
+            b_stop.Click += b_stop_Click;
+            // 
+            // lab_speedRefCaption
+            // 
+            lab_speedRefCaption.AutoSize = true;
+            lab_speedRefCaption.Location = new System.Drawing.Point(210, 14);
+            lab_speedRefCaption.Name = "lab_speedRefCaption";
+            lab_speedRefCaption.Text = "Speed reference (rpm)";
+            // 
+            // nud_speedRef
+            // 
+            nud_speedRef.Enabled = false;
+            nud_speedRef.Location = new System.Drawing.Point(360, 10);
+            nud_speedRef.Name = "nud_speedRef";
+            nud_speedRef.Size = new System.Drawing.Size(100, 23);
+            nud_speedRef.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
+            nud_speedRef.ValueChanged += nud_speedRef_ValueChanged;
+            // 
+            // lab_actualSpeedCaption
+            // 
+            lab_actualSpeedCaption.AutoSize = true;
+            lab_actualSpeedCaption.Location = new System.Drawing.Point(8, 50);
+            lab_actualSpeedCaption.Name = "lab_actualSpeedCaption";
+            lab_actualSpeedCaption.Text = "Actual speed (rpm)";
+            // 
+            // lab_actualSpeed
+            // 
+            lab_actualSpeed.AutoSize = true;
+            lab_actualSpeed.Location = new System.Drawing.Point(130, 50);
+            lab_actualSpeed.Name = "lab_actualSpeed";
+            // 
+            // lab_stateCaption
+            // 
+            lab_stateCaption.AutoSize = true;
+            lab_stateCaption.Location = new System.Drawing.Point(210, 50);
+            lab_stateCaption.Name = "lab_stateCaption";
+            lab_stateCaption.Text = "State";
+            // 
+            // lab_state
+            // 
+            lab_state.AutoSize = true;
+            lab_state.Location = new System.Drawing.Point(260, 50);
+            lab_state.Name = "lab_state";
+            // 
+            // tp_parameters
+            // 
+            tp_parameters.Controls.Add(pnl_settings);
+            tp_parameters.Controls.Add(lab_paramTitle);
+            tp_parameters.Controls.Add(pnl_paramButtons);
+            tp_parameters.Controls.Add(gb_paramSets);
+            tp_parameters.Controls.Add(tv_parameters);
+            tp_parameters.Name = "tp_parameters";
+            tp_parameters.Text = "Parameters";
+            tp_parameters.UseVisualStyleBackColor = true;
+            // 
+            // pnl_settings
+            // 
+            pnl_settings.AutoScroll = true;
+            pnl_settings.Dock = System.Windows.Forms.DockStyle.Fill;
+            pnl_settings.Name = "pnl_settings";
+            pnl_settings.Resize += pnl_settings_Resize;
+            // 
+            // lab_paramTitle
+            // 
+            lab_paramTitle.Dock = System.Windows.Forms.DockStyle.Top;
+            lab_paramTitle.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F, System.Drawing.FontStyle.Bold);
+            lab_paramTitle.Name = "lab_paramTitle";
+            lab_paramTitle.Padding = new System.Windows.Forms.Padding(8, 6, 0, 0);
+            lab_paramTitle.Size = new System.Drawing.Size(700, 28);
+            // 
+            // pnl_paramButtons
+            // 
+            pnl_paramButtons.Controls.Add(b_download);
+            pnl_paramButtons.Controls.Add(b_reload);
+            pnl_paramButtons.Dock = System.Windows.Forms.DockStyle.Bottom;
+            pnl_paramButtons.Name = "pnl_paramButtons";
+            pnl_paramButtons.Size = new System.Drawing.Size(700, 36);
+            // 
+            // b_download
+            // 
+            b_download.Enabled = false;
+            b_download.Location = new System.Drawing.Point(8, 4);
+            b_download.Name = "b_download";
+            b_download.Size = new System.Drawing.Size(96, 27);
+            b_download.Text = "Download";
+            b_download.UseVisualStyleBackColor = true;
+            b_download.Click += b_download_Click;
+            // 
+            // b_reload
+            // 
+            b_reload.Location = new System.Drawing.Point(110, 4);
+            b_reload.Name = "b_reload";
+            b_reload.Size = new System.Drawing.Size(96, 27);
+            b_reload.Text = "Reload";
+            b_reload.UseVisualStyleBackColor = true;
+            b_reload.Click += b_reload_Click;
+            // 
+            // gb_paramSets
+            // 
+            gb_paramSets.Controls.Add(cb_paramSet);
+            gb_paramSets.Controls.Add(tb_description);
+            gb_paramSets.Controls.Add(b_writeDescription);
+            gb_paramSets.Controls.Add(pnl_paramSetExpert);
+            gb_paramSets.Dock = System.Windows.Forms.DockStyle.Bottom;
+            gb_paramSets.Name = "gb_paramSets";
+            gb_paramSets.Size = new System.Drawing.Size(700, 110);
+            gb_paramSets.Text = "Parameter set and description";
+            // 
+            // cb_paramSet
+            // 
+            cb_paramSet.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            cb_paramSet.Location = new System.Drawing.Point(8, 22);
+            cb_paramSet.Name = "cb_paramSet";
+            cb_paramSet.Size = new System.Drawing.Size(60, 23);
+            cb_paramSet.SelectedIndexChanged += cb_paramSet_SelectedIndexChanged;
+            // 
+            // tb_description
+            // 
+            tb_description.Location = new System.Drawing.Point(76, 22);
+            tb_description.MaxLength = 59;
+            tb_description.Name = "tb_description";
+            tb_description.Size = new System.Drawing.Size(360, 23);
+            // 
+            // b_writeDescription
+            // 
+            b_writeDescription.Location = new System.Drawing.Point(444, 20);
+            b_writeDescription.Name = "b_writeDescription";
+            b_writeDescription.Size = new System.Drawing.Size(96, 27);
+            b_writeDescription.Text = "Write";
+            b_writeDescription.UseVisualStyleBackColor = true;
+            b_writeDescription.Click += b_writeDescription_Click;
+            // 
+            // pnl_paramSetExpert
+            // 
+            pnl_paramSetExpert.Controls.Add(tb_baseDescription);
+            pnl_paramSetExpert.Controls.Add(chk_readonly);
+            pnl_paramSetExpert.Controls.Add(chk_serialNrBind);
+            pnl_paramSetExpert.Location = new System.Drawing.Point(70, 50);
+            pnl_paramSetExpert.Name = "pnl_paramSetExpert";
+            pnl_paramSetExpert.Size = new System.Drawing.Size(560, 56);
+            // 
+            // tb_baseDescription
+            // 
+            tb_baseDescription.Location = new System.Drawing.Point(6, 2);
+            tb_baseDescription.MaxLength = 59;
+            tb_baseDescription.Name = "tb_baseDescription";
+            tb_baseDescription.Size = new System.Drawing.Size(360, 23);
+            // 
+            // chk_readonly
+            // 
+            chk_readonly.AutoSize = true;
+            chk_readonly.Location = new System.Drawing.Point(6, 30);
+            chk_readonly.Name = "chk_readonly";
+            chk_readonly.Text = "Read-only";
+            chk_readonly.UseVisualStyleBackColor = true;
+            // 
+            // chk_serialNrBind
+            // 
+            chk_serialNrBind.AutoSize = true;
+            chk_serialNrBind.Location = new System.Drawing.Point(120, 30);
+            chk_serialNrBind.Name = "chk_serialNrBind";
+            chk_serialNrBind.Text = "Bound to serial number";
+            chk_serialNrBind.UseVisualStyleBackColor = true;
+            // 
+            // tv_parameters
+            // 
+            tv_parameters.Dock = System.Windows.Forms.DockStyle.Left;
+            tv_parameters.HideSelection = false;
+            tv_parameters.Name = "tv_parameters";
+            tv_parameters.Size = new System.Drawing.Size(260, 600);
+            tv_parameters.AfterSelect += tv_parameters_AfterSelect;
+            // 
+            // tp_logging
+            // 
+            tp_logging.Controls.Add(plotView);
+            tp_logging.Controls.Add(pnl_loggingSide);
+            tp_logging.Name = "tp_logging";
+            tp_logging.Text = "Logging";
+            tp_logging.UseVisualStyleBackColor = true;
+            // 
+            // plotView
+            // 
+            plotView.Dock = System.Windows.Forms.DockStyle.Fill;
+            plotView.Name = "plotView";
+            // 
+            // pnl_loggingSide
+            // 
+            pnl_loggingSide.Controls.Add(loggingControl);
+            pnl_loggingSide.Controls.Add(pnl_basicLogging);
+            pnl_loggingSide.Dock = System.Windows.Forms.DockStyle.Right;
+            pnl_loggingSide.Name = "pnl_loggingSide";
+            pnl_loggingSide.Size = new System.Drawing.Size(340, 600);
+            // 
+            // loggingControl
+            // 
+            loggingControl.Dock = System.Windows.Forms.DockStyle.Fill;
+            loggingControl.Name = "loggingControl";
+            // 
+            // pnl_basicLogging
+            // 
+            pnl_basicLogging.AutoScroll = true;
+            pnl_basicLogging.Dock = System.Windows.Forms.DockStyle.Bottom;
+            pnl_basicLogging.Name = "pnl_basicLogging";
+            pnl_basicLogging.Size = new System.Drawing.Size(340, 10);
+            // 
+            // tp_info
+            // 
+            tp_info.Controls.Add(lv_history);
+            tp_info.Controls.Add(lv_errorCounts);
+            tp_info.Controls.Add(lv_info);
+            tp_info.Name = "tp_info";
+            tp_info.Text = "Information";
+            tp_info.UseVisualStyleBackColor = true;
+            // 
+            // lv_history
+            // 
+            lv_history.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { colTime, colRunTime, colEvent, colValue });
+            lv_history.Dock = System.Windows.Forms.DockStyle.Fill;
+            lv_history.FullRowSelect = true;
+            lv_history.Name = "lv_history";
+            lv_history.SmallImageList = il_errors;
+            lv_history.View = System.Windows.Forms.View.Details;
+            // 
+            // colTime
+            // 
+            colTime.Text = "Time stamp";
+            colTime.Width = 110;
+            // 
+            // colRunTime
+            // 
+            colRunTime.Text = "Runtime";
+            colRunTime.Width = 110;
+            // 
+            // colEvent
+            // 
+            colEvent.Text = "Event";
+            colEvent.Width = 260;
+            // 
+            // colValue
+            // 
+            colValue.Text = "Value";
+            colValue.Width = 80;
+            // 
+            // lv_errorCounts
+            // 
+            lv_errorCounts.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { colError, colCount });
+            lv_errorCounts.Dock = System.Windows.Forms.DockStyle.Bottom;
+            lv_errorCounts.FullRowSelect = true;
+            lv_errorCounts.Name = "lv_errorCounts";
+            lv_errorCounts.Size = new System.Drawing.Size(560, 180);
+            lv_errorCounts.View = System.Windows.Forms.View.Details;
+            // 
+            // colError
+            // 
+            colError.Text = "Error";
+            colError.Width = 400;
+            // 
+            // colCount
+            // 
+            colCount.Text = "Count";
+            colCount.Width = 80;
+            // 
+            // lv_info
+            // 
+            lv_info.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { colProperty, colInfoValue });
+            lv_info.Dock = System.Windows.Forms.DockStyle.Left;
+            lv_info.FullRowSelect = true;
+            lv_info.Name = "lv_info";
+            lv_info.Size = new System.Drawing.Size(420, 600);
+            lv_info.View = System.Windows.Forms.View.Details;
+            // 
+            // colProperty
+            // 
+            colProperty.Text = "Property";
+            colProperty.Width = 180;
+            // 
+            // colInfoValue
+            // 
+            colInfoValue.Text = "Value";
+            colInfoValue.Width = 220;
+            // 
+            // tmr_reconnect
+            // 
+            tmr_reconnect.Interval = 1000;
+            tmr_reconnect.Tick += tmr_reconnect_Tick;
+            // 
+            // sfd_supportZip
+            // 
+            sfd_supportZip.Filter = "Zip file|*.zip";
+            // 
+            // frmMain
+            // 
+            AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
+            AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            ClientSize = new System.Drawing.Size(1000, 700);
+            Controls.Add(tc_main);
+            Controls.Add(pnl_device);
+            Controls.Add(ms_main);
+            MainMenuStrip = ms_main;
+            Name = "frmMain";
+            Text = "SolmeMex";
+            FormClosing += frmMain_FormClosing;
+            ms_main.ResumeLayout(false);
+            ms_main.PerformLayout();
+            pnl_device.ResumeLayout(false);
+            pnl_device.PerformLayout();
+            tc_main.ResumeLayout(false);
+            tp_control.ResumeLayout(false);
+            tp_control.PerformLayout();
+            pnl_controlLeft.ResumeLayout(false);
+            gb_fault.ResumeLayout(false);
+            gb_fault.PerformLayout();
+            pnl_motor.ResumeLayout(false);
+            pnl_motor.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)nud_speedRef).EndInit();
+            tp_parameters.ResumeLayout(false);
+            pnl_paramButtons.ResumeLayout(false);
+            gb_paramSets.ResumeLayout(false);
+            gb_paramSets.PerformLayout();
+            pnl_paramSetExpert.ResumeLayout(false);
+            pnl_paramSetExpert.PerformLayout();
+            tp_logging.ResumeLayout(false);
+            pnl_loggingSide.ResumeLayout(false);
+            tp_info.ResumeLayout(false);
+            ResumeLayout(false);
+            PerformLayout();
+        }
+
+        private System.Windows.Forms.MenuStrip ms_main;
+        private System.Windows.Forms.ToolStripMenuItem mi_file;
+        internal System.Windows.Forms.ToolStripMenuItem mi_loadParamSet;
+        internal System.Windows.Forms.ToolStripMenuItem mi_saveParamSet;
+        private System.Windows.Forms.ToolStripSeparator tss_file1;
+        internal System.Windows.Forms.ToolStripMenuItem mi_openLog;
+        internal System.Windows.Forms.ToolStripMenuItem mi_exportLogs;
+        private System.Windows.Forms.ToolStripSeparator tss_file2;
+        private System.Windows.Forms.ToolStripMenuItem mi_exit;
+        private System.Windows.Forms.ToolStripMenuItem mi_device;
+        internal System.Windows.Forms.ToolStripMenuItem mi_resetEEPROM;
+        internal System.Windows.Forms.ToolStripMenuItem mi_resetParameters;
+        internal System.Windows.Forms.ToolStripMenuItem mi_resetRuntime;
+        internal System.Windows.Forms.ToolStripMenuItem mi_resetErrorHistory;
+        internal System.Windows.Forms.ToolStripMenuItem mi_updateFirmware;
+        internal System.Windows.Forms.ToolStripMenuItem mi_restart;
+        internal System.Windows.Forms.ToolStripMenuItem mi_reconnect;
+        private System.Windows.Forms.Panel pnl_device;
+        private System.Windows.Forms.Label lab_device;
+        internal System.Windows.Forms.ComboBox cb_devices;
+        internal System.Windows.Forms.Button b_connect;
+        internal System.Windows.Forms.Button b_disconnect;
+        internal System.Windows.Forms.TabControl tc_main;
+        internal System.Windows.Forms.TabPage tp_control;
+        internal System.Windows.Forms.Panel pnl_monitor;
+        internal System.Windows.Forms.TextBox tb_bigView;
+        private System.Windows.Forms.Panel pnl_controlLeft;
+        internal System.Windows.Forms.Panel pnl_basic;
+        private System.Windows.Forms.GroupBox gb_fault;
+        internal System.Windows.Forms.Label lab_errors;
+        internal System.Windows.Forms.ListView lv_faults;
+        internal System.Windows.Forms.Button b_ackFailure;
+        private System.Windows.Forms.Panel pnl_motor;
+        internal System.Windows.Forms.Button b_start;
+        internal System.Windows.Forms.Button b_stop;
+        private System.Windows.Forms.Label lab_speedRefCaption;
+        internal System.Windows.Forms.NumericUpDown nud_speedRef;
+        private System.Windows.Forms.Label lab_actualSpeedCaption;
+        internal System.Windows.Forms.Label lab_actualSpeed;
+        private System.Windows.Forms.Label lab_stateCaption;
+        internal System.Windows.Forms.Label lab_state;
+        internal System.Windows.Forms.TabPage tp_parameters;
+        internal System.Windows.Forms.Panel pnl_settings;
+        internal System.Windows.Forms.Label lab_paramTitle;
+        private System.Windows.Forms.Panel pnl_paramButtons;
+        internal System.Windows.Forms.Button b_download;
+        internal System.Windows.Forms.Button b_reload;
+        private System.Windows.Forms.GroupBox gb_paramSets;
+        internal System.Windows.Forms.ComboBox cb_paramSet;
+        internal System.Windows.Forms.TextBox tb_description;
+        internal System.Windows.Forms.Button b_writeDescription;
+        internal System.Windows.Forms.Panel pnl_paramSetExpert;
+        internal System.Windows.Forms.TextBox tb_baseDescription;
+        internal System.Windows.Forms.CheckBox chk_readonly;
+        internal System.Windows.Forms.CheckBox chk_serialNrBind;
+        internal System.Windows.Forms.TreeView tv_parameters;
+        internal System.Windows.Forms.TabPage tp_logging;
+        private OxyPlot.WindowsForms.PlotView plotView;
+        private System.Windows.Forms.Panel pnl_loggingSide;
+        private LoggingControl loggingControl;
+        internal System.Windows.Forms.Panel pnl_basicLogging;
+        internal System.Windows.Forms.TabPage tp_info;
+        internal System.Windows.Forms.ListView lv_history;
+        private System.Windows.Forms.ColumnHeader colTime;
+        private System.Windows.Forms.ColumnHeader colRunTime;
+        private System.Windows.Forms.ColumnHeader colEvent;
+        private System.Windows.Forms.ColumnHeader colValue;
+        internal System.Windows.Forms.ListView lv_errorCounts;
+        private System.Windows.Forms.ColumnHeader colError;
+        private System.Windows.Forms.ColumnHeader colCount;
+        internal System.Windows.Forms.ListView lv_info;
+        private System.Windows.Forms.ColumnHeader colProperty;
+        private System.Windows.Forms.ColumnHeader colInfoValue;
+        private System.Windows.Forms.ImageList il_errors;
+        private System.Windows.Forms.Timer tmr_reconnect;
+        private System.Windows.Forms.OpenFileDialog ofd_paramSet;
+        private System.Windows.Forms.SaveFileDialog sfd_paramSet;
+        private System.Windows.Forms.OpenFileDialog ofd_firmware;
+        private System.Windows.Forms.SaveFileDialog sfd_supportZip;
+    }
+}

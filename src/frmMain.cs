@@ -1,0 +1,551 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using PriviDex.ValnedorIntLib;
+using SolmeMex.Properties;
+
+namespace SolmeMex
+{
+    /// <summary>
+    /// The main window. It owns the LanbezaDevice, lists and connects the devices and, because the
+    /// device builds its property objects anew on every connect, hands the pages' controls to them
+    /// again each time. Device events come from other threads and are handled on the UI thread.
+    /// </summary>
+    internal partial class frmMain : Form
+    {
+        // Seconds of the most recent logging that go into a support export.
+        const double SUPPORT_LOG_TIME_S = 600;
+
+        private LanbezaDevice _celDev;
+        private bool _advancedMode;
+        private bool _fullConnection;
+        private bool _isFirstError = true;
+        private bool _updatingSpeedRef;
+
+        public frmMain(int advanced_mode)
+        {
+            InitializeComponent();
+            _advancedMode = advanced_mode != 0;
+            pnl_paramSetExpert.Visible = _advancedMode;
+            il_errors.Images.Add("error", Resources.error);
+            il_errors.Images.Add("info", Resources.info);
+
+            _celDev = new LanbezaDevice();
+            // Both must be set before the first open: the parameter tree is built during the open,
+            // and the open resets the logging into the plot and its control.
+            _celDev.ExpertMode = _advancedMode;
+            _celDev.Logging.setPlot(plotView, loggingControl);
+
+            _celDev.evnt_DeviceConnected += evnthndl_DeviceConnected;
+            _celDev.evnt_AuxilaryDeviceListChanged += (s, e) => { };
+            _celDev.evnt_Error += (s, status) => onUiThread(() => handleError(status));
+            _celDev.evnt_DeviceError += (s, error) => onUiThread(() => showDeviceError(error));
+            _celDev.evnt_StateChanged += (s, state) => onUiThread(() => lab_state.Text = _celDev.Default.getStateDescription());
+            _celDev.evnt_SpeedRefChanged += (s, value) => onUiThread(() => showSpeedReference(value));
+            _celDev.evnt_ActualSpeedChanged += (s, value) => onUiThread(() => lab_actualSpeed.Text = value.ToString());
+            _celDev.evnt_FwUpdateParamModAllowedChanged += (s, fw, paramMod) => onUiThread(() => showPermissions(fw));
+            _celDev.evnt_ParametersModified += (s, e) => onUiThread(() => b_download.Enabled = _celDev.Parameters.DownloadEnabled);
+            _celDev.evnt_ParameterTreeChanged += (s, e) => onUiThread(fillParameterTree);
+
+            showConnection(false, false);
+            fillDeviceList();
+        }
+
+        private void onUiThread(Action action)
+        {
+            if (IsHandleCreated && !IsDisposed)
+                BeginInvoke(action);
+        }
+
+        #region Connection
+
+        private void fillDeviceList()
+        {
+            cb_devices.Items.Clear();
+            uint count = LanbezaDevice.getDeviceCount();
+            // The list position is the device number that openDevice takes.
+            for (uint i = 0; i < count; i++)
+                cb_devices.Items.Add(LanbezaDevice.getDeviceName(i, out _, out _));
+            if (count > 0)
+                cb_devices.SelectedIndex = 0;
+        }
+
+        private void cb_devices_DropDown(object sender, EventArgs e)
+        {
+            fillDeviceList();
+        }
+
+        private void b_connect_Click(object sender, EventArgs e)
+        {
+            // The other failures have already been shown by the device.
+            if (cb_devices.SelectedIndex >= 0 && _celDev.openDevice((uint)cb_devices.SelectedIndex, this) == LanbezaDevice.CP_STATUS_VALUES.CP_COMM_ERROR)
+                MessageBox.Show("The converter does not answer. Please, check the power supply and USB connection.", "Connect", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+        }
+
+        private void b_disconnect_Click(object sender, EventArgs e)
+        {
+            tmr_reconnect.Stop();
+            _celDev.closeDevice(false, false);
+        }
+
+        private void tmr_reconnect_Tick(object sender, EventArgs e)
+        {
+            // A failed open that closes the device again restarts the timer through the event.
+            tmr_reconnect.Stop();
+            if (_celDev.openDevice(_celDev.DeviceNr, this) == LanbezaDevice.CP_STATUS_VALUES.CP_COMM_ERROR)
+                tmr_reconnect.Start();
+        }
+
+        private void evnthndl_DeviceConnected(LanbezaDevice dev, bool connected, LanbezaDevice.CONNECTIONTYPES type)
+        {
+            if (InvokeRequired)
+            {
+                onUiThread(() => evnthndl_DeviceConnected(dev, connected, type));
+                return;
+            }
+
+            clearPages();
+            bool reconnect = !connected && type == LanbezaDevice.CONNECTIONTYPES.CP_WILLRECONNECT;
+            // A version 3 bootloader is fully connected but reports CP_FIRMWARE as well.
+            _fullConnection = connected && type == LanbezaDevice.CONNECTIONTYPES.CP_FIRMWARE && !dev.IsBootloader;
+            showConnection(_fullConnection, connected || reconnect);
+            tmr_reconnect.Enabled = reconnect;
+            Text = connected ? "SolmeMex - " + dev.getActualDeviceName() : "SolmeMex";
+            if (!connected)
+                return;
+
+            if (_fullConnection)
+                attachPages();
+            else
+                tc_main.SelectedTab = tp_info;
+            fillInformation();
+        }
+
+        /// <summary>
+        /// A full connection offers everything; a bootloader or a firmware that needs an update
+        /// offers the information page and the firmware update only.
+        /// </summary>
+        private void showConnection(bool full, bool connected)
+        {
+            tp_control.Enabled = tp_parameters.Enabled = full;
+            mi_loadParamSet.Enabled = mi_saveParamSet.Enabled = mi_resetEEPROM.Enabled = mi_restart.Enabled = full;
+            mi_updateFirmware.Enabled = connected && !full;
+            mi_reconnect.Enabled = b_disconnect.Enabled = connected;
+            b_connect.Enabled = cb_devices.Enabled = !connected;
+        }
+
+        private void showPermissions(bool fwUpdateAllowed)
+        {
+            mi_updateFirmware.Enabled = fwUpdateAllowed || !_fullConnection;
+            b_start.Enabled = b_stop.Enabled = nud_speedRef.Enabled = _celDev.Default.ControlAllowed;
+            b_download.Enabled = _celDev.Parameters.DownloadEnabled;
+        }
+
+        /// <summary>
+        /// Takes the controls off the pages; the property objects that made them are replaced on
+        /// the next connect.
+        /// </summary>
+        private void clearPages()
+        {
+            foreach (Panel p in new[] { pnl_settings, pnl_basic, pnl_basicLogging, pnl_monitor })
+                p.Controls.Clear();
+            foreach (ListView lv in new[] { lv_faults, lv_info, lv_history, lv_errorCounts })
+                lv.Items.Clear();
+            tv_parameters.Nodes.Clear();
+            cb_paramSet.Items.Clear();
+            lab_paramTitle.Text = lab_state.Text = lab_actualSpeed.Text = lab_errors.Text = "";
+            tb_bigView.Visible = b_ackFailure.Enabled = false;
+        }
+
+        private void attachPages()
+        {
+            _celDev.Parameters.Panel = pnl_settings;
+            _celDev.Parameters.DisplayWidth = pnl_settings.ClientSize.Width - 20;
+            fillParameterTree();
+
+            _celDev.Default.addBasicPanel(pnl_basic);
+            _celDev.Default.addBasicPanel(pnl_basicLogging);
+            _celDev.Monitor.CreateView(tb_bigView, pnl_monitor, lv_faults, lab_errors, b_ackFailure);
+
+            (double min, double max) = _celDev.Default.SpeedReferenceMinMax();
+            _updatingSpeedRef = true;
+            nud_speedRef.Minimum = (decimal)min;
+            nud_speedRef.Maximum = (decimal)max;
+            _updatingSpeedRef = false;
+            showSpeedReference(_celDev.Default.SpeedReference);
+            lab_actualSpeed.Text = _celDev.Default.ActualSpeed.ToString();
+
+            _celDev.Errors.evnt_NewErrorHistoryItem += (s, item) => onUiThread(() => addHistoryItem(item));
+            _celDev.Errors.evnt_NewErrorCountItem += (s, bit, count) => onUiThread(() => addErrorCount(bit, count));
+        }
+
+        /// <summary>
+        /// As the auxiliary device handler in LanbezaDevice: one message at a time; a communication
+        /// failure closes the device, which the reconnect timer then opens again.
+        /// </summary>
+        private void handleError(ValnedorInt.CS_STATUS errorCode)
+        {
+            if (!_isFirstError)
+                return;
+            _isFirstError = false;
+
+            if (ValnedorInt.CS_COMMERROR(errorCode))
+            {
+                if (_celDev.IsConnected)
+                {
+                    _celDev.closeDevice(true, false);
+                    MessageBox.Show("A communication failure occured. Please, check the power supply and USB connection.", "Communication error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+            }
+            else
+            {
+                string kind = ValnedorInt.CS_APPERROR(errorCode) ? "Unknown application error! " : "Unknown error! ";
+                MessageBox.Show(kind + string.Format("(0x{0:X4})", errorCode), "General error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+
+            _isFirstError = true;
+        }
+
+        #endregion Connection
+
+        #region Control page
+
+        private void b_start_Click(object sender, EventArgs e)
+        {
+            _celDev.Default.Start = true;
+        }
+
+        private void b_stop_Click(object sender, EventArgs e)
+        {
+            _celDev.Default.Start = false;
+        }
+
+        private void showSpeedReference(int value)
+        {
+            _updatingSpeedRef = true;
+            nud_speedRef.Value = Math.Max(nud_speedRef.Minimum, Math.Min(nud_speedRef.Maximum, value));
+            _updatingSpeedRef = false;
+        }
+
+        private void nud_speedRef_ValueChanged(object sender, EventArgs e)
+        {
+            if (!_updatingSpeedRef)
+                _celDev.Default.SpeedReference = (int)nud_speedRef.Value;
+        }
+
+        private void showDeviceError(CError error)
+        {
+            propDefault d = _celDev.Default;
+            lab_errors.Text = error.isEmpty ? "No fault" : d.isLastErrorBlocking() ? "Blocking error" : d.isLastErrorWarning() ? "Warning" : "Information";
+            lv_faults.Items.Clear();
+            if (!error.isEmpty)
+                lv_faults.Items.Add(d.LastDeviceErrorDescription(), d.isLastErrorInfo() ? "info" : "error");
+            b_ackFailure.Enabled = !error.isEmpty;
+        }
+
+        private void b_ackFailure_Click(object sender, EventArgs e)
+        {
+            _celDev.Default.ackDeviceError();
+        }
+
+        #endregion Control page
+
+        #region Parameters page
+
+        /// <summary>
+        /// Builds the tree from the visible headers and selects the header shown before, whose
+        /// index counts the visible headers depth first, in the order the nodes are made.
+        /// </summary>
+        private void fillParameterTree()
+        {
+            propParameters p = _celDev.Parameters;
+            var nodes = new List<TreeNode>();
+            tv_parameters.BeginUpdate();
+            tv_parameters.Nodes.Clear();
+            for (int a = 0; p.Header(a) != null; a++)
+            {
+                TreeNode na = tv_parameters.Nodes.Add(p.Header(a));
+                nodes.Add(na);
+                for (int b = 0; p.Header(a, b) != null; b++)
+                {
+                    TreeNode nb = na.Nodes.Add(p.Header(a, b));
+                    nodes.Add(nb);
+                    for (int c = 0; p.Header(a, b, c) != null; c++)
+                        nodes.Add(nb.Nodes.Add(p.Header(a, b, c)));
+                }
+            }
+            tv_parameters.ExpandAll();
+            tv_parameters.EndUpdate();
+            int index = p.getIndexOfPreviousSelection();
+            if (index < nodes.Count)
+                tv_parameters.SelectedNode = nodes[index];
+            fillParameterSets();
+        }
+
+        private void tv_parameters_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            int[] idx = { -1, -1, -1 };
+            for (TreeNode n = e.Node; n != null; n = n.Parent)
+                idx[n.Level] = n.Index;
+            using (Graphics g = pnl_settings.CreateGraphics())
+                lab_paramTitle.Text = _celDev.Parameters.SelectAndDisplayHeader(idx[0], idx[1], idx[2], g);
+            b_download.Enabled = _celDev.Parameters.DownloadEnabled;
+        }
+
+        private void pnl_settings_Resize(object sender, EventArgs e)
+        {
+            if (_celDev?.Parameters != null)
+                _celDev.Parameters.DisplayWidth = pnl_settings.ClientSize.Width - 20;
+        }
+
+        private void b_download_Click(object sender, EventArgs e)
+        {
+            _celDev.Parameters.DownloadCurrentSection();
+            b_download.Enabled = _celDev.Parameters.DownloadEnabled;
+        }
+
+        private void b_reload_Click(object sender, EventArgs e)
+        {
+            _celDev.Parameters.ReloadValues();
+        }
+
+        private void fillParameterSets()
+        {
+            int selected = Math.Max(cb_paramSet.SelectedIndex, 0);
+            cb_paramSet.Items.Clear();
+            for (uint i = 0; i < _celDev.Parameters.NumberOfParameterSets; i++)
+                cb_paramSet.Items.Add(i);
+            cb_paramSet.SelectedIndex = Math.Min(selected, cb_paramSet.Items.Count - 1);
+        }
+
+        private void cb_paramSet_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            int i = cb_paramSet.SelectedIndex;
+            if (i < 0)
+                return;
+            tb_description.Text = _celDev.Parameters.Descriptions[i];
+            tb_baseDescription.Text = _celDev.Parameters.BaseDescriptions[i];
+            chk_readonly.Checked = _celDev.Parameters.GetReadonly(i);
+            chk_serialNrBind.Checked = _celDev.Parameters.GetSerialNrBind(i);
+        }
+
+        private void b_writeDescription_Click(object sender, EventArgs e)
+        {
+            propParameters p = _celDev.Parameters;
+            int i = cb_paramSet.SelectedIndex;
+            if (_advancedMode)
+            {
+                // The base description goes first, since WriteDescriptionAndFlags reads all
+                // descriptions back.
+                p.BaseDescriptions[i] = tb_baseDescription.Text;
+                p.WriteBasisDescription((uint)i);
+                p.SetReadonly(i, chk_readonly.Checked);
+                p.SetSerialNrBind(i, chk_serialNrBind.Checked);
+            }
+            p.Descriptions[i] = tb_description.Text;
+            p.WriteDescriptionAndFlags((uint)i);
+        }
+
+        #endregion Parameters page
+
+        #region Information page
+
+        private void tc_main_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            // Runtime and error history change while connected, so they are read when shown.
+            if (tc_main.SelectedTab == tp_info && _celDev.IsConnected)
+                fillInformation();
+        }
+
+        private void fillInformation()
+        {
+            propDeviceInfo ci = _celDev.ConverterInfos;
+            lv_info.Items.Clear();
+            addInfo("Device", ci.DeviceDescription);
+            addInfo("Firmware version", ci.FWVersion);
+            addInfo("Bootloader version", ci.BLVersion);
+            addInfo("Firmware ID", ci.FirmwareID);
+            addInfo("Firmware status", ci.FirmwareStatus);
+            addInfo("SVN revision", ci.SVNRevision);
+            addInfo("Parameter set layout", ci.ParamSetLayoutID);
+            addInfo("Assembly variant", ci.AssemblyVariant);
+            addInfo("Converter serial / article / revision", ci.ConvSerialNumber + " / " + ci.ConvArticleNumber + " / " + ci.ConvProductRevision);
+            addInfo("Motor serial / article / revision", ci.MotSerialNumber + " / " + ci.MotArticleNumber + " / " + ci.MotProductRevision);
+            addInfo("System serial / article / revision", ci.SysSerialNumber + " / " + ci.SysArticleNumber + " / " + ci.SysProductRevision);
+            addInfo("Security zone 1 / 2", ci.SecurityZone1 + " / " + ci.SecurityZone2);
+            for (int i = 0; i < 3; i++)
+            {
+                if (ci.ExtBoardDescription(i) == null)
+                    continue;
+                addInfo("Extension board " + i, ci.ExtBoardDescription(i) + " (" + ci.ExtBoardAssemblyVariant(i) + ")");
+                addInfo("  serial / article / revision", ci.ExtbrdSerialNumber(i) + " / " + ci.ExtbrdArticleNumber(i) + " / " + ci.ExtbrdProductRevision(i));
+                if (ci.ExtBoardFWVersion(i) != null)
+                    addInfo("  firmware / bootloader version", ci.ExtBoardFWVersion(i) + " / " + ci.ExtBoardBLVersion(i));
+            }
+
+            if (!_fullConnection)
+                return;
+            propRuntime rt = _celDev.RunTime;
+            rt.Update();
+            addInfo("Power cycles", rt.PowerCycles);
+            addInfo("Total runtime", rt.TotalRuntime);
+            addInfo("Total uptime", rt.TotalUptime);
+            addInfo("Uptime", rt.Uptime);
+            for (int i = 0; i < rt.SpeedStepCount; i++)
+            {
+                var step = rt.SpeedStep(i);
+                addInfo("Runtime " + step.LowerSpeedKrpm + " - " + step.UpperSpeedKrpm + " krpm", step.Hours + " h");
+            }
+            // The history and the error counts come through the propError events.
+            _celDev.Errors.Update();
+        }
+
+        private void addInfo(string name, object value)
+        {
+            lv_info.Items.Add(new ListViewItem(new[] { name, Convert.ToString(value) }));
+        }
+
+        private void addHistoryItem(ErrorHistoryItem item)
+        {
+            // A null item starts a new list.
+            if (item == null)
+                lv_history.Items.Clear();
+            else if (!item.IsEmpty)
+                lv_history.Items.Add(new ListViewItem(new[] { item.TimeStamp.ToString(), item.RunTime.ToString(), item.EventDescription, item.ValueString }, item.IsError ? "error" : "info"));
+        }
+
+        private void addErrorCount(uint errorBit, uint count)
+        {
+            // Bit 0xFFFF starts a new list.
+            if (errorBit == 0xFFFFu)
+                lv_errorCounts.Items.Clear();
+            else
+                lv_errorCounts.Items.Add(new ListViewItem(new[] { _celDev.Errors.getErrorDescription(new CError((int)errorBit, -1, -1)), count.ToString() }));
+        }
+
+        #endregion Information page
+
+        #region Menu
+
+        private void mi_loadParamSet_Click(object sender, EventArgs e)
+        {
+            if (ofd_paramSet.ShowDialog() == DialogResult.OK)
+                loadParameterSet(ofd_paramSet.FileName);
+        }
+
+        internal void loadParameterSet(string fileName)
+        {
+            // A loaded set changes the tree event's page, which shows the new values.
+            ValnedorInt.CS_STATUS status = _celDev.Parameters.LoadFile(fileName);
+            if (status != ValnedorInt.CS_STATUS.CC_OK)
+                MessageBox.Show("The parameter set could not be loaded (" + status + ").", "Load parameter set", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        private void mi_saveParamSet_Click(object sender, EventArgs e)
+        {
+            if (sfd_paramSet.ShowDialog() == DialogResult.OK)
+                saveParameterSet(sfd_paramSet.FileName);
+        }
+
+        internal void saveParameterSet(string fileName)
+        {
+            if (!_celDev.Parameters.SaveToFile(fileName))
+                MessageBox.Show("The parameter set could not be saved.", "Save parameter set", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        private void mi_reset_Click(object sender, EventArgs e)
+        {
+            if (MessageBox.Show("Reset the " + ((ToolStripItem)sender).Text.TrimEnd('.').ToLower() + " in the EEPROM of the converter?", "Reset EEPROM", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+                return;
+            if (!_celDev.Parameters.Reset(sender == mi_resetParameters, sender == mi_resetRuntime, sender == mi_resetErrorHistory))
+                MessageBox.Show("The EEPROM could not be reset.", "Reset EEPROM", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            _celDev.Parameters.ReloadValues();
+            fillInformation();
+        }
+
+        private void mi_updateFirmware_Click(object sender, EventArgs e)
+        {
+            if (ofd_firmware.ShowDialog() == DialogResult.OK)
+                updateFirmware(ofd_firmware.FileName);
+        }
+
+        internal void updateFirmware(string fileName)
+        {
+            // programDevice closes the device and opens it again; the connect event re-attaches.
+            Cursor = Cursors.WaitCursor;
+            ValnedorInt.CS_STATUS status = _celDev.programDevice(fileName, this);
+            Cursor = Cursors.Default;
+            if (status == ValnedorInt.CS_STATUS.CC_OK)
+                MessageBox.Show("The firmware has been updated.", "Update firmware", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            else
+                MessageBox.Show("The firmware update failed (" + status + ").", "Update firmware", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        private void mi_restart_Click(object sender, EventArgs e)
+        {
+            _celDev.Restart();
+        }
+
+        private void mi_reconnect_Click(object sender, EventArgs e)
+        {
+            _celDev.Reconnect(this);
+        }
+
+        /// <summary>
+        /// Lists the earlier logs of the temp folder, newest first, one submenu per day.
+        /// </summary>
+        private void mi_file_DropDownOpening(object sender, EventArgs e)
+        {
+            mi_openLog.DropDownItems.Clear();
+            var dir = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "SolmeMex"));
+            if (!dir.Exists)
+                return;
+            foreach (FileInfo file in dir.GetFiles("*.log").OrderByDescending(f => f.Name))
+            {
+                TempLogFile log = new TempLogFile(file.FullName);
+                string day = log.CreationDate.ToString("yy/MM/dd");
+                if (!mi_openLog.DropDownItems.ContainsKey(day))
+                    mi_openLog.DropDownItems.Add(new ToolStripMenuItem(day) { Name = day });
+                ((ToolStripMenuItem)mi_openLog.DropDownItems[day]).DropDownItems.Add(log.ToString(false), null, (s, a) => openLog(log.FilePath));
+            }
+        }
+
+        internal void openLog(string filePath)
+        {
+            if (_celDev.Logging.SetTempLogFile(filePath))
+                tc_main.SelectedTab = tp_logging;
+        }
+
+        private void mi_exportLogs_Click(object sender, EventArgs e)
+        {
+            if (sfd_supportZip.ShowDialog() == DialogResult.OK)
+                exportLogs(sfd_supportZip.FileName);
+        }
+
+        internal void exportLogs(string zipFileName)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            _celDev.Logging.exportLogFiles(SUPPORT_LOG_TIME_S, dir);
+            ZipFile zip = new ZipFile(zipFileName);
+            zip.Open();
+            zip.Zip(dir, "*.*");
+            zip.Close();
+            Directory.Delete(dir, true);
+        }
+
+        private void mi_exit_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            tmr_reconnect.Stop();
+            _celDev.closeDevice(false, true);
+            LanbezaDevice.DisposeObject(_celDev);
+        }
+
+        #endregion Menu
+    }
+}
