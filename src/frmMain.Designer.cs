@@ -378,7 +378,7 @@ namespace SolmeMex
             nud_speedRef.Enabled = false;
             nud_speedRef.Location = new System.Drawing.Point(360, 10);
             nud_speedRef.Name = "nud_speedRef";
-            nud_speedRef.Size = new System.Drawing.Size(100, 23);
+            nud_speedRef.Size = new System.Drawing.Size(120, 23);
             nud_speedRef.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             nud_speedRef.ValueChanged += nud_speedRef_ValueChanged;
             // 
@@ -632,18 +632,18 @@ namespace SolmeMex
             lv_info.Dock = System.Windows.Forms.DockStyle.Left;
             lv_info.FullRowSelect = true;
             lv_info.Name = "lv_info";
-            lv_info.Size = new System.Drawing.Size(420, 600);
+            lv_info.Size = new System.Drawing.Size(480, 600);
             lv_info.View = System.Windows.Forms.View.Details;
             // 
             // colProperty
             // 
             colProperty.Text = "Property";
-            colProperty.Width = 180;
+            colProperty.Width = 220;
             // 
             // colInfoValue
             // 
             colInfoValue.Text = "Value";
-            colInfoValue.Width = 220;
+            colInfoValue.Width = 240;
             // 
             // tmr_reconnect
             // 
@@ -695,14 +695,14 @@ namespace SolmeMex
         private System.Windows.Forms.MenuStrip ms_main;
         private System.Windows.Forms.ToolStripMenuItem mi_file;
         internal System.Windows.Forms.ToolStripMenuItem mi_loadParamSet;
-        internal System.Windows.Forms.ToolStripMenuItem mi_saveParamSet;
+        private System.Windows.Forms.ToolStripMenuItem mi_saveParamSet;
         private System.Windows.Forms.ToolStripSeparator tss_file1;
-        internal System.Windows.Forms.ToolStripMenuItem mi_openLog;
-        internal System.Windows.Forms.ToolStripMenuItem mi_exportLogs;
+        private System.Windows.Forms.ToolStripMenuItem mi_openLog;
+        private System.Windows.Forms.ToolStripMenuItem mi_exportLogs;
         private System.Windows.Forms.ToolStripSeparator tss_file2;
         private System.Windows.Forms.ToolStripMenuItem mi_exit;
         private System.Windows.Forms.ToolStripMenuItem mi_device;
-        internal System.Windows.Forms.ToolStripMenuItem mi_resetEEPROM;
+        private System.Windows.Forms.ToolStripMenuItem mi_resetEEPROM;
         internal System.Windows.Forms.ToolStripMenuItem mi_resetParameters;
         internal System.Windows.Forms.ToolStripMenuItem mi_resetRuntime;
         internal System.Windows.Forms.ToolStripMenuItem mi_resetErrorHistory;
@@ -738,17 +738,17 @@ namespace SolmeMex
         internal System.Windows.Forms.Label lab_paramTitle;
         private System.Windows.Forms.Panel pnl_paramButtons;
         internal System.Windows.Forms.Button b_download;
-        internal System.Windows.Forms.Button b_reload;
+        private System.Windows.Forms.Button b_reload;
         private System.Windows.Forms.GroupBox gb_paramSets;
         internal System.Windows.Forms.ComboBox cb_paramSet;
         internal System.Windows.Forms.TextBox tb_description;
         internal System.Windows.Forms.Button b_writeDescription;
-        internal System.Windows.Forms.Panel pnl_paramSetExpert;
+        private System.Windows.Forms.Panel pnl_paramSetExpert;
         internal System.Windows.Forms.TextBox tb_baseDescription;
         internal System.Windows.Forms.CheckBox chk_readonly;
         internal System.Windows.Forms.CheckBox chk_serialNrBind;
         internal System.Windows.Forms.TreeView tv_parameters;
-        internal System.Windows.Forms.TabPage tp_logging;
+        private System.Windows.Forms.TabPage tp_logging;
         private OxyPlot.WindowsForms.PlotView plotView;
         private System.Windows.Forms.Panel pnl_loggingSide;
         private LoggingControl loggingControl;

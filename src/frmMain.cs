@@ -16,7 +16,7 @@ namespace SolmeMex
         // Seconds of the most recent logging that go into a support export.
         const double SUPPORT_LOG_TIME_S = 600;
 
-        private LanbezaDevice _celDev;
+        internal LanbezaDevice _celDev;
         private bool _advancedMode;
         private bool _fullConnection;
         private bool _isFirstError = true;
