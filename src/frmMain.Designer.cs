@@ -376,6 +376,7 @@ namespace SolmeMex
             // nud_speedRef
             // 
             nud_speedRef.Enabled = false;
+            nud_speedRef.Increment = new decimal(new int[] { 100, 0, 0, 0 });
             nud_speedRef.Location = new System.Drawing.Point(360, 10);
             nud_speedRef.Name = "nud_speedRef";
             nud_speedRef.Size = new System.Drawing.Size(120, 23);

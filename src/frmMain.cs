@@ -109,6 +109,8 @@ namespace SolmeMex
             // A version 3 bootloader is fully connected but reports CP_FIRMWARE as well.
             _fullConnection = connected && type == LanbezaDevice.CONNECTIONTYPES.CP_FIRMWARE && !dev.IsBootloader;
             showConnection(_fullConnection, connected || reconnect);
+            // A bootloader that needs an update itself cannot take a firmware.
+            mi_updateFirmware.Enabled &= dev.DevStatus != LanbezaDevice.DeviceStatus.UPDATE_REQUIRED_NOT_POSSIBLE;
             tmr_reconnect.Enabled = reconnect;
             Text = connected ? "SolmeMex - " + dev.getActualDeviceName() : "SolmeMex";
             if (!connected)
