@@ -112,6 +112,7 @@ public class CompressorMapTests
         Assert.Same(t.Device.auxDevices.Single(), mV.CelDevice);
         Assert.Equal(0.02, map.MassflowScaleFactor);
         Assert.True(picker.IsDisposed);
+        Assert.Contains(t.Device.LoggingDataObject.LoggingVariables, v => v.Name == mV.Name);
 
         t.Device.Default.SpeedReference = 20000;
         t.Device.Default.Start = true;
@@ -121,6 +122,7 @@ public class CompressorMapTests
         // Select on "No variables" (the converter has no mV or g/s variable) clears the choice.
         Pick(settings, "b_selectMassflow", (devices, vars) => devices.SelectedIndex = 0);
         Assert.Null(map.MassflowVariable);
+        Assert.DoesNotContain(t.Device.LoggingDataObject.LoggingVariables, v => v.Name == mV.Name);
         Assert.Equal("Select Variable", settings.Controls.Find("tb_massflowVar", true)[0].Text);
     }
 }

@@ -39,6 +39,7 @@ public class ExpertTests
         DebugVariable tick = c.ItemByRowIndex(0);
         dev.addExpertVariable(tick);
         dev.ResetLoggingObject();
+        Assert.Contains(dev.LoggingDataObject.LoggingVariables, v => v.Name == "__g_ticks");
         Variable logged = tick.getVariableObject(ref dev, 0);
         Assert.True(TestDevice.WaitFor(() => logged.getCacheValue() > ticks));
     }
