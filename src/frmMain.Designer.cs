@@ -89,6 +89,33 @@ namespace SolmeMex
             lv_info = new System.Windows.Forms.ListView();
             colProperty = new System.Windows.Forms.ColumnHeader();
             colInfoValue = new System.Windows.Forms.ColumnHeader();
+            tp_compressorMap = new System.Windows.Forms.TabPage();
+            pv_compressorMap = new OxyPlot.WindowsForms.PlotView();
+            pv_compressorPower = new OxyPlot.WindowsForms.PlotView();
+            pnl_compressorMapSide = new System.Windows.Forms.Panel();
+            b_startRecording = new System.Windows.Forms.Button();
+            b_stopRecording = new System.Windows.Forms.Button();
+            b_resetRecording = new System.Windows.Forms.Button();
+            b_compressorMapSettings = new System.Windows.Forms.Button();
+            lab_compressorMapValues = new System.Windows.Forms.Label();
+            tp_expert = new System.Windows.Forms.TabPage();
+            lv_debug = new System.Windows.Forms.ListView();
+            colDebugName = new System.Windows.Forms.ColumnHeader();
+            colDebugValue = new System.Windows.Forms.ColumnHeader();
+            colDebugType = new System.Windows.Forms.ColumnHeader();
+            colDebugAddress = new System.Windows.Forms.ColumnHeader();
+            il_debug = new System.Windows.Forms.ImageList(components);
+            pnl_expertTop = new System.Windows.Forms.Panel();
+            b_loadDebugFile = new System.Windows.Forms.Button();
+            cb_debugVariable = new System.Windows.Forms.ComboBox();
+            b_activateDebugVariable = new System.Windows.Forms.Button();
+            tb_debugValue = new System.Windows.Forms.TextBox();
+            b_writeDebugValue = new System.Windows.Forms.Button();
+            b_addDebugVariableToLogging = new System.Windows.Forms.Button();
+            chk_overwriteControl = new System.Windows.Forms.CheckBox();
+            tb_debugMessages = new System.Windows.Forms.TextBox();
+            tmr_debug = new System.Windows.Forms.Timer(components);
+            ofd_debugFile = new System.Windows.Forms.OpenFileDialog();
             il_errors = new System.Windows.Forms.ImageList(components);
             tmr_reconnect = new System.Windows.Forms.Timer(components);
             ofd_paramSet = new System.Windows.Forms.OpenFileDialog();
@@ -110,6 +137,10 @@ namespace SolmeMex
             tp_logging.SuspendLayout();
             pnl_loggingSide.SuspendLayout();
             tp_info.SuspendLayout();
+            tp_compressorMap.SuspendLayout();
+            pnl_compressorMapSide.SuspendLayout();
+            tp_expert.SuspendLayout();
+            pnl_expertTop.SuspendLayout();
             SuspendLayout();
             // 
             // ms_main
@@ -251,6 +282,8 @@ namespace SolmeMex
             tc_main.Controls.Add(tp_parameters);
             tc_main.Controls.Add(tp_logging);
             tc_main.Controls.Add(tp_info);
+            tc_main.Controls.Add(tp_compressorMap);
+            tc_main.Controls.Add(tp_expert);
             tc_main.Dock = System.Windows.Forms.DockStyle.Fill;
             tc_main.Name = "tc_main";
             tc_main.SelectedIndexChanged += tc_main_SelectedIndexChanged;
@@ -646,6 +679,210 @@ namespace SolmeMex
             colInfoValue.Text = "Value";
             colInfoValue.Width = 240;
             // 
+            // tp_compressorMap
+            // 
+            tp_compressorMap.Controls.Add(pv_compressorMap);
+            tp_compressorMap.Controls.Add(pv_compressorPower);
+            tp_compressorMap.Controls.Add(pnl_compressorMapSide);
+            tp_compressorMap.Name = "tp_compressorMap";
+            tp_compressorMap.Text = "Compressor map";
+            tp_compressorMap.UseVisualStyleBackColor = true;
+            // 
+            // pv_compressorMap
+            // 
+            pv_compressorMap.Dock = System.Windows.Forms.DockStyle.Fill;
+            pv_compressorMap.Name = "pv_compressorMap";
+            // 
+            // pv_compressorPower
+            // 
+            pv_compressorPower.Dock = System.Windows.Forms.DockStyle.Bottom;
+            pv_compressorPower.Name = "pv_compressorPower";
+            pv_compressorPower.Size = new System.Drawing.Size(760, 300);
+            // 
+            // pnl_compressorMapSide
+            // 
+            pnl_compressorMapSide.Controls.Add(b_startRecording);
+            pnl_compressorMapSide.Controls.Add(b_stopRecording);
+            pnl_compressorMapSide.Controls.Add(b_resetRecording);
+            pnl_compressorMapSide.Controls.Add(b_compressorMapSettings);
+            pnl_compressorMapSide.Controls.Add(lab_compressorMapValues);
+            pnl_compressorMapSide.Dock = System.Windows.Forms.DockStyle.Right;
+            pnl_compressorMapSide.Name = "pnl_compressorMapSide";
+            pnl_compressorMapSide.Size = new System.Drawing.Size(230, 600);
+            // 
+            // b_startRecording
+            // 
+            b_startRecording.Location = new System.Drawing.Point(8, 8);
+            b_startRecording.Name = "b_startRecording";
+            b_startRecording.Size = new System.Drawing.Size(210, 27);
+            b_startRecording.Text = "Start recording";
+            b_startRecording.UseVisualStyleBackColor = true;
+            b_startRecording.Click += b_startRecording_Click;
+            // 
+            // b_stopRecording
+            // 
+            b_stopRecording.Location = new System.Drawing.Point(8, 40);
+            b_stopRecording.Name = "b_stopRecording";
+            b_stopRecording.Size = new System.Drawing.Size(210, 27);
+            b_stopRecording.Text = "Stop recording";
+            b_stopRecording.UseVisualStyleBackColor = true;
+            b_stopRecording.Click += b_stopRecording_Click;
+            // 
+            // b_resetRecording
+            // 
+            b_resetRecording.Location = new System.Drawing.Point(8, 72);
+            b_resetRecording.Name = "b_resetRecording";
+            b_resetRecording.Size = new System.Drawing.Size(210, 27);
+            b_resetRecording.Text = "Reset recording";
+            b_resetRecording.UseVisualStyleBackColor = true;
+            b_resetRecording.Click += b_resetRecording_Click;
+            // 
+            // b_compressorMapSettings
+            // 
+            b_compressorMapSettings.Location = new System.Drawing.Point(8, 116);
+            b_compressorMapSettings.Name = "b_compressorMapSettings";
+            b_compressorMapSettings.Size = new System.Drawing.Size(210, 27);
+            b_compressorMapSettings.Text = "Settings...";
+            b_compressorMapSettings.UseVisualStyleBackColor = true;
+            b_compressorMapSettings.Click += b_compressorMapSettings_Click;
+            // 
+            // lab_compressorMapValues
+            // 
+            lab_compressorMapValues.Location = new System.Drawing.Point(8, 160);
+            lab_compressorMapValues.Name = "lab_compressorMapValues";
+            lab_compressorMapValues.Size = new System.Drawing.Size(215, 180);
+            // 
+            // tp_expert
+            // 
+            tp_expert.Controls.Add(lv_debug);
+            tp_expert.Controls.Add(tb_debugMessages);
+            tp_expert.Controls.Add(pnl_expertTop);
+            tp_expert.Name = "tp_expert";
+            tp_expert.Text = "Expert";
+            tp_expert.UseVisualStyleBackColor = true;
+            // 
+            // lv_debug
+            // 
+            lv_debug.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { colDebugName, colDebugValue, colDebugType, colDebugAddress });
+            lv_debug.Dock = System.Windows.Forms.DockStyle.Fill;
+            lv_debug.FullRowSelect = true;
+            lv_debug.HideSelection = false;
+            lv_debug.MultiSelect = false;
+            lv_debug.Name = "lv_debug";
+            lv_debug.SmallImageList = il_debug;
+            lv_debug.View = System.Windows.Forms.View.Details;
+            lv_debug.DoubleClick += lv_debug_DoubleClick;
+            // 
+            // colDebugName
+            // 
+            colDebugName.Text = "Name";
+            colDebugName.Width = 260;
+            // 
+            // colDebugValue
+            // 
+            colDebugValue.Text = "Value";
+            colDebugValue.Width = 200;
+            // 
+            // colDebugType
+            // 
+            colDebugType.Text = "Type";
+            colDebugType.Width = 200;
+            // 
+            // colDebugAddress
+            // 
+            colDebugAddress.Text = "Address";
+            colDebugAddress.Width = 160;
+            // 
+            // pnl_expertTop
+            // 
+            pnl_expertTop.Controls.Add(b_loadDebugFile);
+            pnl_expertTop.Controls.Add(cb_debugVariable);
+            pnl_expertTop.Controls.Add(b_activateDebugVariable);
+            pnl_expertTop.Controls.Add(tb_debugValue);
+            pnl_expertTop.Controls.Add(b_writeDebugValue);
+            pnl_expertTop.Controls.Add(b_addDebugVariableToLogging);
+            pnl_expertTop.Controls.Add(chk_overwriteControl);
+            pnl_expertTop.Dock = System.Windows.Forms.DockStyle.Top;
+            pnl_expertTop.Name = "pnl_expertTop";
+            pnl_expertTop.Size = new System.Drawing.Size(1000, 70);
+            // 
+            // b_loadDebugFile
+            // 
+            b_loadDebugFile.Location = new System.Drawing.Point(8, 4);
+            b_loadDebugFile.Name = "b_loadDebugFile";
+            b_loadDebugFile.Size = new System.Drawing.Size(130, 27);
+            b_loadDebugFile.Text = "Load debug file...";
+            b_loadDebugFile.UseVisualStyleBackColor = true;
+            b_loadDebugFile.Click += b_loadDebugFile_Click;
+            // 
+            // cb_debugVariable
+            // 
+            cb_debugVariable.AutoCompleteMode = System.Windows.Forms.AutoCompleteMode.SuggestAppend;
+            cb_debugVariable.AutoCompleteSource = System.Windows.Forms.AutoCompleteSource.ListItems;
+            cb_debugVariable.Location = new System.Drawing.Point(146, 6);
+            cb_debugVariable.Name = "cb_debugVariable";
+            cb_debugVariable.Size = new System.Drawing.Size(260, 23);
+            // 
+            // b_activateDebugVariable
+            // 
+            b_activateDebugVariable.Location = new System.Drawing.Point(412, 4);
+            b_activateDebugVariable.Name = "b_activateDebugVariable";
+            b_activateDebugVariable.Size = new System.Drawing.Size(96, 27);
+            b_activateDebugVariable.Text = "Activate";
+            b_activateDebugVariable.UseVisualStyleBackColor = true;
+            b_activateDebugVariable.Click += b_activateDebugVariable_Click;
+            // 
+            // tb_debugValue
+            // 
+            tb_debugValue.Location = new System.Drawing.Point(146, 38);
+            tb_debugValue.Name = "tb_debugValue";
+            tb_debugValue.Size = new System.Drawing.Size(260, 23);
+            // 
+            // b_writeDebugValue
+            // 
+            b_writeDebugValue.Location = new System.Drawing.Point(412, 36);
+            b_writeDebugValue.Name = "b_writeDebugValue";
+            b_writeDebugValue.Size = new System.Drawing.Size(96, 27);
+            b_writeDebugValue.Text = "Write";
+            b_writeDebugValue.UseVisualStyleBackColor = true;
+            b_writeDebugValue.Click += b_writeDebugValue_Click;
+            // 
+            // b_addDebugVariableToLogging
+            // 
+            b_addDebugVariableToLogging.Location = new System.Drawing.Point(516, 36);
+            b_addDebugVariableToLogging.Name = "b_addDebugVariableToLogging";
+            b_addDebugVariableToLogging.Size = new System.Drawing.Size(130, 27);
+            b_addDebugVariableToLogging.Text = "Add to logging";
+            b_addDebugVariableToLogging.UseVisualStyleBackColor = true;
+            b_addDebugVariableToLogging.Click += b_addDebugVariableToLogging_Click;
+            // 
+            // chk_overwriteControl
+            // 
+            chk_overwriteControl.AutoSize = true;
+            chk_overwriteControl.Location = new System.Drawing.Point(670, 8);
+            chk_overwriteControl.Name = "chk_overwriteControl";
+            chk_overwriteControl.Text = "Overwrite control";
+            chk_overwriteControl.UseVisualStyleBackColor = true;
+            chk_overwriteControl.CheckedChanged += chk_overwriteControl_CheckedChanged;
+            // 
+            // tb_debugMessages
+            // 
+            tb_debugMessages.Dock = System.Windows.Forms.DockStyle.Bottom;
+            tb_debugMessages.Multiline = true;
+            tb_debugMessages.Name = "tb_debugMessages";
+            tb_debugMessages.ReadOnly = true;
+            tb_debugMessages.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
+            tb_debugMessages.Size = new System.Drawing.Size(1000, 140);
+            // 
+            // tmr_debug
+            // 
+            tmr_debug.Interval = 500;
+            tmr_debug.Tick += tmr_debug_Tick;
+            // 
+            // ofd_debugFile
+            // 
+            ofd_debugFile.Filter = "Debug symbol file|*.xml;*.cfw|All files|*.*";
+            // 
             // tmr_reconnect
             // 
             tmr_reconnect.Interval = 1000;
@@ -689,6 +926,12 @@ namespace SolmeMex
             tp_logging.ResumeLayout(false);
             pnl_loggingSide.ResumeLayout(false);
             tp_info.ResumeLayout(false);
+            tp_compressorMap.ResumeLayout(false);
+            pnl_compressorMapSide.ResumeLayout(false);
+            tp_expert.ResumeLayout(false);
+            tp_expert.PerformLayout();
+            pnl_expertTop.ResumeLayout(false);
+            pnl_expertTop.PerformLayout();
             ResumeLayout(false);
             PerformLayout();
         }
@@ -766,6 +1009,33 @@ namespace SolmeMex
         internal System.Windows.Forms.ListView lv_info;
         private System.Windows.Forms.ColumnHeader colProperty;
         private System.Windows.Forms.ColumnHeader colInfoValue;
+        internal System.Windows.Forms.TabPage tp_compressorMap;
+        internal OxyPlot.WindowsForms.PlotView pv_compressorMap;
+        internal OxyPlot.WindowsForms.PlotView pv_compressorPower;
+        private System.Windows.Forms.Panel pnl_compressorMapSide;
+        internal System.Windows.Forms.Button b_startRecording;
+        internal System.Windows.Forms.Button b_stopRecording;
+        internal System.Windows.Forms.Button b_resetRecording;
+        internal System.Windows.Forms.Button b_compressorMapSettings;
+        internal System.Windows.Forms.Label lab_compressorMapValues;
+        internal System.Windows.Forms.TabPage tp_expert;
+        internal System.Windows.Forms.ListView lv_debug;
+        private System.Windows.Forms.ColumnHeader colDebugName;
+        private System.Windows.Forms.ColumnHeader colDebugValue;
+        private System.Windows.Forms.ColumnHeader colDebugType;
+        private System.Windows.Forms.ColumnHeader colDebugAddress;
+        private System.Windows.Forms.ImageList il_debug;
+        private System.Windows.Forms.Panel pnl_expertTop;
+        private System.Windows.Forms.Button b_loadDebugFile;
+        internal System.Windows.Forms.ComboBox cb_debugVariable;
+        internal System.Windows.Forms.Button b_activateDebugVariable;
+        internal System.Windows.Forms.TextBox tb_debugValue;
+        internal System.Windows.Forms.Button b_writeDebugValue;
+        internal System.Windows.Forms.Button b_addDebugVariableToLogging;
+        internal System.Windows.Forms.CheckBox chk_overwriteControl;
+        internal System.Windows.Forms.TextBox tb_debugMessages;
+        private System.Windows.Forms.Timer tmr_debug;
+        private System.Windows.Forms.OpenFileDialog ofd_debugFile;
         private System.Windows.Forms.ImageList il_errors;
         private System.Windows.Forms.Timer tmr_reconnect;
         private System.Windows.Forms.OpenFileDialog ofd_paramSet;

@@ -29,6 +29,11 @@ namespace SolmeMex
             pnl_paramSetExpert.Visible = _advancedMode;
             il_errors.Images.Add("error", Resources.error);
             il_errors.Images.Add("info", Resources.info);
+            // The expert page is for advanced mode only; its tree images are blank placeholders.
+            if (!_advancedMode)
+                tc_main.TabPages.Remove(tp_expert);
+            foreach (string key in new[] { "collapsed.bmp", "expanded.bmp", "rightArrow.bmp" })
+                il_debug.Images.Add(key, new Bitmap(16, 16));
 
             _celDev = new LanbezaDevice();
             // Both must be set before the first open: the parameter tree is built during the open,
@@ -46,6 +51,7 @@ namespace SolmeMex
             _celDev.evnt_FwUpdateParamModAllowedChanged += (s, fw, paramMod) => onUiThread(() => showPermissions(fw));
             _celDev.evnt_ParametersModified += (s, e) => onUiThread(() => b_download.Enabled = _celDev.Parameters.DownloadEnabled);
             _celDev.evnt_ParameterTreeChanged += (s, e) => onUiThread(fillParameterTree);
+            _celDev.evnt_DebugLoggingMessage += (s, msg) => onUiThread(() => tb_debugMessages.AppendText(msg.Sender + ": " + msg.Message.TrimEnd() + Environment.NewLine));
 
             showConnection(false, false);
             fillDeviceList();
@@ -129,7 +135,7 @@ namespace SolmeMex
         /// </summary>
         private void showConnection(bool full, bool connected)
         {
-            tp_control.Enabled = tp_parameters.Enabled = full;
+            tp_control.Enabled = tp_parameters.Enabled = tp_compressorMap.Enabled = tp_expert.Enabled = full;
             mi_loadParamSet.Enabled = mi_saveParamSet.Enabled = mi_resetEEPROM.Enabled = mi_restart.Enabled = full;
             mi_updateFirmware.Enabled = connected && !full;
             mi_reconnect.Enabled = b_disconnect.Enabled = connected;
@@ -155,7 +161,7 @@ namespace SolmeMex
                 lv.Items.Clear();
             tv_parameters.Nodes.Clear();
             cb_paramSet.Items.Clear();
-            lab_paramTitle.Text = lab_state.Text = lab_actualSpeed.Text = lab_errors.Text = "";
+            lab_paramTitle.Text = lab_state.Text = lab_actualSpeed.Text = lab_errors.Text = lab_compressorMapValues.Text = "";
             tb_bigView.Visible = b_ackFailure.Enabled = false;
         }
 
@@ -179,6 +185,11 @@ namespace SolmeMex
 
             _celDev.Errors.evnt_NewErrorHistoryItem += (s, item) => onUiThread(() => addHistoryItem(item));
             _celDev.Errors.evnt_NewErrorCountItem += (s, bit, count) => onUiThread(() => addErrorCount(bit, count));
+
+            // The compressor map is made anew on every connect; it raises its event on the UI thread.
+            _celDev.CompressorMap.setPlot(pv_compressorMap, pv_compressorPower);
+            _celDev.CompressorMap.evnt_ValuesChanged += (s, e) => showCompressorMapValues();
+            chk_overwriteControl.Checked = _celDev.Default.OverwriteControl;
         }
 
         /// <summary>
@@ -349,6 +360,126 @@ namespace SolmeMex
         }
 
         #endregion Parameters page
+
+        #region Compressor map page
+
+        private void showCompressorMapValues()
+        {
+            propCompressorMap m = _celDev.CompressorMap;
+            lab_compressorMapValues.Text = string.Format("Speed: {0:F0} rpm\nPressure ratio: {1:F3}\nInlet pressure: {2:F0} mbar\nOutlet pressure: {3:F0} mbar\n" +
+                "Mass flow: {4:F1} g/s\nOutput power: {5:F1} W\nCompressor power: {6:F1} W\nMotor losses: {7:F1} W" + (m.Supported ? "" : "\n\nChoose the variables in the settings."),
+                m.Speed, m.PressureRatio, m.InletPressure, m.OutletPressure, m.Massflow, m.OutputPower, m.CompPower, m.MotorLoss);
+        }
+
+        private void b_startRecording_Click(object sender, EventArgs e)
+        {
+            _celDev.CompressorMap.StartRecording();
+        }
+
+        private void b_stopRecording_Click(object sender, EventArgs e)
+        {
+            _celDev.CompressorMap.StopRecording();
+        }
+
+        private void b_resetRecording_Click(object sender, EventArgs e)
+        {
+            _celDev.CompressorMap.ResetRecording();
+        }
+
+        private void b_compressorMapSettings_Click(object sender, EventArgs e)
+        {
+            using (frmCompressorMapSettings frm = new frmCompressorMapSettings(_celDev))
+                frm.ShowDialog();
+        }
+
+        #endregion Compressor map page
+
+        #region Expert page
+
+        private DebugVariableCollection _debugVars;
+
+        private void b_loadDebugFile_Click(object sender, EventArgs e)
+        {
+            if (ofd_debugFile.ShowDialog() == DialogResult.OK)
+                loadDebugFile(ofd_debugFile.FileName);
+        }
+
+        internal void loadDebugFile(string fileName)
+        {
+            _debugVars?.DeactivateAllVariable();
+            cb_debugVariable.Items.Clear();
+            ListView owner = lv_debug;
+            try
+            {
+                _debugVars = DebugVariableCollection.loadFile(fileName, ref _celDev, ref owner);
+            }
+            catch (Exception)
+            {
+                // The parser throws on malformed content; that is a file it cannot read as well.
+                _debugVars = null;
+            }
+            tmr_debug.Enabled = _debugVars != null;
+            if (_debugVars == null)
+            {
+                MessageBox.Show("The file is no debug symbol file.", "Load debug file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            for (int i = 0; i < _debugVars.Count; i++)
+                cb_debugVariable.Items.Add(_debugVars.Item(i));
+        }
+
+        private void b_activateDebugVariable_Click(object sender, EventArgs e)
+        {
+            _debugVars?.ActivateVarByName(cb_debugVariable.Text);
+        }
+
+        /// <summary>
+        /// The rows are read from the device on the UI thread, from the top row for as many rows as
+        /// the list shows.
+        /// </summary>
+        private void tmr_debug_Tick(object sender, EventArgs e)
+        {
+            if (_celDev.IsConnected && lv_debug.TopItem != null)
+                _debugVars.Update(lv_debug.TopItem.Index, lv_debug.ClientSize.Height / lv_debug.TopItem.Bounds.Height + 1);
+        }
+
+        private DebugVariable selectedDebugVariable()
+        {
+            return lv_debug.SelectedIndices.Count > 0 ? _debugVars.ItemByRowIndex(lv_debug.SelectedIndices[0]) : null;
+        }
+
+        private void lv_debug_DoubleClick(object sender, EventArgs e)
+        {
+            DebugVariable v = selectedDebugVariable();
+            if (v != null && v.Expandable)
+                v.NodeOpen = !v.NodeOpen;
+        }
+
+        private void b_writeDebugValue_Click(object sender, EventArgs e)
+        {
+            DebugVariable v = selectedDebugVariable();
+            if (v != null && !v.Readonly)
+                v.Value = tb_debugValue.Text;
+        }
+
+        private void b_addDebugVariableToLogging_Click(object sender, EventArgs e)
+        {
+            // Only a variable with a type can be logged; it reaches the logging with the next log object.
+            DebugVariable v = selectedDebugVariable();
+            if (v != null && v.Type != ValnedorInt.CS_Type.VL_NOTYPE)
+            {
+                _celDev.addExpertVariable(v);
+                _celDev.ResetLoggingObject();
+            }
+        }
+
+        private void chk_overwriteControl_CheckedChanged(object sender, EventArgs e)
+        {
+            if (_celDev.Default != null)
+                _celDev.Default.OverwriteControl = chk_overwriteControl.Checked;
+        }
+
+        #endregion Expert page
 
         #region Information page
 

@@ -32,9 +32,9 @@ public class CompressorMapTests
         t.Device.Default.Start = true;
         Assert.True(TestDevice.WaitFor(() => map.Speed > 10000 && map.Speed == t.Device.Default.ActualSpeed
             && map.OutputPower == t.Device.VariableValueByID((uint)ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER), 30000));
-        // The example's motor losses are 0.02·krpm² + 0.5·krpm; the live cross shows the compressor power.
+        // The example's motor losses are 0.01·krpm² + 0.1·krpm; the live cross shows the compressor power.
         double krpm = map.Speed / 1000;
-        Assert.Equal(0.02 * krpm * krpm + 0.5 * krpm, map.MotorLoss, 6);
+        Assert.Equal(0.01 * krpm * krpm + 0.1 * krpm, map.MotorLoss, 6);
         Assert.Equal(map.OutputPower - map.MotorLoss, map.CompPower, 6);
         var cross = pvPower.Model.Series.OfType<LineSeries>().First(s => s.MarkerType == MarkerType.Cross);
         Assert.Equal(new DataPoint(map.Massflow, map.CompPower), cross.Points.Single());
@@ -124,5 +124,18 @@ public class CompressorMapTests
         Assert.Null(map.MassflowVariable);
         Assert.DoesNotContain(t.Device.LoggingDataObject.LoggingVariables, v => v.Name == mV.Name);
         Assert.Equal("Select Variable", settings.Controls.Find("tb_massflowVar", true)[0].Text);
+    }
+
+    [Fact]
+    public void PageShowsTheMapValuesAgainAfterAReconnect()
+    {
+        using var w = new MainWindow();
+        var f = w.F;
+        f.mi_reconnect.PerformClick();
+        Assert.True(TestDevice.WaitFor(() => w.Device.FullyConnected && f.b_start.Enabled));
+        f.nud_speedRef.Value = 3000;
+        f.b_start.PerformClick();
+        Assert.True(TestDevice.WaitFor(() => f.lab_compressorMapValues.Text.StartsWith("Speed: 3000 rpm"), 20000));
+        w.StopMotor();
     }
 }

@@ -57,4 +57,22 @@ public class ExpertTests
         Assert.Null(DebugVariableCollection.loadFile(file, ref dev, ref lv));
         File.Delete(file);
     }
+
+    [Fact]
+    public void ExpertPageIsOnlyInAdvancedModeAndShowsAndLogsAnActivatedVariable()
+    {
+        using (var normal = new MainWindow())
+            Assert.DoesNotContain(normal.F.tp_expert, normal.F.tc_main.TabPages.Cast<TabPage>());
+        using var w = new MainWindow(1);
+        var f = w.F;
+        f.tc_main.SelectedTab = f.tp_expert;
+        f.loadDebugFile(DebugFile);
+        f.cb_debugVariable.Text = "main.g_ticks";
+        f.b_activateDebugVariable.PerformClick();
+        // The page's timer reads the row from the device.
+        Assert.True(TestDevice.WaitFor(() => Value(f.lv_debug, 0) != "-"));
+        f.lv_debug.Items[0].Selected = true;
+        f.b_addDebugVariableToLogging.PerformClick();
+        Assert.Contains(w.Device.LoggingDataObject.LoggingVariables, v => v.Name == "__g_ticks");
+    }
 }
