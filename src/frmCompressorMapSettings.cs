@@ -67,9 +67,10 @@ namespace SolmeMex
             if (od.ShowDialog() == DialogResult.OK)
             {
                 // The map loader reports success, and on failure the user sees only a generic
-                // message. The file text box is left unchanged either way.
+                // message. The file text box shows the loaded file, or again the prompt.
                 if (!this.celDev.CompressorMap.loadCompressorMap(od.FileName))
                     MessageBox.Show("The selected compressor map file is invalid.", "SolmeMex", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                this.tb_cmFile.Text = this.celDev.CompressorMap.CompressorMapFilePath;
             }
         }
 
