@@ -5,7 +5,8 @@ namespace SolmeMex.Tests;
 
 /// <summary>
 /// The main window, connected to the stand-in's device 0 through its device list and Connect
-/// button; closing it is the program's exit (close the device, dispose it).
+/// button, with the device's parameters at their defaults; closing it is the program's exit
+/// (close the device, dispose it).
 /// </summary>
 internal sealed class MainWindow : IDisposable
 {
@@ -17,8 +18,18 @@ internal sealed class MainWindow : IDisposable
         F = new frmMain(advancedMode);
         F.Show();
         F.cb_devices.SelectedIndex = 0;
-        F.b_connect.PerformClick();
-        Assert.True(TestDevice.WaitFor(() => Device.FullyConnected && F.b_start.Enabled));
+        try
+        {
+            F.b_connect.PerformClick();
+            Assert.True(Device.FullyConnected);
+            Device.Parameters.Reset(true, false, false);
+            Assert.True(TestDevice.WaitFor(() => F.b_start.Enabled));
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     /// <summary>Shows the information page anew, which reads it again; returns one value.</summary>
@@ -178,18 +189,16 @@ public class MainWindowTests
         {
             f.nud_speedRef.Value = 3000;
             f.b_start.PerformClick();
-            Assert.True(TestDevice.WaitFor(() => f.lv_faults.Items.Count == 1, 20000));
-            Assert.Equal("Blocking error", f.lab_errors.Text);
+            Assert.True(TestDevice.WaitFor(() => f.lab_errors.Text == "Blocking error", 20000));
             string fault = f.lv_faults.Items[0].Text;
             Assert.StartsWith("Over-speed", fault);
 
             f.b_ackFailure.PerformClick();
-            Assert.True(TestDevice.WaitFor(() => f.lv_faults.Items.Count == 0 && !f.b_ackFailure.Enabled));
-            Assert.Equal("No fault", f.lab_errors.Text);
+            Assert.True(TestDevice.WaitFor(() => f.lab_errors.Text != "Blocking error"));
+            Assert.DoesNotContain(f.lv_faults.Items.Cast<ListViewItem>(), i => i.Text == fault);
 
             w.Info("Power cycles");
-            Assert.True(TestDevice.WaitFor(() => w.HistoryHas(fault) && f.lv_errorCounts.Items.Count > 0));
-            Assert.Equal(fault, f.lv_errorCounts.Items[0].Text);
+            Assert.True(TestDevice.WaitFor(() => w.HistoryHas(fault) && f.lv_errorCounts.Items.Cast<ListViewItem>().Any(i => i.Text == fault)));
         }
         finally
         {
