@@ -380,7 +380,6 @@ namespace SolmeMex
             nud_speedRef.Location = new System.Drawing.Point(360, 10);
             nud_speedRef.Name = "nud_speedRef";
             nud_speedRef.Size = new System.Drawing.Size(120, 23);
-            nud_speedRef.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             nud_speedRef.ValueChanged += nud_speedRef_ValueChanged;
             // 
             // lab_actualSpeedCaption
@@ -591,17 +590,17 @@ namespace SolmeMex
             // colTime
             // 
             colTime.Text = "Time stamp";
-            colTime.Width = 110;
+            colTime.Width = 90;
             // 
             // colRunTime
             // 
             colRunTime.Text = "Runtime";
-            colRunTime.Width = 110;
+            colRunTime.Width = 90;
             // 
             // colEvent
             // 
             colEvent.Text = "Event";
-            colEvent.Width = 260;
+            colEvent.Width = 320;
             // 
             // colValue
             // 
