@@ -77,6 +77,10 @@ namespace SolmeMex
             this.monitorUL.TabIndex = 3;
             this.monitorUL.Text = var.Unit;
             varPanel = null;
+            // The value box gets its handle on this thread now: value events from other threads
+            // can come before it is placed in the panel, and without a handle InvokeRequired is
+            // false, so they would write the box from their own thread.
+            IntPtr tbHandle = this.monitorTB.Handle;
 
             _lastUpdate = DateTime.MinValue;
             _tmpString = "- - - ";

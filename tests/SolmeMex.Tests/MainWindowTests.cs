@@ -20,7 +20,8 @@ internal sealed class MainWindow : IDisposable
         F.cb_devices.SelectedIndex = 0;
         try
         {
-            F.b_connect.PerformClick();
+            using (new MessageBoxes())
+                F.b_connect.PerformClick();
             Assert.True(Device.FullyConnected);
             Device.Parameters.Reset(true, false, false);
             Assert.True(TestDevice.WaitFor(() => F.b_start.Enabled));
