@@ -437,7 +437,7 @@ namespace SolmeMex
 
         internal void loadParameterSet(string fileName)
         {
-            // A loaded set changes the tree event's page, which shows the new values.
+            // LoadFile raises the tree event, whose handler shows the page again with the loaded values.
             ValnedorInt.CS_STATUS status = _celDev.Parameters.LoadFile(fileName);
             if (status != ValnedorInt.CS_STATUS.CC_OK)
                 MessageBox.Show("The parameter set could not be loaded (" + status + ").", "Load parameter set", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -512,7 +512,7 @@ namespace SolmeMex
             }
         }
 
-        internal void openLog(string filePath)
+        private void openLog(string filePath)
         {
             if (_celDev.Logging.SetTempLogFile(filePath))
                 tc_main.SelectedTab = tp_logging;
@@ -524,7 +524,7 @@ namespace SolmeMex
                 exportLogs(sfd_supportZip.FileName);
         }
 
-        internal void exportLogs(string zipFileName)
+        private void exportLogs(string zipFileName)
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
