@@ -37,7 +37,7 @@ namespace SolmeMex
         protected List<LoggingVariable> _LoggingVars;
 
         private static readonly HashSet<string> _takenFileNames = new HashSet<string>();
-        private string _tempFileName;
+        private string _tempFileName, _tempFileBase;
         /// <summary>
         /// Bytes before the first record; 0 while the file is not created yet.
         /// </summary>
@@ -63,12 +63,21 @@ namespace SolmeMex
             Directory.CreateDirectory(dir);
             // The file itself is created with the first saved rows, so flash sets that are only listed
             // leave none; its name is taken now, apart from other logs begun in the same minute.
-            string name = Path.Combine(dir, DateTime.Now.ToString("yyMMddHHmm") + "#" + description);
+            _tempFileBase = Path.Combine(dir, DateTime.Now.ToString("yyMMddHHmm") + "#" + description);
+            _tempFileName = takeFileName(_tempFileBase);
+        }
+
+        /// <summary>
+        /// name + ".log", or name + "#2.log" and so on, whichever no file and no other log has.
+        /// </summary>
+        private static string takeFileName(string name)
+        {
             lock (_takenFileNames)
             {
-                _tempFileName = name + ".log";
-                for (int n = 2; File.Exists(_tempFileName) || !_takenFileNames.Add(_tempFileName); n++)
-                    _tempFileName = name + "#" + n + ".log";
+                string fileName = name + ".log";
+                for (int n = 2; File.Exists(fileName) || !_takenFileNames.Add(fileName); n++)
+                    fileName = name + "#" + n + ".log";
+                return fileName;
             }
         }
 
@@ -193,7 +202,20 @@ namespace SolmeMex
 
             string header = string.Join("\t", _LoggingVars.Select(v => v.ID + ":" + v.Name + "\t" + v.Unit)) + Environment.NewLine;
             byte[] headerBytes = Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(header)).ToArray();
-            FileStream fs = new FileStream(_tempFileName, FileMode.CreateNew, FileAccess.Write, FileShare.Read);
+            FileStream fs;
+            while (true)
+            {
+                try
+                {
+                    fs = new FileStream(_tempFileName, FileMode.CreateNew, FileAccess.Write, FileShare.Read);
+                    break;
+                }
+                catch (IOException) when (File.Exists(_tempFileName))
+                {
+                    // Another running program took the name meanwhile.
+                    _tempFileName = takeFileName(_tempFileBase);
+                }
+            }
             fs.Write(headerBytes, 0, headerBytes.Length);
             _headerSize = headerBytes.Length;
             return fs;

@@ -11,7 +11,7 @@ namespace SolmeMex.Tests;
 public class LoggingTests
 {
     const uint ActualSpeed = 8257;
-    const uint OutputPower = 8267;
+    const uint SpeedReference = 12290;
 
     static TestDevice OpenShown()
     {
@@ -25,30 +25,26 @@ public class LoggingTests
 
     static void Click(Control parent, string name) => ((Button)parent.Controls.Find(name, true)[0]).PerformClick();
 
-    static void RunMotor(TestDevice t)
-    {
-        t.Device.Default.SpeedReference = 1000;
-        t.Device.Default.Start = true;
-    }
-
     [Fact]
     public void J14_LiveSamplesReachTheSeriesOfTheChosenAxis()
     {
         using var t = OpenShown();
         var vars = t.Device.LoggingDataObject.LoggingVariables;
+        int speedRef = vars.FindIndex(v => v.ID == SpeedReference);
         int speed = vars.FindIndex(v => v.ID == ActualSpeed);
-        int power = vars.FindIndex(v => v.ID == OutputPower);
         var grid = (DataGridView)t.LoggingControl.Controls.Find("dgv_variables", true)[0];
         grid.Rows[speed].Cells["colAxis"].Value = "1";
-        grid.Rows[power].Cells["colAxis"].Value = "2";
+        grid.Rows[speedRef].Cells["colAxis"].Value = "2";
 
-        Assert.Contains(ActualSpeed.ToString(), Settings.Default.Axis1Variables_ids.Split(','));
-        Assert.Equal(OutputPower.ToString(), Settings.Default.Axis2Variables_ids);
-        LineSeries series = t.LoggingControl.active_vars_axis1.Single(v => v.VarIndexX == speed).seriesX;
-        Assert.Equal("ax_prim", series.YAxisKey);
-        Assert.Equal("ax_sec", t.LoggingControl.active_vars_axis2.Single().seriesX.YAxisKey);
-        RunMotor(t);
-        Assert.True(TestDevice.WaitFor(() => series.Points.Count > 0 && series.Points.Max(p => p.Y) > 100));
+        Assert.Equal(ActualSpeed.ToString(), Settings.Default.Axis1Variables_ids);
+        Assert.Equal(SpeedReference.ToString(), Settings.Default.Axis2Variables_ids);
+        Assert.Equal("ax_prim", t.LoggingControl.active_vars_axis1.Single().seriesX.YAxisKey);
+        LineSeries series = t.LoggingControl.active_vars_axis2.Single(v => v.VarIndexX == speedRef).seriesX;
+        Assert.Equal("ax_sec", series.YAxisKey);
+        int before = t.Device.Default.SpeedReference;
+        t.Device.Default.SpeedReference = before + 123;
+        Assert.True(TestDevice.WaitFor(() => series.Points.Any(p => p.Y == before + 123)));
+        t.Device.Default.SpeedReference = before;
     }
 
     [Fact]
