@@ -291,7 +291,7 @@ namespace SolmeMex
             {
                 _frmFlashLogging.FlashLogging = _flashLogging!;
             }
-            _frmFlashLogging.Show();
+            _frmFlashLogging.Show(FindForm());
             _frmFlashLogging.Activate();
         }
     }
