@@ -300,7 +300,7 @@ namespace SolmeMex
                             // Codes 3, 4, 5, 7 and 8 acknowledge the pending device error so the
                             // next tuning run can start; codes 0, 1 and 2 leave any error as it
                             // is.
-                            _celDevice.Default.ackDeviceError(_celDevice.Default.DeviceError);
+                            _celDevice.Default.ackDeviceError();
                             break;
 
                         }
@@ -312,7 +312,7 @@ namespace SolmeMex
                                           + "The motor could not synchronize. Possible reasons are:" + Environment.NewLine
                                           + "- Synchronization current too low." + Environment.NewLine
                                           + "- Acceleration ratio too high.";
-                            _celDevice.Default.ackDeviceError(_celDevice.Default.DeviceError);
+                            _celDevice.Default.ackDeviceError();
                             break;
 
                         }
@@ -322,21 +322,21 @@ namespace SolmeMex
                             lab_info.Text = "Phase inductance: \t" + (phaseInductance * 1e6).ToString("F1") + " uH" + Environment.NewLine
                                             + "Phase resistance: \t" + phaseResistance.ToString("F1") + " Ohm" + Environment.NewLine
                                             + "The parameters could not be estimated.";
-                            _celDevice.Default.ackDeviceError(_celDevice.Default.DeviceError);
+                            _celDevice.Default.ackDeviceError();
                             break;
                         }
 
                         case 7:
                         {
                             lab_info.Text = "No motor connected.";
-                            _celDevice.Default.ackDeviceError(_celDevice.Default.DeviceError);
+                            _celDevice.Default.ackDeviceError();
                         break;
                         }
                         
                         case 8:
                         {
                             lab_info.Text = "Short circuit detected.";
-                            _celDevice.Default.ackDeviceError(_celDevice.Default.DeviceError);
+                            _celDevice.Default.ackDeviceError();
                         break;
                         }
 

@@ -612,7 +612,7 @@ namespace SolmeMex
                         }
                         System.Threading.Thread.Sleep(100);
                         double speed = _celDevice.Default.ActualSpeed;
-                        double power = _celDevice.VariableValueByID(15);
+                        double power = _celDevice.VariableValueByID((uint)PriviDex.ValnedorIntLib.ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER);
                         DateTime time = DateTime.Now;
                         if(@lasttime != DateTime.MinValue)
                         {
@@ -646,7 +646,7 @@ namespace SolmeMex
                     // value read at the start once the loop ends, whatever the reason the run
                     // ended.
                     _celDevice.Parameters.NegativeRotDirection = runinCCW[stepnr];
-                    _celDevice.Default.StartupState(propDefault.STARTUP_STATE.STRT_SPEEDCTRL, true);
+                    _celDevice.Default.StartupState(PriviDex.ValnedorIntLib.ValnedorIntVarList.STARTUP_STATE_legacy.STRT_SPEEDCTRL, true);
                     lastccw = runinCCW[stepnr];
                 }
                 while (true)
@@ -701,7 +701,7 @@ namespace SolmeMex
                     }
                     System.Threading.Thread.Sleep(100);
                     double speed = _celDevice.Default.ActualSpeed;
-                    double power = _celDevice.VariableValueByID(15);
+                    double power = _celDevice.VariableValueByID((uint)PriviDex.ValnedorIntLib.ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER);
                     DateTime time = DateTime.Now;
                     if (@lasttime != DateTime.MinValue)
                     {

@@ -84,6 +84,11 @@ namespace SolmeMex
             this._RunoutLoggingDuration = VarCollection.TryItemById(12304u);
             this._RunoutActSamplingTime = VarCollection.TryItemById(8194u);
             this._RunoutSpeedArray = VarCollection.TryItemById(8192u);
+
+            // Start-up state and extended function variables (auto-tuning)
+            this._StateSelect = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDs_legacy.VL_GENERIC_STATESEL);
+            this._ExtFuncArgument = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDs_legacy.VL_GENERIC_UI16ARG);
+            this._ExtFuncProgress = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDs_legacy.VL_GENERIC_PROGRESS);
             
             // set impossible default values in private variables to make sure the first time the status is read, the events are issued
             this._dwStatus_shadow = UInt32.MaxValue;
@@ -191,6 +196,30 @@ namespace SolmeMex
             // value as started.
             set { if (this._StartStop != null) { this._StartStop.UIntValue = (uint)(value ? 1 : 0); Boolean test2 = this.Start; } }
         }
+        // Selects the start-up state (speed control, auto-tuning, ...) and starts the motor in it if start is set
+        public void StartupState(ValnedorIntVarList.STARTUP_STATE_legacy state, bool start)
+        {
+            if (this._StateSelect != null) { this._StateSelect.UIntValue = (uint)state; }
+            if (start) { this.Start = true; }
+        }
+
+        public void StartAutotuning()
+        {
+            StartupState(ValnedorIntVarList.STARTUP_STATE_legacy.STRT_AUTOTUNING, true);
+        }
+
+        public int ExtFuncProgress
+        {
+            // Progress of the running extended function (auto-tuning) in %, 0 when the variable is missing
+            get { return (this._ExtFuncProgress != null) ? this._ExtFuncProgress.IntValue : 0; }
+        }
+
+        public int ExtFuncArgument
+        {
+            // Argument of the extended function; after the auto-tuning its result code
+            get { return (this._ExtFuncArgument != null) ? this._ExtFuncArgument.IntValue : 0; }
+        }
+
         public (double, double) SpeedReferenceMinMax()
         {
             // Returns (0, 0) when the speed reference variable is missing.
@@ -570,5 +599,10 @@ namespace SolmeMex
         private Variable? _RunoutLoggingDuration;
         private Variable? _RunoutActSamplingTime;
         private Variable? _RunoutSpeedArray;
+
+        // variables of the start-up state and extended functions (auto-tuning)
+        private Variable? _StateSelect;
+        private Variable? _ExtFuncArgument;
+        private Variable? _ExtFuncProgress;
     } // class propDefault
 } // namespace SolmeMex

@@ -778,6 +778,74 @@ namespace SolmeMex
       }
     }
 
+    // Motor parameters read and written by the motor tools (auto-tuning, running-in); a parameter
+    // the device lacks reads as 0 and is not written.
+    private Variable MotorParameter(ValnedorIntVarList.VL_IDS id)
+    {
+      return _celDev.VarCollection.TryItemById((uint)id);
+    }
+
+    public int MaxPhaseCurrent // mArms
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_MAXPHASECURRENT)?.IntValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_MAXPHASECURRENT)?.IntValue = value; }
+    }
+    public int MaxRotSpeed // rpm
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_MAXROTSPEED)?.IntValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_MAXROTSPEED)?.IntValue = value; }
+    }
+    public int SyncCurrent // mArms
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_SYNCCURRENT)?.IntValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_SYNCCURRENT)?.IntValue = value; }
+    }
+    public int PolePairs
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_POLEPAIRS)?.IntValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_POLEPAIRS)?.IntValue = value; }
+    }
+    public float AccRatioBelowSync // rpm/s
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_ACCRATIO_BELOWSYNC)?.FltValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_ACCRATIO_BELOWSYNC)?.FltValue = value; }
+    }
+    public float AccRatioAboveSync // rpm/s
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_ACCRATIO_ABOVESYNC)?.FltValue ?? 0; }
+    }
+    public float SyncSpeedHi // rpm
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_SYNCSPEED_HI)?.FltValue ?? 0; }
+    }
+    public float SyncSpeedLo // rpm
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_SYNCSPEED_LO)?.FltValue ?? 0; }
+    }
+    public bool NegativeRotDirection
+    {
+      get { return (MotorParameter(ValnedorIntVarList.VL_IDS.VL_NEGATIVE_ROTDIR)?.UIntValue ?? 0) != 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_NEGATIVE_ROTDIR)?.UIntValue = (uint)(value ? 1 : 0); }
+    }
+
+    // Results of the auto-tuning
+    public float PMfluxLinkage // Vs
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_PMFLUXLINKAGE)?.FltValue ?? 0; }
+    }
+    public float AxInertia // kg m2
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_AXINERTIA)?.FltValue ?? 0; }
+    }
+    public float PhaseResistance // Ohm
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_PHASERESISTANCE)?.FltValue ?? 0; }
+    }
+    public float PhaseInductance // H
+    {
+      get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_PHASEINDUCTANCE)?.FltValue ?? 0; }
+    }
+
 
 
   } //class propParameters
