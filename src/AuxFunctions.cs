@@ -110,7 +110,7 @@ class AuxFunctions
     }
     static private double[] interpolateFunc(ref double[] x_vector, double x_factor, ref double[] y_vector, int interpolOrder, int StartIndex, int EndIndex, int StartIgnore, int EndIgnore)
     {
-        int meas_cnt_ = Math.Max(EndIndex - StartIndex - (EndIgnore - StartIgnore), 1);
+        int meas_cnt_ = Math.Max(EndIndex - StartIndex - Math.Max(Math.Min(EndIgnore, EndIndex - 1) - StartIgnore, 0), 1);
         double[,] dInterpolWert_vals = new double[meas_cnt_, interpolOrder];
         double[] dInterpolWert = new double[meas_cnt_];
         int meas_cnt = 0;
