@@ -1,0 +1,53 @@
+using PriviDex.DataProcessing;
+
+namespace SolmeMex.Tests;
+
+public class RunoutTests
+{
+    /// <summary>Spin-down from 30000 rpm sampled every 10 ms: air and viscous losses, plus bearing
+    /// friction below liftoff rpm; a little measurement noise.</summary>
+    private static double[] SpinDown(double liftoff, double start = 30000)
+    {
+        var rnd = new Random(1);
+        var speed = new List<double>();
+        for (double s = start; s > 500; s -= 0.01 * (1e-6 * s * s + 0.01 * s + (s < liftoff ? 300 : 0)))
+            speed.Add(s + rnd.NextDouble() * 4 - 2);
+        return speed.ToArray();
+    }
+
+    [Fact]
+    public void GetLiftoff_FindsTheSpeedWhereTheDecelerationJumps()
+    {
+        RunoutSpeedProcessing.GetLiftoff(SpinDown(5000), 0.01, 1000, out double speed, out double decel, out int start, out double[] sp, out double[] acc, 0.3);
+        Assert.True(start > 0);
+        Assert.InRange(speed, 4800, 5300);
+        Assert.Equal(sp[start], speed);
+        Assert.Equal(acc[start], decel);
+        Assert.InRange(-decel, 60, 90);
+    }
+
+    [Fact]
+    public void GetLiftoff_FindsNoneWithoutAJumpOrBelowTheLiftoff()
+    {
+        RunoutSpeedProcessing.GetLiftoff(SpinDown(0), 0.01, 1000, out double speed, out _, out int start, out double[] sp, out _, 0.3);
+        Assert.Equal(0, start);
+        Assert.True(double.IsNaN(speed));
+        // a record that starts below the lift-off speed
+        RunoutSpeedProcessing.GetLiftoff(SpinDown(5000, 4000), 0.01, 1000, out speed, out _, out start, out _, out _, 0.3);
+        Assert.Equal(0, start);
+    }
+
+    [Fact]
+    public void CalcLosses_FitsTheLossPolynomialOutsideAnIgnoreBandReachingTheEnd()
+    {
+        // losses 2 W/krpm * s + 0.05 W/krpm^2 * s^2 of a rotor with J = 1e-4 kg m2, from 40000 rpm
+        double J = 1e-4, dT = 0.01;
+        var speed = new List<double>();
+        for (double s = 40000; s > 500; s -= dT * (2 * s / 1000 + 0.05 * Math.Pow(s / 1000, 2)) / (J * 2 * Math.PI * s / 60) * 60 / (2 * Math.PI))
+            speed.Add(s);
+        double[] filt = AuxFunctions.lowpass(speed.ToArray(), 25, 1);
+        AuxFunctions.calcLosses(ref filt, dT, J, 0, 1000, 2, 800, 1000);
+        Assert.Equal(2.0, AuxFunctions.interpolCoeff[0], 0.05);
+        Assert.Equal(0.05, AuxFunctions.interpolCoeff[1], 0.002);
+    }
+}
