@@ -245,7 +245,7 @@ namespace SolmeMex
 
             LinearAxis yAxis3 = new LinearAxis();
             yAxis3.Title = "Speed";
-            yAxis3.Unit = "krpm/s";
+            yAxis3.Unit = "krpm";
             yAxis3.MajorGridlineStyle = LineStyle.Solid;
             yAxis3.MinorGridlineStyle = LineStyle.Dot;
             yAxis3.Position = AxisPosition.Bottom;
@@ -389,7 +389,7 @@ namespace SolmeMex
                 startIgnoreX = ra.InverseTransform(e.Position).X;
                 ra.MinimumX = startIgnoreX;
                 ra.MaximumX = startIgnoreX;
-                pm_speed.InvalidatePlot(false);
+                pm_losses.InvalidatePlot(false);
                 e.Handled = true;
             }
         }
@@ -402,7 +402,7 @@ namespace SolmeMex
                 ra.MinimumX = Math.Min(x, startIgnoreX);
                 ra.MaximumX = Math.Max(x, startIgnoreX);
                 ra.Text = "Ignore";
-                pm_speed.InvalidatePlot(false);
+                pm_losses.InvalidatePlot(false);
                 e.Handled = true;
             }
         }
