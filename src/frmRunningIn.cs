@@ -471,11 +471,10 @@ namespace SolmeMex
                     }
                     if (aboveSyncSpeed)
                     {
-                        // This may be negative when slowing down while still above sync. The
-                        // rotation term stays signed, because a negative time times a positive
-                        // mean would undercount, so only the time is taken as absolute.
+                        // This is negative when slowing down, so the ramp time is taken as
+                        // absolute, for the time and for the revolutions alike.
                         double acctocontrol = (setSpeed - currentSpeed) / accAboveSync;
-                        ExpectedNrOfRotations += acctocontrol * 0.5 * ((setSpeed) + currentSpeed) / 60;
+                        ExpectedNrOfRotations += Math.Abs(acctocontrol) * 0.5 * ((setSpeed) + currentSpeed) / 60;
                         accTime += Math.Abs(acctocontrol);
                         currentTime += Math.Abs(acctocontrol);
                         currentSpeed = setSpeed;
@@ -487,7 +486,7 @@ namespace SolmeMex
                     else
                     {
                         double acctocontrol = (setSpeed - currentSpeed) / accBelowSync;
-                        ExpectedNrOfRotations += acctocontrol * 0.5 * ((setSpeed) + currentSpeed) / 60;
+                        ExpectedNrOfRotations += Math.Abs(acctocontrol) * 0.5 * ((setSpeed) + currentSpeed) / 60;
                         accTime += Math.Abs(acctocontrol);
                         currentTime += Math.Abs(acctocontrol);
                         currentSpeed = setSpeed;
