@@ -10,14 +10,14 @@ namespace PriviDex.DataProcessing
     {
         /// <summary>
         /// Derives the deceleration against speed from the raw speed array (rpm, one sample every
-        /// dT s) and finds the lift-off point: going down in speed from the start of the runout,
-        /// the first speed above minSpeed below which the deceleration rises by more than
-        /// relThreshold (0.3 = 30 %) over the lowest deceleration seen at higher speeds. The
-        /// lift-off is the point of that lowest deceleration, where the curve turns up sharply.
+        /// dT s) and finds the lift-off point. Going down in speed from the start of the runout,
+        /// above minSpeed, the lift-off region starts at the lowest deceleration after which the
+        /// deceleration rises by more than relThreshold (0.3 = 30 %); the lift-off is where it then
+        /// rises most steeply against the falling speed.
         /// </summary>
         /// <param name="speedOut">speed (rpm) smoothed over the derivative window, one value per sample</param>
         /// <param name="accel">acceleration (rpm/s, negative while spinning down), one value per sample</param>
-        /// <param name="startIndex">index of the lift-off in speedOut/accel; 0 when none is found</param>
+        /// <param name="startIndex">index where the lift-off region starts in speedOut/accel; 0 when no lift-off is found</param>
         public static void GetLiftoff(double[] speed, double dT, double minSpeed, out double liftoffSpeed, out double liftoffDecel,
             out int startIndex, out double[] speedOut, out double[] accel, double relThreshold)
         {
@@ -63,15 +63,31 @@ namespace PriviDex.DataProcessing
                 }
                 else if ((minDecel > 0) && (decel > (1.0 + relThreshold) * minDecel))
                 {
-                    // A lowest deceleration at the first sample means the record starts below the lift-off.
-                    if (minIndex > 0)
-                    {
-                        startIndex = minIndex;
-                        liftoffSpeed = speedOut[minIndex];
-                        liftoffDecel = accel[minIndex];
-                    }
+                    // Stays 0 (none found) when the lowest deceleration is the first sample: the
+                    // record starts below the lift-off.
+                    startIndex = minIndex;
                     break;
                 }
+            }
+            if (startIndex > 0)
+            {
+                // The lift-off is the steepest rise of the deceleration against the falling speed
+                // after the start of the rise, each taken over the derivative window.
+                int liftoffIndex = startIndex;
+                double steepest = 0;
+                for (int i = startIndex; (i + halfWidth < n) && (speedOut[i + halfWidth] > minSpeed); i++)
+                {
+                    int before = Math.Max(0, i - halfWidth);
+                    double fall = speedOut[before] - speedOut[i + halfWidth];
+                    double rise = (fall > 0) ? (accel[before] - accel[i + halfWidth]) / fall : 0;
+                    if (rise > steepest)
+                    {
+                        steepest = rise;
+                        liftoffIndex = i;
+                    }
+                }
+                liftoffSpeed = speedOut[liftoffIndex];
+                liftoffDecel = accel[liftoffIndex];
             }
         }
     }

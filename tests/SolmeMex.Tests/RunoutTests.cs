@@ -1,9 +1,34 @@
+using OxyPlot.WindowsForms;
 using PriviDex.DataProcessing;
 
 namespace SolmeMex.Tests;
 
 public class RunoutTests
 {
+    [Fact]
+    public void RunoutAfterARunAndAStopGivesTheLossesAndTheLiftoffOfTheMotor()
+    {
+        using var t = new TestDevice();
+        Assert.True(t.Device.Default.RunoutSupported);
+        t.Device.Default.RunoutDuration_s = 20;
+        t.Device.Default.SpeedReference = 10000;
+        t.Device.Default.Start = true;
+        Assert.True(TestDevice.WaitFor(() => t.Device.Default.ActualSpeed >= 9990, 20000));
+        t.Device.Default.Start = false;
+        Assert.True(TestDevice.WaitFor(() => t.Device.Default.ActualSpeed == 0, 20000));
+
+        var runout = new Runout(new PlotView(), new PlotView(), new PlotView()) { J = 1.8e-5, interPolOrder = 3 };
+        runout.plotModified += (s, e) => { };
+        runout.dT = t.Device.Default.RunoutSampleInterval_ms / 1000.0;
+        runout.arr_speed = t.Device.Default.RunoutBuffer;
+        runout.display(true);
+        // the simulated motor: bearing friction sets in below 8000 rpm; at 5000 rpm it loses
+        // (4e-4 + 4.8e-7 w + 2.5e-10 w^2 + 4e-3) Nm * w = 2.47 W
+        Assert.InRange(runout.Liftoff, 7800, 8200);
+        double at5krpm = Enumerable.Range(0, 3).Sum(i => runout.InterpolCoeff(i) * Math.Pow(5, i + 1));
+        Assert.InRange(at5krpm, 2.47 * 0.9, 2.47 * 1.1);
+    }
+
     /// <summary>Spin-down from 30000 rpm sampled every 10 ms: air and viscous losses, plus bearing
     /// friction below liftoff rpm; a little measurement noise.</summary>
     private static double[] SpinDown(double liftoff, double start = 30000)
@@ -19,11 +44,10 @@ public class RunoutTests
     public void GetLiftoff_FindsTheSpeedWhereTheDecelerationJumps()
     {
         RunoutSpeedProcessing.GetLiftoff(SpinDown(5000), 0.01, 1000, out double speed, out double decel, out int start, out double[] sp, out double[] acc, 0.3);
-        Assert.True(start > 0);
-        Assert.InRange(speed, 4800, 5300);
-        Assert.Equal(sp[start], speed);
-        Assert.Equal(acc[start], decel);
-        Assert.InRange(-decel, 60, 90);
+        // the rise starts above the lift-off; the mark sits in the jump from 75 to 375 rpm/s
+        Assert.InRange(sp[start], speed, 5500);
+        Assert.InRange(speed, 4800, 5200);
+        Assert.InRange(-decel, 100, 350);
     }
 
     [Fact]

@@ -1,0 +1,106 @@
+using System.Diagnostics;
+using System.Reflection;
+
+namespace SolmeMex.Tests;
+
+public class MotorToolsTests
+{
+    private static T Ctl<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
+
+    [Fact]
+    public void ParamEst_TuningRunsTo100AndGivesTheValuesOfTheMotor()
+    {
+        using var t = new TestDevice();
+        using var f = new frmParamEst(t.Device);
+        f.Show();
+        // keeps the device's acceleration ratio (the box starts at 1 krpm/s)
+        Ctl<TextBox>(f, "tb_accRatio").Text = (t.Device.Parameters.AccRatioBelowSync / 1000).ToString();
+        Ctl<Button>(f, "b_tune").PerformClick();
+        Assert.True(TestDevice.WaitFor(() => Ctl<Button>(f, "b_accept").Enabled, 15000));
+        // the simulated motor's own constants
+        Assert.Equal(4.12e-3, f.pmFluxLinkage, 1e-7);
+        Assert.Equal(1.8e-5, f.axialInertia, 1e-9);
+        Assert.Equal(0.042, f.phaseResistance, 1e-6);
+        Assert.Equal(16.5e-6, f.phaseInductance, 1e-9);
+        Assert.Contains("16.5 uH", Ctl<Label>(f, "lab_info").Text);
+        Ctl<Button>(f, "b_accept").PerformClick();
+        Assert.True(f.doSave);
+    }
+
+    [Fact]
+    public void ParamEst_ATuningThatCannotStartIsNotAccepted()
+    {
+        using var t = new TestDevice();
+        int syncCurrent = t.Device.Parameters.SyncCurrent;
+        using var f = new frmParamEst(t.Device);
+        f.Show();
+        // keeps the device's acceleration ratio (the box starts at 1 krpm/s)
+        Ctl<TextBox>(f, "tb_accRatio").Text = (t.Device.Parameters.AccRatioBelowSync / 1000).ToString();
+        try
+        {
+            // an entry that is not a number: nothing is written, nothing starts
+            Ctl<TextBox>(f, "tb_syncCurrent").Text = "100";
+            Ctl<TextBox>(f, "tb_polePairs").Text = "two";
+            Ctl<Button>(f, "b_tune").PerformClick();
+            Assert.Equal("Tune", Ctl<Button>(f, "b_tune").Text);
+            Assert.Equal(syncCurrent, t.Device.Parameters.SyncCurrent);
+            // a synchronisation current too low to start the motor
+            Ctl<TextBox>(f, "tb_polePairs").Text = "1";
+            Ctl<Button>(f, "b_tune").PerformClick();
+            Assert.Equal("Stop", Ctl<Button>(f, "b_tune").Text);
+            Assert.True(TestDevice.WaitFor(() => Ctl<Button>(f, "b_tune").Text == "Tune", 15000));
+            Assert.Contains("could not start up", Ctl<Label>(f, "lab_info").Text);
+            Assert.False(Ctl<Button>(f, "b_accept").Enabled);
+        }
+        finally
+        {
+            t.Device.Parameters.SyncCurrent = syncCurrent;
+        }
+    }
+
+    [Fact]
+    public void RunningIn_TwoStepProfileDrivesTheDeviceThroughBoth()
+    {
+        using var t = new TestDevice();
+        using var f = new frmRunningIn(t.Device);
+        f.Show();
+        string profile = Path.GetTempFileName();
+        File.WriteAllText(profile, "4000\tCW\t1\n2000\tCW\t1\n");
+        Assert.True((bool)typeof(frmRunningIn).GetMethod("LoadRuninProfile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { profile }));
+        File.Delete(profile);
+        var clock = Stopwatch.StartNew();
+        var samples = new List<(long ms, int rpm)>();
+        Ctl<Button>(f, "b_startstop").PerformClick();
+        Assert.True(TestDevice.WaitFor(() => { samples.Add((clock.ElapsedMilliseconds, t.Device.Default.ActualSpeed)); return Ctl<Button>(f, "b_saveResults").Enabled; }, 30000));
+        // one second at 4000 rpm, then one second at 2000 rpm
+        var at4000 = samples.Where(s => Math.Abs(s.rpm - 4000) < 50).ToList();
+        var at2000 = samples.Where(s => s.ms > at4000.Last().ms && Math.Abs(s.rpm - 2000) < 50).ToList();
+        Assert.InRange(at4000.Last().ms - at4000.First().ms, 800, 1500);
+        Assert.InRange(at2000.Last().ms - at2000.First().ms, 800, 1500);
+        Assert.Equal(0, t.Device.Default.ActualSpeed);
+        // the revolutions counted match those planned, the slow-down from 4000 to 2000 rpm included
+        double[] revolutions = Ctl<Label>(f, "lab_nrOfRotations").Text.Split('/').Select(double.Parse).ToArray();
+        Assert.InRange(revolutions[0], 0.85 * revolutions[1], 1.15 * revolutions[1]);
+    }
+
+    [Fact]
+    public void RunningInEdit_RefusesAStepThatIsNoNumberOrNegative()
+    {
+        using var f = new frmRunningInEdit(1000, 10, false);
+        f.Show();
+        foreach (var (speed, duration) in new[] { ("fast", "10"), ("1000", "-1") })
+        {
+            Ctl<TextBox>(f, "tb_speed").Text = speed;
+            Ctl<TextBox>(f, "tb_duration").Text = duration;
+            Ctl<Button>(f, "b_ok").PerformClick();
+            Assert.False(f.Valid);
+            Assert.True(f.Visible);
+        }
+        Ctl<TextBox>(f, "tb_speed").Text = "2500";
+        Ctl<TextBox>(f, "tb_duration").Text = "5";
+        Ctl<RadioButton>(f, "rb_ccw").Checked = true;
+        Ctl<Button>(f, "b_ok").PerformClick();
+        Assert.True(f.Valid && f.CCW);
+        Assert.Equal((2500.0, 5.0), (f.Speed, f.Duration));
+    }
+}
