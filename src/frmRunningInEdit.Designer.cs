@@ -120,7 +120,7 @@ namespace SolmeMex
             this.lab_info.Name = "lab_info";
             this.lab_info.Size = new System.Drawing.Size(250, 15);
             this.lab_info.TabIndex = 9;
-            this.lab_info.Text = "Speed and duration must be numbers of 0 or more.";
+            this.lab_info.Text = "Speed and duration must be 0 or more.";
             this.lab_info.Visible = false;
             // 
             // b_cancel
