@@ -33,6 +33,8 @@ namespace SolmeMex
             mi_updateFirmware = new System.Windows.Forms.ToolStripMenuItem();
             mi_restart = new System.Windows.Forms.ToolStripMenuItem();
             mi_reconnect = new System.Windows.Forms.ToolStripMenuItem();
+            mi_paramEst = new System.Windows.Forms.ToolStripMenuItem();
+            mi_runningIn = new System.Windows.Forms.ToolStripMenuItem();
             pnl_device = new System.Windows.Forms.Panel();
             lab_device = new System.Windows.Forms.Label();
             cb_devices = new System.Windows.Forms.ComboBox();
@@ -89,6 +91,22 @@ namespace SolmeMex
             lv_info = new System.Windows.Forms.ListView();
             colProperty = new System.Windows.Forms.ColumnHeader();
             colInfoValue = new System.Windows.Forms.ColumnHeader();
+            tp_runout = new System.Windows.Forms.TabPage();
+            pnl_runout = new System.Windows.Forms.Panel();
+            lab_runoutDuration = new System.Windows.Forms.Label();
+            nud_runoutDuration = new System.Windows.Forms.NumericUpDown();
+            b_runoutRecord = new System.Windows.Forms.Button();
+            lab_runoutJ = new System.Windows.Forms.Label();
+            tb_runoutJ = new System.Windows.Forms.TextBox();
+            lab_runoutOrder = new System.Windows.Forms.Label();
+            nud_runoutOrder = new System.Windows.Forms.NumericUpDown();
+            b_runoutRead = new System.Windows.Forms.Button();
+            b_runoutSave = new System.Windows.Forms.Button();
+            lab_runoutResult = new System.Windows.Forms.Label();
+            pv_runoutSpeed = new OxyPlot.WindowsForms.PlotView();
+            pv_runoutLosses = new OxyPlot.WindowsForms.PlotView();
+            pv_runoutLiftoff = new OxyPlot.WindowsForms.PlotView();
+            sfd_runout = new System.Windows.Forms.SaveFileDialog();
             il_errors = new System.Windows.Forms.ImageList(components);
             tmr_reconnect = new System.Windows.Forms.Timer(components);
             ofd_paramSet = new System.Windows.Forms.OpenFileDialog();
@@ -110,6 +128,10 @@ namespace SolmeMex
             tp_logging.SuspendLayout();
             pnl_loggingSide.SuspendLayout();
             tp_info.SuspendLayout();
+            tp_runout.SuspendLayout();
+            pnl_runout.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)nud_runoutDuration).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)nud_runoutOrder).BeginInit();
             SuspendLayout();
             // 
             // ms_main
@@ -156,7 +178,7 @@ namespace SolmeMex
             // 
             // mi_device
             // 
-            mi_device.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { mi_resetEEPROM, mi_updateFirmware, mi_restart, mi_reconnect });
+            mi_device.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { mi_resetEEPROM, mi_updateFirmware, mi_restart, mi_reconnect, mi_paramEst, mi_runningIn });
             mi_device.Name = "mi_device";
             mi_device.Text = "&Device";
             // 
@@ -201,6 +223,18 @@ namespace SolmeMex
             mi_reconnect.Name = "mi_reconnect";
             mi_reconnect.Text = "Reconnect";
             mi_reconnect.Click += mi_reconnect_Click;
+            // 
+            // mi_paramEst
+            // 
+            mi_paramEst.Name = "mi_paramEst";
+            mi_paramEst.Text = "Auto tuning...";
+            mi_paramEst.Click += mi_paramEst_Click;
+            // 
+            // mi_runningIn
+            // 
+            mi_runningIn.Name = "mi_runningIn";
+            mi_runningIn.Text = "Running-in bearings...";
+            mi_runningIn.Click += mi_runningIn_Click;
             // 
             // pnl_device
             // 
@@ -646,6 +680,135 @@ namespace SolmeMex
             colInfoValue.Text = "Value";
             colInfoValue.Width = 240;
             // 
+            // tp_runout
+            // 
+            tp_runout.Controls.Add(pv_runoutLiftoff);
+            tp_runout.Controls.Add(pv_runoutLosses);
+            tp_runout.Controls.Add(pv_runoutSpeed);
+            tp_runout.Controls.Add(lab_runoutResult);
+            tp_runout.Controls.Add(pnl_runout);
+            tp_runout.Name = "tp_runout";
+            tp_runout.Text = "Runout";
+            tp_runout.UseVisualStyleBackColor = true;
+            // 
+            // pnl_runout
+            // 
+            pnl_runout.Controls.Add(lab_runoutDuration);
+            pnl_runout.Controls.Add(nud_runoutDuration);
+            pnl_runout.Controls.Add(b_runoutRecord);
+            pnl_runout.Controls.Add(lab_runoutJ);
+            pnl_runout.Controls.Add(tb_runoutJ);
+            pnl_runout.Controls.Add(lab_runoutOrder);
+            pnl_runout.Controls.Add(nud_runoutOrder);
+            pnl_runout.Controls.Add(b_runoutRead);
+            pnl_runout.Controls.Add(b_runoutSave);
+            pnl_runout.Dock = System.Windows.Forms.DockStyle.Top;
+            pnl_runout.Name = "pnl_runout";
+            pnl_runout.Size = new System.Drawing.Size(990, 40);
+            // 
+            // lab_runoutDuration
+            // 
+            lab_runoutDuration.AutoSize = true;
+            lab_runoutDuration.Location = new System.Drawing.Point(8, 12);
+            lab_runoutDuration.Name = "lab_runoutDuration";
+            lab_runoutDuration.Text = "Duration (s)";
+            // 
+            // nud_runoutDuration
+            // 
+            nud_runoutDuration.Location = new System.Drawing.Point(90, 8);
+            nud_runoutDuration.Maximum = new decimal(new int[] { 3600, 0, 0, 0 });
+            nud_runoutDuration.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
+            nud_runoutDuration.Name = "nud_runoutDuration";
+            nud_runoutDuration.Size = new System.Drawing.Size(70, 23);
+            nud_runoutDuration.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
+            nud_runoutDuration.Value = new decimal(new int[] { 60, 0, 0, 0 });
+            // 
+            // b_runoutRecord
+            // 
+            b_runoutRecord.Location = new System.Drawing.Point(168, 6);
+            b_runoutRecord.Name = "b_runoutRecord";
+            b_runoutRecord.Size = new System.Drawing.Size(150, 27);
+            b_runoutRecord.Text = "Record at next stop";
+            b_runoutRecord.UseVisualStyleBackColor = true;
+            b_runoutRecord.Click += b_runoutRecord_Click;
+            // 
+            // lab_runoutJ
+            // 
+            lab_runoutJ.AutoSize = true;
+            lab_runoutJ.Location = new System.Drawing.Point(340, 12);
+            lab_runoutJ.Name = "lab_runoutJ";
+            lab_runoutJ.Text = "Inertia J (kg m²)";
+            // 
+            // tb_runoutJ
+            // 
+            tb_runoutJ.Location = new System.Drawing.Point(450, 8);
+            tb_runoutJ.Name = "tb_runoutJ";
+            tb_runoutJ.Size = new System.Drawing.Size(90, 23);
+            tb_runoutJ.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
+            // 
+            // lab_runoutOrder
+            // 
+            lab_runoutOrder.AutoSize = true;
+            lab_runoutOrder.Location = new System.Drawing.Point(556, 12);
+            lab_runoutOrder.Name = "lab_runoutOrder";
+            lab_runoutOrder.Text = "Interpolation order";
+            // 
+            // nud_runoutOrder
+            // 
+            nud_runoutOrder.Location = new System.Drawing.Point(668, 8);
+            nud_runoutOrder.Maximum = new decimal(new int[] { 5, 0, 0, 0 });
+            nud_runoutOrder.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
+            nud_runoutOrder.Name = "nud_runoutOrder";
+            nud_runoutOrder.Size = new System.Drawing.Size(45, 23);
+            nud_runoutOrder.Value = new decimal(new int[] { 3, 0, 0, 0 });
+            // 
+            // b_runoutRead
+            // 
+            b_runoutRead.Location = new System.Drawing.Point(730, 6);
+            b_runoutRead.Name = "b_runoutRead";
+            b_runoutRead.Size = new System.Drawing.Size(110, 27);
+            b_runoutRead.Text = "Read runout";
+            b_runoutRead.UseVisualStyleBackColor = true;
+            b_runoutRead.Click += b_runoutRead_Click;
+            // 
+            // b_runoutSave
+            // 
+            b_runoutSave.Enabled = false;
+            b_runoutSave.Location = new System.Drawing.Point(846, 6);
+            b_runoutSave.Name = "b_runoutSave";
+            b_runoutSave.Size = new System.Drawing.Size(110, 27);
+            b_runoutSave.Text = "Save speed...";
+            b_runoutSave.UseVisualStyleBackColor = true;
+            b_runoutSave.Click += b_runoutSave_Click;
+            // 
+            // lab_runoutResult
+            // 
+            lab_runoutResult.Dock = System.Windows.Forms.DockStyle.Top;
+            lab_runoutResult.Name = "lab_runoutResult";
+            lab_runoutResult.Padding = new System.Windows.Forms.Padding(8, 0, 0, 0);
+            lab_runoutResult.Size = new System.Drawing.Size(990, 24);
+            // 
+            // pv_runoutSpeed
+            // 
+            pv_runoutSpeed.Dock = System.Windows.Forms.DockStyle.Top;
+            pv_runoutSpeed.Name = "pv_runoutSpeed";
+            pv_runoutSpeed.Size = new System.Drawing.Size(990, 280);
+            // 
+            // pv_runoutLosses
+            // 
+            pv_runoutLosses.Dock = System.Windows.Forms.DockStyle.Left;
+            pv_runoutLosses.Name = "pv_runoutLosses";
+            pv_runoutLosses.Size = new System.Drawing.Size(495, 300);
+            // 
+            // pv_runoutLiftoff
+            // 
+            pv_runoutLiftoff.Dock = System.Windows.Forms.DockStyle.Fill;
+            pv_runoutLiftoff.Name = "pv_runoutLiftoff";
+            // 
+            // sfd_runout
+            // 
+            sfd_runout.Filter = "Text file|*.txt|All files|*.*";
+            // 
             // tmr_reconnect
             // 
             tmr_reconnect.Interval = 1000;
@@ -689,6 +852,11 @@ namespace SolmeMex
             tp_logging.ResumeLayout(false);
             pnl_loggingSide.ResumeLayout(false);
             tp_info.ResumeLayout(false);
+            tp_runout.ResumeLayout(false);
+            pnl_runout.ResumeLayout(false);
+            pnl_runout.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)nud_runoutDuration).EndInit();
+            ((System.ComponentModel.ISupportInitialize)nud_runoutOrder).EndInit();
             ResumeLayout(false);
             PerformLayout();
         }
@@ -710,6 +878,8 @@ namespace SolmeMex
         internal System.Windows.Forms.ToolStripMenuItem mi_updateFirmware;
         internal System.Windows.Forms.ToolStripMenuItem mi_restart;
         internal System.Windows.Forms.ToolStripMenuItem mi_reconnect;
+        internal System.Windows.Forms.ToolStripMenuItem mi_paramEst;
+        internal System.Windows.Forms.ToolStripMenuItem mi_runningIn;
         private System.Windows.Forms.Panel pnl_device;
         private System.Windows.Forms.Label lab_device;
         internal System.Windows.Forms.ComboBox cb_devices;
@@ -772,5 +942,21 @@ namespace SolmeMex
         private System.Windows.Forms.SaveFileDialog sfd_paramSet;
         private System.Windows.Forms.OpenFileDialog ofd_firmware;
         private System.Windows.Forms.SaveFileDialog sfd_supportZip;
+        internal System.Windows.Forms.TabPage tp_runout;
+        private System.Windows.Forms.Panel pnl_runout;
+        private System.Windows.Forms.Label lab_runoutDuration;
+        internal System.Windows.Forms.NumericUpDown nud_runoutDuration;
+        internal System.Windows.Forms.Button b_runoutRecord;
+        private System.Windows.Forms.Label lab_runoutJ;
+        internal System.Windows.Forms.TextBox tb_runoutJ;
+        private System.Windows.Forms.Label lab_runoutOrder;
+        internal System.Windows.Forms.NumericUpDown nud_runoutOrder;
+        internal System.Windows.Forms.Button b_runoutRead;
+        private System.Windows.Forms.Button b_runoutSave;
+        internal System.Windows.Forms.Label lab_runoutResult;
+        private OxyPlot.WindowsForms.PlotView pv_runoutSpeed;
+        private OxyPlot.WindowsForms.PlotView pv_runoutLosses;
+        private OxyPlot.WindowsForms.PlotView pv_runoutLiftoff;
+        private System.Windows.Forms.SaveFileDialog sfd_runout;
     }
 }

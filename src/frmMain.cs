@@ -21,6 +21,7 @@ namespace SolmeMex
         private bool _fullConnection;
         private bool _isFirstError = true;
         private bool _updatingSpeedRef;
+        internal Runout _runout;
 
         public frmMain(int advanced_mode)
         {
@@ -46,6 +47,9 @@ namespace SolmeMex
             _celDev.evnt_FwUpdateParamModAllowedChanged += (s, fw, paramMod) => onUiThread(() => showPermissions(fw));
             _celDev.evnt_ParametersModified += (s, e) => onUiThread(() => b_download.Enabled = _celDev.Parameters.DownloadEnabled);
             _celDev.evnt_ParameterTreeChanged += (s, e) => onUiThread(fillParameterTree);
+
+            _runout = new Runout(pv_runoutSpeed, pv_runoutLosses, pv_runoutLiftoff);
+            _runout.plotModified += (s, e) => showRunoutResult();
 
             showConnection(false, false);
             fillDeviceList();
@@ -130,7 +134,7 @@ namespace SolmeMex
         private void showConnection(bool full, bool connected)
         {
             tp_control.Enabled = tp_parameters.Enabled = full;
-            mi_loadParamSet.Enabled = mi_saveParamSet.Enabled = mi_resetEEPROM.Enabled = mi_restart.Enabled = full;
+            mi_loadParamSet.Enabled = mi_saveParamSet.Enabled = mi_resetEEPROM.Enabled = mi_restart.Enabled = mi_paramEst.Enabled = mi_runningIn.Enabled = full;
             mi_updateFirmware.Enabled = connected && !full;
             mi_reconnect.Enabled = b_disconnect.Enabled = connected;
             b_connect.Enabled = cb_devices.Enabled = !connected;
@@ -157,6 +161,7 @@ namespace SolmeMex
             cb_paramSet.Items.Clear();
             lab_paramTitle.Text = lab_state.Text = lab_actualSpeed.Text = lab_errors.Text = "";
             tb_bigView.Visible = b_ackFailure.Enabled = false;
+            tc_main.TabPages.Remove(tp_runout);
         }
 
         private void attachPages()
@@ -176,6 +181,10 @@ namespace SolmeMex
             _updatingSpeedRef = false;
             showSpeedReference(_celDev.Default.SpeedReference);
             lab_actualSpeed.Text = _celDev.Default.ActualSpeed.ToString();
+
+            if (_celDev.Default.RunoutSupported)
+                tc_main.TabPages.Add(tp_runout);
+            tb_runoutJ.Text = _celDev.Parameters.AxInertia.ToString();
 
             _celDev.Errors.evnt_NewErrorHistoryItem += (s, item) => onUiThread(() => addHistoryItem(item));
             _celDev.Errors.evnt_NewErrorCountItem += (s, bit, count) => onUiThread(() => addErrorCount(bit, count));
@@ -251,6 +260,42 @@ namespace SolmeMex
         }
 
         #endregion Control page
+
+        #region Runout page
+
+        private void b_runoutRecord_Click(object sender, EventArgs e)
+        {
+            // The converter records the speed for this long after the next stop.
+            _celDev.Default.RunoutDuration_s = (uint)nud_runoutDuration.Value;
+        }
+
+        private void b_runoutRead_Click(object sender, EventArgs e)
+        {
+            _runout.dT = _celDev.Default.RunoutSampleInterval_ms / 1000.0;
+            _runout.arr_speed = _celDev.Default.RunoutBuffer;
+            if (double.TryParse(tb_runoutJ.Text, out double j))
+                _runout.J = j;
+            _runout.interPolOrder = (int)nud_runoutOrder.Value;
+            _runout.display(true);
+            // Runout leaves its plots disabled until there is data.
+            pv_runoutSpeed.Enabled = pv_runoutLosses.Enabled = pv_runoutLiftoff.Enabled = b_runoutSave.Enabled = _runout.arr_speed?.Length > 0;
+        }
+
+        private void showRunoutResult()
+        {
+            string losses = string.Join(" + ", Enumerable.Range(0, _runout.interPolOrder).Select(i => _runout.InterpolCoeff(i).ToString("G3") + " n^" + (i + 1)));
+            lab_runoutResult.Text = "Lift-off: " + (double.IsNaN(_runout.Liftoff) ? "none" : _runout.Liftoff.ToString("F0") + " rpm")
+                + "    Range: " + _runout.MaxSpeedSelected + " to " + _runout.MinSpeedSelected + " rpm in " + _runout.SpeedDurationSelected.ToString("F2") + " s"
+                + "    Losses (W, n in krpm): " + losses;
+        }
+
+        private void b_runoutSave_Click(object sender, EventArgs e)
+        {
+            if (sfd_runout.ShowDialog() == DialogResult.OK && !_runout.SaveSpeedArray(sfd_runout.FileName))
+                MessageBox.Show("The speed array could not be saved.", "Save runout", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        #endregion Runout page
 
         #region Parameters page
 
@@ -491,6 +536,17 @@ namespace SolmeMex
         private void mi_reconnect_Click(object sender, EventArgs e)
         {
             _celDev.Reconnect(this);
+        }
+
+        private void mi_paramEst_Click(object sender, EventArgs e)
+        {
+            using (var f = new frmParamEst(_celDev))
+                f.ShowDialog(this);
+        }
+
+        private void mi_runningIn_Click(object sender, EventArgs e)
+        {
+            new frmRunningIn(_celDev).Show(this);
         }
 
         /// <summary>

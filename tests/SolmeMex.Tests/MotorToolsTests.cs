@@ -7,10 +7,19 @@ public class MotorToolsTests
 {
     private static T Ctl<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
+    /// <summary>The stand-in keeps its state from test to test: the tools start with the motor stopped.</summary>
+    private static TestDevice Stopped()
+    {
+        var t = new TestDevice();
+        t.Device.Default.Start = false;
+        Assert.True(TestDevice.WaitFor(() => t.Device.Default.ActualSpeed == 0, 20000));
+        return t;
+    }
+
     [Fact]
     public void ParamEst_TuningRunsTo100AndGivesTheValuesOfTheMotor()
     {
-        using var t = new TestDevice();
+        using var t = Stopped();
         using var f = new frmParamEst(t.Device);
         f.Show();
         // keeps the device's acceleration ratio (the box starts at 1 krpm/s)
@@ -30,7 +39,7 @@ public class MotorToolsTests
     [Fact]
     public void ParamEst_ATuningThatCannotStartIsNotAccepted()
     {
-        using var t = new TestDevice();
+        using var t = Stopped();
         int syncCurrent = t.Device.Parameters.SyncCurrent;
         using var f = new frmParamEst(t.Device);
         f.Show();
@@ -61,7 +70,7 @@ public class MotorToolsTests
     [Fact]
     public void RunningIn_TwoStepProfileDrivesTheDeviceThroughBoth()
     {
-        using var t = new TestDevice();
+        using var t = Stopped();
         using var f = new frmRunningIn(t.Device);
         f.Show();
         string profile = Path.GetTempFileName();

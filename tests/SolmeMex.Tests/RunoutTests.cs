@@ -1,4 +1,3 @@
-using OxyPlot.WindowsForms;
 using PriviDex.DataProcessing;
 
 namespace SolmeMex.Tests;
@@ -6,27 +5,27 @@ namespace SolmeMex.Tests;
 public class RunoutTests
 {
     [Fact]
-    public void RunoutAfterARunAndAStopGivesTheLossesAndTheLiftoffOfTheMotor()
+    public void RunoutPageAfterARunAndAStopGivesTheLossesAndTheLiftoffOfTheMotor()
     {
-        using var t = new TestDevice();
-        Assert.True(t.Device.Default.RunoutSupported);
-        t.Device.Default.RunoutDuration_s = 20;
-        t.Device.Default.SpeedReference = 10000;
-        t.Device.Default.Start = true;
-        Assert.True(TestDevice.WaitFor(() => t.Device.Default.ActualSpeed >= 9990, 20000));
-        t.Device.Default.Start = false;
-        Assert.True(TestDevice.WaitFor(() => t.Device.Default.ActualSpeed == 0, 20000));
+        using var w = new MainWindow();
+        var f = w.F;
+        f.tc_main.SelectedTab = f.tp_runout;
+        f.nud_runoutDuration.Value = 20;
+        f.b_runoutRecord.PerformClick();
+        f.tc_main.SelectedTab = f.tp_control;
+        f.nud_speedRef.Value = 10000;
+        f.b_start.PerformClick();
+        Assert.True(TestDevice.WaitFor(() => w.Device.Default.ActualSpeed >= 9990, 20000));
+        w.StopMotor();
 
-        var runout = new Runout(new PlotView(), new PlotView(), new PlotView()) { J = 1.8e-5, interPolOrder = 3 };
-        runout.plotModified += (s, e) => { };
-        runout.dT = t.Device.Default.RunoutSampleInterval_ms / 1000.0;
-        runout.arr_speed = t.Device.Default.RunoutBuffer;
-        runout.display(true);
+        f.tc_main.SelectedTab = f.tp_runout;
+        f.tb_runoutJ.Text = 1.8e-5.ToString();
+        f.b_runoutRead.PerformClick();
         // the simulated motor: bearing friction sets in below 8000 rpm; at 5000 rpm it loses
         // (4e-4 + 4.8e-7 w + 2.5e-10 w^2 + 4e-3) Nm * w = 2.47 W
-        Assert.InRange(runout.Liftoff, 7800, 8200);
-        double at5krpm = Enumerable.Range(0, 3).Sum(i => runout.InterpolCoeff(i) * Math.Pow(5, i + 1));
-        Assert.InRange(at5krpm, 2.47 * 0.9, 2.47 * 1.1);
+        Assert.InRange(f._runout.Liftoff, 7800, 8200);
+        Assert.InRange(AuxFunctions.InterpolFunc(5), 2.47 * 0.9, 2.47 * 1.1);
+        Assert.StartsWith("Lift-off: " + f._runout.Liftoff.ToString("F0") + " rpm", f.lab_runoutResult.Text);
     }
 
     /// <summary>Spin-down from 30000 rpm sampled every 10 ms: air and viscous losses, plus bearing
