@@ -720,7 +720,6 @@ namespace SolmeMex
             nud_runoutDuration.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
             nud_runoutDuration.Name = "nud_runoutDuration";
             nud_runoutDuration.Size = new System.Drawing.Size(70, 23);
-            nud_runoutDuration.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             nud_runoutDuration.Value = new decimal(new int[] { 60, 0, 0, 0 });
             // 
             // b_runoutRecord
