@@ -112,6 +112,7 @@ namespace SolmeMex
             bool reconnect = !connected && type == LanbezaDevice.CONNECTIONTYPES.CP_WILLRECONNECT;
             // A version 3 bootloader is fully connected but reports CP_FIRMWARE as well.
             _fullConnection = connected && type == LanbezaDevice.CONNECTIONTYPES.CP_FIRMWARE && !dev.IsBootloader;
+            _celDev.Logging.EnableReset = _fullConnection;
             showConnection(_fullConnection, connected || reconnect);
             // A bootloader that needs an update itself cannot take a firmware.
             mi_updateFirmware.Enabled &= dev.DevStatus != LanbezaDevice.DeviceStatus.UPDATE_REQUIRED_NOT_POSSIBLE;
