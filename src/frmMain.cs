@@ -21,6 +21,7 @@ namespace SolmeMex
         private bool _fullConnection;
         private bool _isFirstError = true;
         private bool _updatingSpeedRef;
+        internal Runout _runout;
 
         public frmMain(int advanced_mode)
         {
@@ -52,6 +53,9 @@ namespace SolmeMex
             _celDev.evnt_ParametersModified += (s, e) => onUiThread(() => b_download.Enabled = _celDev.Parameters.DownloadEnabled);
             _celDev.evnt_ParameterTreeChanged += (s, e) => onUiThread(fillParameterTree);
             _celDev.evnt_DebugLoggingMessage += (s, msg) => onUiThread(() => tb_debugMessages.AppendText(msg.Sender + ": " + msg.Message.TrimEnd() + Environment.NewLine));
+
+            _runout = new Runout(pv_runoutSpeed, pv_runoutLosses, pv_runoutLiftoff);
+            _runout.plotModified += (s, e) => showRunoutResult();
 
             showConnection(false, false);
             fillDeviceList();
@@ -114,6 +118,7 @@ namespace SolmeMex
             bool reconnect = !connected && type == LanbezaDevice.CONNECTIONTYPES.CP_WILLRECONNECT;
             // A version 3 bootloader is fully connected but reports CP_FIRMWARE as well.
             _fullConnection = connected && type == LanbezaDevice.CONNECTIONTYPES.CP_FIRMWARE && !dev.IsBootloader;
+            _celDev.Logging.EnableReset = _fullConnection;
             showConnection(_fullConnection, connected || reconnect);
             // A bootloader that needs an update itself cannot take a firmware.
             mi_updateFirmware.Enabled &= dev.DevStatus != LanbezaDevice.DeviceStatus.UPDATE_REQUIRED_NOT_POSSIBLE;
@@ -136,7 +141,7 @@ namespace SolmeMex
         private void showConnection(bool full, bool connected)
         {
             tp_control.Enabled = tp_parameters.Enabled = tp_compressorMap.Enabled = tp_expert.Enabled = full;
-            mi_loadParamSet.Enabled = mi_saveParamSet.Enabled = mi_resetEEPROM.Enabled = mi_restart.Enabled = full;
+            mi_loadParamSet.Enabled = mi_saveParamSet.Enabled = mi_resetEEPROM.Enabled = mi_restart.Enabled = mi_paramEst.Enabled = mi_runningIn.Enabled = full;
             mi_updateFirmware.Enabled = connected && !full;
             mi_reconnect.Enabled = b_disconnect.Enabled = connected;
             b_connect.Enabled = cb_devices.Enabled = !connected;
@@ -163,6 +168,7 @@ namespace SolmeMex
             cb_paramSet.Items.Clear();
             lab_paramTitle.Text = lab_state.Text = lab_actualSpeed.Text = lab_errors.Text = lab_compressorMapValues.Text = "";
             tb_bigView.Visible = b_ackFailure.Enabled = false;
+            tc_main.TabPages.Remove(tp_runout);
         }
 
         private void attachPages()
@@ -182,6 +188,10 @@ namespace SolmeMex
             _updatingSpeedRef = false;
             showSpeedReference(_celDev.Default.SpeedReference);
             lab_actualSpeed.Text = _celDev.Default.ActualSpeed.ToString();
+
+            if (_celDev.Default.RunoutSupported)
+                tc_main.TabPages.Add(tp_runout);
+            tb_runoutJ.Text = _celDev.Parameters.AxInertia.ToString();
 
             _celDev.Errors.evnt_NewErrorHistoryItem += (s, item) => onUiThread(() => addHistoryItem(item));
             _celDev.Errors.evnt_NewErrorCountItem += (s, bit, count) => onUiThread(() => addErrorCount(bit, count));
@@ -262,6 +272,42 @@ namespace SolmeMex
         }
 
         #endregion Control page
+
+        #region Runout page
+
+        private void b_runoutRecord_Click(object sender, EventArgs e)
+        {
+            // The converter records the speed for this long after the next stop.
+            _celDev.Default.RunoutDuration_s = (uint)nud_runoutDuration.Value;
+        }
+
+        private void b_runoutRead_Click(object sender, EventArgs e)
+        {
+            _runout.dT = _celDev.Default.RunoutSampleInterval_ms / 1000.0;
+            _runout.arr_speed = _celDev.Default.RunoutBuffer;
+            if (double.TryParse(tb_runoutJ.Text, out double j))
+                _runout.J = j;
+            _runout.interPolOrder = (int)nud_runoutOrder.Value;
+            _runout.display(true);
+            // Runout leaves its plots disabled until there is data.
+            pv_runoutSpeed.Enabled = pv_runoutLosses.Enabled = pv_runoutLiftoff.Enabled = b_runoutSave.Enabled = _runout.arr_speed?.Length > 0;
+        }
+
+        private void showRunoutResult()
+        {
+            string losses = string.Join(" + ", Enumerable.Range(0, _runout.interPolOrder).Select(i => _runout.InterpolCoeff(i).ToString("G3") + " n^" + (i + 1)));
+            lab_runoutResult.Text = "Lift-off: " + (double.IsNaN(_runout.Liftoff) ? "none" : _runout.Liftoff.ToString("F0") + " rpm")
+                + "    Range: " + _runout.MaxSpeedSelected + " to " + _runout.MinSpeedSelected + " rpm in " + _runout.SpeedDurationSelected.ToString("F2") + " s"
+                + "    Losses (W, n in krpm): " + losses;
+        }
+
+        private void b_runoutSave_Click(object sender, EventArgs e)
+        {
+            if (sfd_runout.ShowDialog() == DialogResult.OK && !_runout.SaveSpeedArray(sfd_runout.FileName))
+                MessageBox.Show("The speed array could not be saved.", "Save runout", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        #endregion Runout page
 
         #region Parameters page
 
@@ -568,7 +614,7 @@ namespace SolmeMex
 
         internal void loadParameterSet(string fileName)
         {
-            // A loaded set changes the tree event's page, which shows the new values.
+            // LoadFile raises the tree event, whose handler shows the page again with the loaded values.
             ValnedorInt.CS_STATUS status = _celDev.Parameters.LoadFile(fileName);
             if (status != ValnedorInt.CS_STATUS.CC_OK)
                 MessageBox.Show("The parameter set could not be loaded (" + status + ").", "Load parameter set", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -624,6 +670,17 @@ namespace SolmeMex
             _celDev.Reconnect(this);
         }
 
+        private void mi_paramEst_Click(object sender, EventArgs e)
+        {
+            using (var f = new frmParamEst(_celDev))
+                f.ShowDialog(this);
+        }
+
+        private void mi_runningIn_Click(object sender, EventArgs e)
+        {
+            new frmRunningIn(_celDev).Show(this);
+        }
+
         /// <summary>
         /// Lists the earlier logs of the temp folder, newest first, one submenu per day.
         /// </summary>
@@ -643,7 +700,7 @@ namespace SolmeMex
             }
         }
 
-        internal void openLog(string filePath)
+        private void openLog(string filePath)
         {
             if (_celDev.Logging.SetTempLogFile(filePath))
                 tc_main.SelectedTab = tp_logging;
@@ -655,7 +712,7 @@ namespace SolmeMex
                 exportLogs(sfd_supportZip.FileName);
         }
 
-        internal void exportLogs(string zipFileName)
+        private void exportLogs(string zipFileName)
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);

@@ -471,11 +471,10 @@ namespace SolmeMex
                     }
                     if (aboveSyncSpeed)
                     {
-                        // This may be negative when slowing down while still above sync. The
-                        // rotation term stays signed, because a negative time times a positive
-                        // mean would undercount, so only the time is taken as absolute.
+                        // This is negative when slowing down, so the ramp time is taken as
+                        // absolute, for the time and for the revolutions alike.
                         double acctocontrol = (setSpeed - currentSpeed) / accAboveSync;
-                        ExpectedNrOfRotations += acctocontrol * 0.5 * ((setSpeed) + currentSpeed) / 60;
+                        ExpectedNrOfRotations += Math.Abs(acctocontrol) * 0.5 * ((setSpeed) + currentSpeed) / 60;
                         accTime += Math.Abs(acctocontrol);
                         currentTime += Math.Abs(acctocontrol);
                         currentSpeed = setSpeed;
@@ -487,7 +486,7 @@ namespace SolmeMex
                     else
                     {
                         double acctocontrol = (setSpeed - currentSpeed) / accBelowSync;
-                        ExpectedNrOfRotations += acctocontrol * 0.5 * ((setSpeed) + currentSpeed) / 60;
+                        ExpectedNrOfRotations += Math.Abs(acctocontrol) * 0.5 * ((setSpeed) + currentSpeed) / 60;
                         accTime += Math.Abs(acctocontrol);
                         currentTime += Math.Abs(acctocontrol);
                         currentSpeed = setSpeed;
@@ -612,7 +611,7 @@ namespace SolmeMex
                         }
                         System.Threading.Thread.Sleep(100);
                         double speed = _celDevice.Default.ActualSpeed;
-                        double power = _celDevice.VariableValueByID(15);
+                        double power = _celDevice.VariableValueByID((uint)PriviDex.ValnedorIntLib.ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER);
                         DateTime time = DateTime.Now;
                         if(@lasttime != DateTime.MinValue)
                         {
@@ -646,7 +645,7 @@ namespace SolmeMex
                     // value read at the start once the loop ends, whatever the reason the run
                     // ended.
                     _celDevice.Parameters.NegativeRotDirection = runinCCW[stepnr];
-                    _celDevice.Default.StartupState(propDefault.STARTUP_STATE.STRT_SPEEDCTRL, true);
+                    _celDevice.Default.StartupState(PriviDex.ValnedorIntLib.ValnedorIntVarList.STARTUP_STATE_legacy.STRT_SPEEDCTRL, true);
                     lastccw = runinCCW[stepnr];
                 }
                 while (true)
@@ -701,7 +700,7 @@ namespace SolmeMex
                     }
                     System.Threading.Thread.Sleep(100);
                     double speed = _celDevice.Default.ActualSpeed;
-                    double power = _celDevice.VariableValueByID(15);
+                    double power = _celDevice.VariableValueByID((uint)PriviDex.ValnedorIntLib.ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER);
                     DateTime time = DateTime.Now;
                     if (@lasttime != DateTime.MinValue)
                     {
