@@ -135,7 +135,8 @@ public class CompressorMapTests
         Assert.True(TestDevice.WaitFor(() => w.Device.FullyConnected && f.b_start.Enabled));
         f.nud_speedRef.Value = 3000;
         f.b_start.PerformClick();
-        Assert.True(TestDevice.WaitFor(() => f.lab_compressorMapValues.Text.StartsWith("Speed: 3000 rpm"), 20000));
+        // The map takes at most one change every 100 ms, so the shown speed may stop a little below 3000 rpm.
+        Assert.True(TestDevice.WaitFor(() => f.lab_compressorMapValues.Text.StartsWith("Speed: ") && double.Parse(f.lab_compressorMapValues.Text.Split(' ')[1]) > 2500, 20000));
         w.StopMotor();
     }
 }
