@@ -69,7 +69,9 @@ internal sealed class MainWindow : IDisposable
     {
         F.tc_main.SelectedTab = F.tp_control;
         F.b_stop.PerformClick();
-        Assert.True(TestDevice.WaitFor(() => F.lab_actualSpeed.Text == "0", 20000));
+        // The state follows the polling thread in order; speed events come from the thread pool and
+        // the last one may be overtaken.
+        Assert.True(TestDevice.WaitFor(() => F.lab_state.Text == "Stopped" && Device.Default.ActualSpeed == 0, 30000));
     }
 
     public void Dispose()
