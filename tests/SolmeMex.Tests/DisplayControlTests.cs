@@ -96,13 +96,17 @@ public class DisplayControlTests
         var v = t.Device.VarCollection.ParameterCollection().First(x => (x.Flags & ValnedorInt.VL_FLAGS.VL_FLG_NEEDS_RESET) != 0);
         var input = ShowParameter(t, panel, v);
         uint cycles = t.Device.RunTime.PowerCycles;
+        double before = DeviceValue(t, v);
 
-        input.Text = OtherValue(DeviceValue(t, v), v).ToString();
+        input.Text = OtherValue(before, v).ToString();
         Raise(input, "OnLeave", EventArgs.Empty);
         t.Device.Parameters.DownloadCurrentSection();
 
         t.Device.RunTime.Update();
         Assert.Equal(cycles + 1, t.Device.RunTime.PowerCycles);
+        // put back and restarted, so that later tests find no restart pending (it shows as a device error)
+        v.IntValue = (int)before;
+        t.Device.Restart();
     }
 
     [Fact]

@@ -75,7 +75,7 @@ public class LoggingTests
         Assert.NotSame(earlier, t.Device.LoggingDataObject);
         var file = new TempLogFile(earlier.TemporaryFileName);
         Assert.Contains(earlier.TemporaryFileName, Directory.GetFiles(Path.Combine(Path.GetTempPath(), "SolmeMex"), "*.log"));
-        Assert.Equal(earlier.NewestTs, file.LogDuration.TotalSeconds, 2);
+        Assert.Equal(earlier.NewestTs, file.LogDuration.TotalSeconds, 0.001); // TimeSpan keeps whole milliseconds
 
         t.Device.Logging.EnableReset = false;
         Assert.True(t.Device.Logging.SetTempLogFile(file.FilePath));
