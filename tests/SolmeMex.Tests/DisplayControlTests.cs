@@ -1,4 +1,3 @@
-using System.Reflection;
 using PriviDex.ValnedorIntLib;
 
 namespace SolmeMex.Tests;
@@ -10,21 +9,16 @@ namespace SolmeMex.Tests;
 /// </summary>
 public class DisplayControlTests
 {
-    /// <summary>Raises a control's event the way user input does, through its On... method.</summary>
-    static void Raise(Control c, string onEvent, EventArgs e) =>
-        c.GetType().GetMethod(onEvent, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null)!
-            .Invoke(c, new object[] { e });
-
     static void TypeAndPress(Control tb, string text, Keys key)
     {
         tb.Text = text;
-        Raise(tb, "OnKeyDown", new KeyEventArgs(key));
+        TestDevice.Raise(tb, "OnKeyDown", new KeyEventArgs(key));
     }
 
     static void Choose(ComboBox cb, int index)
     {
         cb.SelectedIndex = index;
-        Raise(cb, "OnSelectionChangeCommitted", EventArgs.Empty);
+        TestDevice.Raise(cb, "OnSelectionChangeCommitted", EventArgs.Empty);
     }
 
     static double DeviceValue(TestDevice t, Variable v)
@@ -78,7 +72,7 @@ public class DisplayControlTests
         double before = DeviceValue(t, v), value = OtherValue(before, v);
 
         input.Text = value.ToString();
-        Raise(input, "OnLeave", EventArgs.Empty);   // ValidateOnLeave: leaving the field commits
+        TestDevice.Raise(input, "OnLeave", EventArgs.Empty);   // ValidateOnLeave: leaving the field commits
 
         Assert.True(t.Device.Parameters.DownloadEnabled);
         Assert.Equal(before, DeviceValue(t, v));
@@ -99,7 +93,7 @@ public class DisplayControlTests
         double before = DeviceValue(t, v);
 
         input.Text = OtherValue(before, v).ToString();
-        Raise(input, "OnLeave", EventArgs.Empty);
+        TestDevice.Raise(input, "OnLeave", EventArgs.Empty);
         t.Device.Parameters.DownloadCurrentSection();
 
         t.Device.RunTime.Update();

@@ -1,4 +1,3 @@
-using System.Reflection;
 using PriviDex.ValnedorIntLib;
 
 namespace SolmeMex.Tests;
@@ -109,10 +108,6 @@ public class MainWindowTests
 {
     const uint MAX_ROT_SPEED = 0x4002;
 
-    static void Raise(Control c, string onEvent, EventArgs e) =>
-        c.GetType().GetMethod(onEvent, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null)!
-            .Invoke(c, new object[] { e });
-
     [Fact]
     public void Connects_to_device_0_shows_its_name_versions_and_parameters_and_disconnects()
     {
@@ -175,7 +170,7 @@ public class MainWindowTests
 
         var monitorSpeed = f.pnl_monitor.Controls.OfType<TextBox>().First(t => t.Name == "rpm");
         Assert.True(TestDevice.WaitFor(() => monitorSpeed.Text == "3000"));
-        Raise(monitorSpeed, "OnDoubleClick", EventArgs.Empty);
+        TestDevice.Raise(monitorSpeed, "OnDoubleClick", EventArgs.Empty);
         Assert.True(f.tb_bigView.Visible);
         Assert.True(TestDevice.WaitFor(() => f.tb_bigView.Text == "3000 rpm"));
         w.StopMotor();
@@ -216,7 +211,7 @@ public class MainWindowTests
         using var w = new MainWindow();
         var input = w.ShowParameter("Max. rotation speed");
         input.Text = "90000";
-        Raise(input, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+        TestDevice.Raise(input, "OnKeyDown", new KeyEventArgs(Keys.Enter));
         Assert.True(TestDevice.WaitFor(() => w.F.b_download.Enabled));
         w.F.b_download.PerformClick();
         Assert.Equal(90000, w.Read(MAX_ROT_SPEED));

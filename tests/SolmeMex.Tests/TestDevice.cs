@@ -1,3 +1,4 @@
+using System.Reflection;
 using OxyPlot.WindowsForms;
 
 // The device stand-in is one process-wide simulated converter, and WinForms wants one thread at a time.
@@ -44,6 +45,11 @@ internal sealed class TestDevice : IDisposable
         }
         return true;
     }
+
+    /// <summary>Raises a control's event the way user input does, through its On... method.</summary>
+    public static void Raise(Control c, string onEvent, EventArgs e) =>
+        c.GetType().GetMethod(onEvent, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null)!
+            .Invoke(c, new object[] { e });
 
     public void Dispose()
     {
