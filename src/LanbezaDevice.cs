@@ -584,6 +584,7 @@ namespace SolmeMex
                 d.closeDevice(false, true);
             }
             auxDevices.Clear();
+            _auxilaryLoggingVariables.Clear();
 
             // Failures from Close are ignored so that the status is still reset and the event
             // still raised.
@@ -618,6 +619,9 @@ namespace SolmeMex
 
                 // Create the thread to attach to.
                 periodicUpdateThread = new Thread(PeriodicUpdateFunction);
+                // A background thread: one still waiting on a GUI call of a closed window does not
+                // keep the program alive.
+                periodicUpdateThread.IsBackground = true;
 
                 // Start the thread.
                 periodicUpdateThread.Start();
@@ -1034,6 +1038,7 @@ namespace SolmeMex
                 if (obj is IDisposable)
                 {
                     ((IDisposable)obj).Dispose();
+                    GC.SuppressFinalize(obj);
                     obj = null;
                 }
             }
@@ -1101,9 +1106,8 @@ namespace SolmeMex
             {
                 _auxilaryLoggingVariables.Remove(var);
                 var.evnt_Destructing -= RemoveAuxilaryLoggingVariable;
+                ResetLoggingObject();
             }
-
-            ResetLoggingObject();
         }
 
         private void evnthndl_AuxDeviceConnected(LanbezaDevice celDev, bool Connected, CONNECTIONTYPES Type)

@@ -7,7 +7,9 @@
  *             over-speed fault, auto-tuning, runout recording, flash logging, a word memory),
  *   device 1  a sensor unit (mass flow, inlet/outlet pressure, analog input) whose values follow
  *             the converter's speed; the compressor map uses it as auxiliary device.
- * Every value comes from the simulated state and from what the program wrote. Only the functions
+ * Every value comes from the simulated state and from what the program wrote. The simulation runs
+ * on its own thread while a device is open; with none open it ends and the state stands still, so
+ * nothing of the stand-in keeps the program alive after it closed its devices. Only the functions
  * SolmeMex calls are exported; signatures, structs and status codes follow
  * src/PriviDex/ValnedorInt.cs (StdCall is the plain C convention on x86-64 and arm64).
  * Built by src/SolmeMex.csproj with gcc into libValnedorInt.so beside SolmeMex.exe.
@@ -197,7 +199,9 @@ typedef struct {
 
 static dev devs[NDEV];
 static pthread_once_t once = PTHREAD_ONCE_INIT;
-static pthread_t sim_tid;
+static pthread_mutex_t sim_mx = PTHREAD_MUTEX_INITIALIZER;
+static int sim_open, sim_running;     /* open devices; whether the simulation thread runs */
+static __thread int on_sim;           /* set on the simulation thread */
 static double g_conv_speed;   /* the converter's speed, seen by the sensor unit */
 
 static const char *MAGIC = "ValnedorInt stand-in parameter set v1";
@@ -597,9 +601,17 @@ static void *sim_thread(void *arg)
 {
     double last = now_s();
     (void)arg;
+    on_sim = 1;
     for (;;) {
         struct timespec ts = { 0, 10000000 };
         double t;
+        pthread_mutex_lock(&sim_mx);
+        if (!sim_open) {
+            sim_running = 0;
+            pthread_mutex_unlock(&sim_mx);
+            return NULL;
+        }
+        pthread_mutex_unlock(&sim_mx);
         nanosleep(&ts, NULL);
         t = now_s();
         for (int i = 0; i < NDEV; i++) {
@@ -649,7 +661,6 @@ static void *sim_thread(void *arg)
         }
         last = t;
     }
-    return NULL;
 }
 
 static void reset_ram(dev *d)
@@ -717,13 +728,24 @@ static void dev_init(dev *d, int idx)
 
 static void init(void)
 {
-    pthread_attr_t at;
     for (int i = 0; i < NDEV; i++)
         dev_init(&devs[i], i);
-    pthread_attr_init(&at);
-    pthread_attr_setdetachstate(&at, PTHREAD_CREATE_DETACHED);
-    pthread_create(&sim_tid, &at, sim_thread, NULL);
-    pthread_attr_destroy(&at);
+}
+
+/* counts open devices; the first open starts the simulation thread, which ends when none is open */
+static void sim_count(int delta)
+{
+    pthread_mutex_lock(&sim_mx);
+    sim_open += delta;
+    if (sim_open && !sim_running) {
+        pthread_t t;
+        pthread_attr_t at;
+        pthread_attr_init(&at);
+        pthread_attr_setdetachstate(&at, PTHREAD_CREATE_DETACHED);
+        sim_running = pthread_create(&t, &at, sim_thread, NULL) == 0;
+        pthread_attr_destroy(&at);
+    }
+    pthread_mutex_unlock(&sim_mx);
 }
 
 /* the handle is the device; calls on a closed device fail */
@@ -815,6 +837,7 @@ uint32_t CS_Open(uint32_t i, void **h)
     if (d->open)
         RET(E_NO_ANSWER);    /* in use by another connection */
     d->open = 1; d->qh = d->qt = 0; d->ndummy = 0;
+    sim_count(1);
     *h = d;
     RET(CC_OK);
 }
@@ -823,9 +846,10 @@ uint32_t CS_Close(void *h)
 {
     LOCK(h);
     d->logcb = NULL; d->msgcb = d->errcb = NULL;
-    while (d->in_log && !pthread_equal(pthread_self(), sim_tid))
+    while (d->in_log && !on_sim)
         pthread_cond_wait(&d->cv, &d->mx);
     d->open = 0; d->gen++; d->ndummy = 0; d->qh = d->qt = 0;
+    sim_count(-1);
     RET(CC_OK);
 }
 
@@ -833,7 +857,7 @@ uint32_t CS_SetAsyncLoggingCallback(void *h, log_cb cb, void *arg)
 {
     LOCK(h);
     d->logcb = cb; d->logarg = arg; d->next_log = 0;
-    while (!cb && d->in_log && !pthread_equal(pthread_self(), sim_tid))
+    while (!cb && d->in_log && !on_sim)
         pthread_cond_wait(&d->cv, &d->mx);
     RET(CC_OK);
 }

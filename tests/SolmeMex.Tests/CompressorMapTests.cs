@@ -127,6 +127,21 @@ public class CompressorMapTests
     }
 
     [Fact]
+    public void ClosingTheConverterTakesTheAuxiliaryVariablesOutOfItsLogging()
+    {
+        using var t = new TestDevice();
+        var map = MapWithPlots(t, out _, out _);
+        using var settings = new frmCompressorMapSettings(t.Device);
+        settings.Show();
+        Pick(settings, "b_selectMassflow", (devices, vars) => devices.SelectedIndex = 1);
+        string name = map.MassflowVariable.Name;
+        t.Device.closeDevice(false, true);
+        Assert.Equal(LanbezaDevice.CP_STATUS_VALUES.CP_OK, t.Device.openDevice(0, t.Owner));
+        t.Device.ResetLoggingObject();   // as the logging page's Reset
+        Assert.DoesNotContain(t.Device.LoggingDataObject.LoggingVariables, v => v.Name == name);
+    }
+
+    [Fact]
     public void PageShowsTheMapValuesAgainAfterAReconnect()
     {
         using var w = new MainWindow();
