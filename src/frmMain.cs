@@ -672,8 +672,20 @@ namespace SolmeMex
 
         private void mi_paramEst_Click(object sender, EventArgs e)
         {
+            // The motor constants before the tuning come back unless the estimated ones are accepted.
+            propParameters p = _celDev.Parameters;
+            float flux = p.PMfluxLinkage, inertia = p.AxInertia, resistance = p.PhaseResistance, inductance = p.PhaseInductance;
             using (var f = new frmParamEst(_celDev))
+            {
                 f.ShowDialog(this);
+                if (!f.doSave && _celDev.FullyConnected)
+                {
+                    p.PMfluxLinkage = flux;
+                    p.AxInertia = inertia;
+                    p.PhaseResistance = resistance;
+                    p.PhaseInductance = inductance;
+                }
+            }
         }
 
         private void mi_runningIn_Click(object sender, EventArgs e)

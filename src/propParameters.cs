@@ -832,18 +832,22 @@ namespace SolmeMex
     public float PMfluxLinkage // Vs
     {
       get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_PMFLUXLINKAGE)?.FltValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_PMFLUXLINKAGE)?.FltValue = value; }
     }
     public float AxInertia // kg m2
     {
       get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_AXINERTIA)?.FltValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_AXINERTIA)?.FltValue = value; }
     }
     public float PhaseResistance // Ohm
     {
       get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_PHASERESISTANCE)?.FltValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_PHASERESISTANCE)?.FltValue = value; }
     }
     public float PhaseInductance // H
     {
       get { return MotorParameter(ValnedorIntVarList.VL_IDS.VL_PHASEINDUCTANCE)?.FltValue ?? 0; }
+      set { MotorParameter(ValnedorIntVarList.VL_IDS.VL_PHASEINDUCTANCE)?.FltValue = value; }
     }
 
 

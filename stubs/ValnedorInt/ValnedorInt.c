@@ -144,7 +144,7 @@ static const vdef sens_vars[] = {
 #define SQ2 1.4142135623730951
 #define J_TRUE 1.8e-5              /* kg m^2 */
 #define PSI_TRUE 4.12e-3           /* Vs */
-#define R_TRUE 0.042               /* Ohm */
+#define R_TRUE 0.42                /* Ohm */
 #define L_TRUE 16.5e-6             /* H */
 #define KT (1.5 * PSI_TRUE)        /* Nm per A peak, one pole pair */
 #define K0 4e-4                    /* Nm, bearing drag when airborne */

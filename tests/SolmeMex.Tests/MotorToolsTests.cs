@@ -29,11 +29,47 @@ public class MotorToolsTests
         // the simulated motor's own constants
         Assert.Equal(4.12e-3, f.pmFluxLinkage, 1e-7);
         Assert.Equal(1.8e-5, f.axialInertia, 1e-9);
-        Assert.Equal(0.042, f.phaseResistance, 1e-6);
+        Assert.Equal(0.42, f.phaseResistance, 1e-6);
         Assert.Equal(16.5e-6, f.phaseInductance, 1e-9);
         Assert.Contains("16.5 uH", Ctl<Label>(f, "lab_info").Text);
+        Assert.Contains("0.4 Ohm", Ctl<Label>(f, "lab_info").Text);
         Ctl<Button>(f, "b_accept").PerformClick();
         Assert.True(f.doSave);
+    }
+
+    [Fact]
+    public void ParamEst_ClosedWithoutAcceptGivesTheEarlierConstantsBack()
+    {
+        using var w = new MainWindow();
+        w.Device.Default.Start = false;
+        Assert.True(TestDevice.WaitFor(() => w.Device.Default.ActualSpeed == 0, 20000));
+        var p = w.Device.Parameters;
+        float flux = p.PMfluxLinkage, inertia = p.AxInertia, resistance = p.PhaseResistance, inductance = p.PhaseInductance;
+        bool estimated = false;
+        var clock = Stopwatch.StartNew();
+        using var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        timer.Tick += (s, e) =>
+        {
+            var f = Application.OpenForms.OfType<frmParamEst>().SingleOrDefault();
+            if (f == null)
+                return;
+            if (Ctl<Button>(f, "b_tune").Text == "Tune" && !estimated && clock.ElapsedMilliseconds < 1000)
+            {
+                Ctl<TextBox>(f, "tb_accRatio").Text = (p.AccRatioBelowSync / 1000).ToString();
+                Ctl<Button>(f, "b_tune").PerformClick();
+            }
+            estimated |= Ctl<Button>(f, "b_accept").Enabled;
+            if (estimated || clock.ElapsedMilliseconds > 20000)
+            {
+                timer.Stop();
+                Ctl<Button>(f, "b_close").PerformClick();
+            }
+        };
+        timer.Start();
+        w.F.mi_paramEst.PerformClick();
+        Assert.True(estimated);
+        Assert.NotEqual(4.12e-3f, flux);
+        Assert.Equal((flux, inertia, resistance, inductance), (p.PMfluxLinkage, p.AxInertia, p.PhaseResistance, p.PhaseInductance));
     }
 
     [Fact]
