@@ -814,7 +814,10 @@ namespace SolmeMex {
                                 break;
                         }
                     }
-                } catch { }
+                } catch {
+                    // A value that cannot be converted is not written.
+                    return;
+                }
                 _varCollection._celDevice.writeToAddress(_devId, _Address, newValue, writeASword);
             }
         }

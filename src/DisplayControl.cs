@@ -67,7 +67,9 @@ namespace SolmeMex
                 ComboBox cb = new ComboBox();
                 cb.DropDownStyle = ComboBoxStyle.DropDownList;
                 cb.Items.AddRange(var.EnumArray);
-                cb.SelectionChangeCommitted += new EventHandler(this.cb_Value_SelectionChangeCommitted);
+                // A choice is committed whether made with the mouse or the keyboard (Mono raises
+                // SelectionChangeCommitted for the mouse only).
+                cb.SelectedIndexChanged += new EventHandler(this.cb_Value_SelectedIndexChanged);
                 this.inputC = cb;
             }
             else
@@ -452,8 +454,10 @@ namespace SolmeMex
             }
         }
 
-        private void cb_Value_SelectionChangeCommitted(object sender, EventArgs e)
+        private void cb_Value_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (_updating)
+                return;
             StartModifying();
             Commit(var.getValForIndex(((ComboBox)this.inputC).SelectedIndex));
         }

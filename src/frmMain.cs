@@ -283,10 +283,14 @@ namespace SolmeMex
 
         private void b_runoutRead_Click(object sender, EventArgs e)
         {
+            if (!double.TryParse(tb_runoutJ.Text, out double j) || !(j > 0))
+            {
+                MessageBox.Show("The moment of inertia J must be a positive number.", "Read runout", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
             _runout.dT = _celDev.Default.RunoutSampleInterval_ms / 1000.0;
             _runout.arr_speed = _celDev.Default.RunoutBuffer;
-            if (double.TryParse(tb_runoutJ.Text, out double j))
-                _runout.J = j;
+            _runout.J = j;
             _runout.interPolOrder = (int)nud_runoutOrder.Value;
             _runout.display(true);
             // Runout leaves its plots disabled until there is data.
@@ -318,6 +322,8 @@ namespace SolmeMex
         private void fillParameterTree()
         {
             propParameters p = _celDev.Parameters;
+            // Taken first: clearing the tree moves the selection and selects another header.
+            int index = p.getIndexOfPreviousSelection();
             var nodes = new List<TreeNode>();
             tv_parameters.BeginUpdate();
             tv_parameters.Nodes.Clear();
@@ -335,7 +341,6 @@ namespace SolmeMex
             }
             tv_parameters.ExpandAll();
             tv_parameters.EndUpdate();
-            int index = p.getIndexOfPreviousSelection();
             if (index < nodes.Count)
                 tv_parameters.SelectedNode = nodes[index];
             fillParameterSets();

@@ -309,8 +309,8 @@ internal class propLogging : IDisposable
 				startT = ax_time.ActualMinimum * plotAxisPrescaler;
 				stopT = ax_time.ActualMaximum * plotAxisPrescaler;
 			}
-			// Nothing is drawn unless both axes have at least one active variable.
-			if (logCntrl.active_vars_axis1.Count > 0 && logCntrl.active_vars_axis2.Count > 0)
+			// Nothing is drawn unless an axis has at least one active variable.
+			if (logCntrl.active_vars_axis1.Count > 0 || logCntrl.active_vars_axis2.Count > 0)
 			{
 				LoggingWindow lw;
 				_plotData.PopulatePlot(out lw, logCntrl.active_vars_axis1, logCntrl.active_vars_axis2, MAX_PLOT_POINTS, startT, stopT);
@@ -361,9 +361,10 @@ internal class propLogging : IDisposable
 					if (lw.dpCount > 0)
 					{
 						lockZoom = true;
-						if (logCntrl.AutoPrimAxis)
+						// An axis without variables has no range to zoom to.
+						if (logCntrl.AutoPrimAxis && logCntrl.active_vars_axis1.Count > 0)
 							ax_primary.Zoom(min_prim, max_prim);
-						if (logCntrl.AutoSecAxis)
+						if (logCntrl.AutoSecAxis && logCntrl.active_vars_axis2.Count > 0)
 							ax_secondary!.Zoom(min_sec, max_sec);
 						ax_time.AbsoluteMinimum = 0;
 						// The floor of 0.1 s keeps the maximum positive when there is no data yet.

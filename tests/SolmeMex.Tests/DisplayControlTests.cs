@@ -15,11 +15,8 @@ public class DisplayControlTests
         TestDevice.Raise(tb, "OnKeyDown", new KeyEventArgs(key));
     }
 
-    static void Choose(ComboBox cb, int index)
-    {
-        cb.SelectedIndex = index;
-        TestDevice.Raise(cb, "OnSelectionChangeCommitted", EventArgs.Empty);
-    }
+    /// <summary>Chooses an entry as the keyboard does: the selection changes, nothing else is raised.</summary>
+    static void Choose(ComboBox cb, int index) => cb.SelectedIndex = index;
 
     static double DeviceValue(TestDevice t, Variable v)
     {

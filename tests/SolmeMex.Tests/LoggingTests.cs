@@ -44,6 +44,13 @@ public class LoggingTests
         int before = t.Device.Default.SpeedReference;
         t.Device.Default.SpeedReference = before + 123;
         Assert.True(TestDevice.WaitFor(() => series.Points.Any(p => p.Y == before + 123)));
+
+        // Both variables on axis 1: the plot still gets its points.
+        grid.Rows[speedRef].Cells["colAxis"].Value = "1";
+        Assert.Empty(t.LoggingControl.active_vars_axis2);
+        series = t.LoggingControl.active_vars_axis1.Single(v => v.VarIndexX == speedRef).seriesX;
+        t.Device.Default.SpeedReference = before + 456;
+        Assert.True(TestDevice.WaitFor(() => series.Points.Any(p => p.Y == before + 456)));
         t.Device.Default.SpeedReference = before;
     }
 
