@@ -45,7 +45,7 @@ public class MotorToolsTests
         Assert.True(TestDevice.WaitFor(() => w.Device.Default.ActualSpeed == 0, 20000));
         var p = w.Device.Parameters;
         float flux = p.PMfluxLinkage, inertia = p.AxInertia, resistance = p.PhaseResistance, inductance = p.PhaseInductance;
-        bool estimated = false;
+        bool tuned = false, estimated = false;
         var clock = Stopwatch.StartNew();
         using var timer = new System.Windows.Forms.Timer { Interval = 200 };
         timer.Tick += (s, e) =>
@@ -53,10 +53,11 @@ public class MotorToolsTests
             var f = Application.OpenForms.OfType<frmParamEst>().SingleOrDefault();
             if (f == null)
                 return;
-            if (Ctl<Button>(f, "b_tune").Text == "Tune" && !estimated && clock.ElapsedMilliseconds < 1000)
+            if (!tuned)
             {
                 Ctl<TextBox>(f, "tb_accRatio").Text = (p.AccRatioBelowSync / 1000).ToString();
                 Ctl<Button>(f, "b_tune").PerformClick();
+                tuned = true;
             }
             estimated |= Ctl<Button>(f, "b_accept").Enabled;
             if (estimated || clock.ElapsedMilliseconds > 20000)
