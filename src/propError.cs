@@ -40,17 +40,18 @@ internal class propError
 	}
 
 
-	void StartUpdateThread()
+	void StartUpdateThread(uint histLength)
 	{
 		// Signals any running worker to stop before a new one is started. The worker checks this
 		// flag between entries.
 		Interlocked.Exchange(ref _updateThreadAbort, 1);
 		if (_updateThread != null)
 		{
-			_updateThread.Join(100); // wait up to 100ms for the thread to stop, otherwise it continues running and we just create a new instance. If it finished within 100ms, the thread will be dereferenced by the garbage collector.
+			_updateThread.Join(); // wait for the thread to stop, so that it never runs alongside the new one
 		}
-		// The flag is cleared without waiting for the old worker to confirm it stopped. If the
-		// Join times out, that worker may keep running alongside the new one.
+		// The length is set only after the old worker has stopped, so it never reads a length
+		// larger than its own array.
+		_HistLength = histLength;
 		_updateThreadAbort = 0;
 		_updateThread = new Thread(UpdateThreadWork);
 		_updateThread.Start();
@@ -114,21 +115,23 @@ internal class propError
 
 	public void Update()
 	{
-		// The history length is written directly into the field. When the call fails, the previous
+		// The history length is handed to the new worker. When the call fails, the previous
 		// snapshot is kept and no thread is started.
-		ValnedorInt.CS_STATUS status = ValnedorInt.GetEventHistoryInfo(csHandle, out _HistLength);
+		ValnedorInt.CS_STATUS status = ValnedorInt.GetEventHistoryInfo(csHandle, out uint histLength);
 		if (status != ValnedorInt.CS_STATUS.CC_OK)
 			return;
 
 		_upToDate = false;
-		StartUpdateThread();
+		StartUpdateThread(histLength);
 	}
 
 	public ErrorHistoryItem History(uint Index)
 	{
-		// Update only starts the worker, so this may read entries that are not yet filled.
-		if (!_upToDate)
+		// Update only starts the worker; a running worker is not started again, and is waited for
+		// so that no entry is read before it is filled.
+		if (!_upToDate && UpdateDone)
 			Update();
+		_updateThread?.Join();
 		if (Index >= _HistLength)
 		{
 			evnt_Error?.Invoke(this, ValnedorInt.CS_STATUS.CC_ERR_OUTOFINDEX);
@@ -141,16 +144,18 @@ internal class propError
 	{
 		get
 		{
-			if (!_upToDate)
+			if (!_upToDate && UpdateDone)
 				Update();
+			_updateThread?.Join();
 			return _HistLength;
 		}
 	}
 
 	public uint ErrorCount(CError ErrorCode)
 	{
-		if (!_upToDate)
+		if (!_upToDate && UpdateDone)
 			Update();
+		_updateThread?.Join();
 		for (uint i = 0; i < 64; i++)
 		{
 			// Returns the count of the lowest bit the code matches. An empty code gives 0.

@@ -281,6 +281,48 @@ public class MainWindowTests
     }
 
     [Fact]
+    public void A_second_error_history_refresh_starts_after_the_running_one_has_stopped()
+    {
+        using var t = new TestDevice();
+        var errors = t.Device.Errors;
+        int inside = 0, most = 0;
+        // A subscriber that takes longer than 100 ms with the first (empty) item.
+        errors.evnt_NewErrorHistoryItem += (s, item) =>
+        {
+            most = Math.Max(most, Interlocked.Increment(ref inside));
+            if (item == null)
+                Thread.Sleep(300);
+            Interlocked.Decrement(ref inside);
+        };
+        errors.Update();
+        Assert.True(TestDevice.WaitFor(() => inside == 1));
+        errors.Update();
+        Assert.True(TestDevice.WaitFor(() => errors.UpdateDone));
+        Assert.Equal(1, most);
+    }
+
+    [Fact]
+    public void Error_history_read_while_a_refresh_runs_waits_for_it_without_starting_it_again()
+    {
+        using var t = new TestDevice();
+        var errors = t.Device.Errors;
+        int starts = 0;
+        errors.evnt_NewErrorHistoryItem += (s, item) =>
+        {
+            if (item == null)
+            {
+                Interlocked.Increment(ref starts);
+                Thread.Sleep(300);
+            }
+        };
+        errors.Update();
+        uint n = errors.HistoryCount;
+        var last = errors.History(n - 1);
+        Assert.False(last.IsEmpty);
+        Assert.Equal(1, starts);
+    }
+
+    [Fact]
     public void Firmware_update_fails_for_a_missing_file_and_restarts_the_device_with_a_file()
     {
         using var w = new MainWindow();
