@@ -47,10 +47,13 @@ namespace SolmeMex
         for (UInt16 i = 0; i < _nr_of_entries; i++)
         {
           _RunTimeSteps[i] = new runtimeStep();
-          GetRunTimeEntry(csHandle, i, out _RunTimeSteps[i].Hours, out _RunTimeSteps[i].LowerSpeedKrpm, out _RunTimeSteps[i].UpperSpeedKrpm);
+          res = GetRunTimeEntry(csHandle, i, out _RunTimeSteps[i].Hours, out _RunTimeSteps[i].LowerSpeedKrpm, out _RunTimeSteps[i].UpperSpeedKrpm);
+          if (res != CS_STATUS.CC_OK)
+            break;
         }
       }
-      // On failure all counters read as zero and the next property access tries again.
+      // On failure (of the summary or of an entry) all counters read as zero and the next property
+      // access tries again.
       if (res != CS_STATUS.CC_OK)
       {
         _powerCycles = 0;
@@ -117,7 +120,8 @@ namespace SolmeMex
     {
       get
       {
-        // Does not trigger a read, so this is 0 until another member has loaded the data.
+        if (!_updated)
+          Update();
         return _RunTimeSteps?.Length ?? 0;
       }
     }

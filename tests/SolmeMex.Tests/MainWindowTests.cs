@@ -281,6 +281,13 @@ public class MainWindowTests
     }
 
     [Fact]
+    public void The_speed_step_count_read_first_reads_the_runtime_statistics()
+    {
+        using var t = new TestDevice();
+        Assert.NotEqual(0, t.Device.RunTime.SpeedStepCount);
+    }
+
+    [Fact]
     public void A_second_error_history_refresh_starts_after_the_running_one_has_stopped()
     {
         using var t = new TestDevice();
