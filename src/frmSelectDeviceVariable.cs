@@ -388,6 +388,9 @@ namespace SolmeMex
             {
                 components.Dispose();
             }
+            // also when disposed through the Form's own Dispose
+            if (disposing)
+                _mainCelDevice.evnt_AuxilaryDeviceListChanged -= evnthndl_AuxilaryDeviceListChanged;
             base.Dispose(disposing);
         }
 

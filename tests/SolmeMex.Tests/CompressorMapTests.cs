@@ -154,4 +154,17 @@ public class CompressorMapTests
         Assert.True(TestDevice.WaitFor(() => f.lab_compressorMapValues.Text.StartsWith("Speed: ") && double.Parse(f.lab_compressorMapValues.Text.Split(' ')[1]) > 2500, 20000));
         w.StopMotor();
     }
+
+    [Fact]
+    public void PickerDisposedAsAFormNoLongerFollowsTheDeviceList()
+    {
+        using var t = new TestDevice();
+        var picker = new frmSelectDeviceVariable("Select variable for Massflow", t.Device, null, "g/s", 1, 0);
+        var devices = (ComboBox)picker.Controls.Find("cb_device", true)[0];
+        var listed = devices.Items.Cast<object>().Select(d => d.ToString()).ToList();
+        picker.Dispose();
+        // Connecting the sensor unit raises the device-list event.
+        Assert.NotNull(t.Device.ConnectAuxDevice(1, t.Owner));
+        Assert.Equal(listed, devices.Items.Cast<object>().Select(d => d.ToString()));
+    }
 }
