@@ -124,6 +124,11 @@ namespace SolmeMex
                     }
                 }
             }
+            else
+            {
+                // Never placed in a panel: only the variable's events are left.
+                DisposeFunc();
+            }
             LanbezaDevice.Log("Dispose monitor item done.");
         }
 

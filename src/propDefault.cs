@@ -117,6 +117,8 @@ namespace SolmeMex
                 _ActualSpeed.evnt_ValueChanged -= this.evnthndl_ActualSpeedChanged;
             }
 
+            celDev.evnt_FwUpdateParamModAllowedChanged -= evnthndl_fwUpdateParamModAllowed_changed;
+
             // The controls are disposed even when still placed on panels; the lists are emptied
             // afterwards so later iterations find nothing.
             lock (this._basicControlsList)

@@ -69,7 +69,11 @@ internal class propMonitor : IDisposable
 
 	void DisposeFunc()
 	{
-		if (_tb_bigView != null) _tb_bigView.Visible = false;
+		if (_tb_bigView != null)
+		{
+			_tb_bigView.Visible = false;
+			_tb_bigView.DoubleClick -= tb_BigView_DoubleClick;
+		}
 
 		if (_monItems != null)
 		{
