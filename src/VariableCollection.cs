@@ -30,6 +30,7 @@ namespace SolmeMex
         private ValnedorInt.LoggingCallback logCallbackDel;
         private List<Variable> _logVars = new List<Variable>();
         private uint _prevLogCount;
+        private uint[] _prevLogIds = new uint[0];
 
         public event VoidFunction evnt_Logging;
         public event GenericErrorFunc evnt_Error;
@@ -56,17 +57,19 @@ namespace SolmeMex
             ValnedorInt.SetAsyncLoggingCallback(csHandle,null,IntPtr.Zero);
             _variables.Clear();
             StopLoggingEventThread();
+            _loggingMutex.Dispose();
+            mLogEvent.Dispose();
             LanbezaDevice.Log("Dispose variable collection done.");
         }
 
         /// <summary>
-        /// Runs on a native logging thread. The variable list is rebuilt only when the reported
-        /// count changes, so a change of ids at the same count reuses the old mapping.
+        /// Runs on a native logging thread. The variable list is rebuilt when the reported count
+        /// or any of the ids changes.
         /// </summary>
         private void loggingAsyncCallBack(IntPtr arg ,uint varCount, uint[] varIds, ValnedorInt.CS_TypeUnion[] values)
         {
             _loggingMutex.WaitOne();
-            if (varCount != _prevLogCount)
+            if (varCount != _prevLogCount || (varCount > 0 && !varIds.SequenceEqual(_prevLogIds)))
             {
                 _logVars.Clear();
                 for (int i = 0; i < varCount; i++)
@@ -77,6 +80,7 @@ namespace SolmeMex
                     _logVars.Add(v);
                 }
                 _prevLogCount= varCount;
+                _prevLogIds = varIds;
             }
             for (int i = 0; i < varCount; i++)
             {
@@ -292,14 +296,19 @@ namespace SolmeMex
         public void AddExpertVariable(DebugVariable var)
         {
             uint varid;
-            // On failure the status is dropped and no variable is added.
+            // On failure no variable is added and the status is raised through evnt_Error.
             var status = ValnedorInt.AddLoggingVariabe(csHandle, var.Address, var.Type, out varid);
             if (status == ValnedorInt.CS_STATUS.CC_OK)
             {
               // now add variable
                 Variable v = var.getVariableObject(ref _celDevice,varid);
+                // Under the logging mutex: the logging callback walks the list on its own thread.
+                _loggingMutex.WaitOne();
                 _variables.Add(v);
+                _loggingMutex.ReleaseMutex();
             }
+            else
+                evnt_Error?.Invoke(this, status);
         }
 
         private void loadVariables()
@@ -321,7 +330,9 @@ namespace SolmeMex
                     {
                         Variable v = new Variable(_celDevice,VarInfo);
                         v.evnt_ErrorEvent += evnthndl_ErrorEventHandler;
+                        _loggingMutex.WaitOne();
                         _variables.Add(v);
+                        _loggingMutex.ReleaseMutex();
                         _count++;
                     }
                     else
@@ -338,9 +349,9 @@ namespace SolmeMex
             {
                 if (var.ConditionVarId != 0)
                 {
-                    // TryItemById sees _count as 0 or more here, so it does not reload. After a
-                    // failed load it does, recursively.
-                    Variable cV = TryItemById(var.ConditionVarId);
+                    // Looked up in the list itself: after a failed load _count is -1, and
+                    // TryItemById would reload while this loop walks the list.
+                    Variable cV = _variables.FirstOrDefault(x => x.Id == var.ConditionVarId);
                     if (cV != null)
                         var.SetConditionVar(cV);
                 }

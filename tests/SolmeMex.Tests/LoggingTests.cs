@@ -143,4 +143,27 @@ public class LoggingTests
             form.Close();
         }
     }
+
+    [Fact]
+    public void J14_LoggedIdsChangingAtTheSameCountReachTheirOwnVariables()
+    {
+        using var t = new TestDevice();
+        t.Device.DisablePolling();
+        VariableCollection vc = t.Device.VarCollection;
+        vc.DisableLogging();
+        var logged = vc.VarCollection(PriviDex.ValnedorIntLib.ValnedorInt.VL_FLAGS.VL_FLG_LOGGING);
+        Variable a = logged[0], b = logged[1];
+        var seen = new List<(Variable, uint)>();
+        VariableValueChangedFunc record = (v, value) => { lock (seen) seen.Add((v, value.ULInteger)); };
+        a.evnt_ValueChanged += record;
+        b.evnt_ValueChanged += record;
+        var callback = typeof(VariableCollection).GetMethod("loggingAsyncCallBack", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+        void Log(Variable first, uint value1, Variable second, uint value2) => callback.Invoke(vc, new object[] { IntPtr.Zero, 2u, new[] { first.Id, second.Id },
+            new[] { new PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion { ULInteger = value1 }, new PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion { ULInteger = value2 } } });
+
+        // The same two ids in the other order: each value goes to the variable of its id.
+        Log(a, 0x1001, b, 0x1002);
+        Log(b, 0x1003, a, 0x1004);
+        Assert.True(TestDevice.WaitFor(() => { lock (seen) return seen.Contains((a, 0x1004u)) && seen.Contains((b, 0x1003u)); }));
+    }
 }
