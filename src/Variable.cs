@@ -334,11 +334,12 @@ internal class Variable
                 {
                     System.Text.StringBuilder sbTxt = new System.Text.StringBuilder(100);
                     uint val;
-                    // On a failed entry the loop stops; the remaining slots stay null in _enumStrs
-                    // and 0 in _enumVals, and ret keeps the error so the cache is not marked up to
-                    // date.
+                    // On a failed entry the loop stops and the arrays keep only the entries read
+                    // so far; ret keeps the error so the cache is not marked up to date.
                     if (!checkError(ret = PriviDex.ValnedorIntLib.ValnedorInt.GetVarEnum(_csHandle, Id, i, out val, sbTxt, 100))) 
                     {
+                        System.Array.Resize(ref _enumStrs, (int)i);
+                        System.Array.Resize(ref _enumVals, (int)i);
                         break;
                     }
                     _enumStrs[i] = sbTxt.ToString();
