@@ -505,9 +505,9 @@ namespace SolmeMex {
                 } else {
                     _dispFormat = value;
                 }
-                // A sentinel that differs from the stored value, so the next Update redraws the
-                // text in the new format.
-                _value = 0xdeadbeef;   //Force display
+                // As on the first read, the next Update redraws the text in the new format without
+                // marking it as a changed value.
+                _valueRead = false;   //Force display
                 foreach (var var in SubVariables) {
                     var.DisplayFormat = value;
                 }
@@ -678,15 +678,16 @@ namespace SolmeMex {
                                     break;
                                 case ValnedorInt.CS_Type.VL_INT16:
                                 case ValnedorInt.CS_Type.VL_INT32:
-                                    int values = value.LInteger;
-                                    if (_baseType == ValnedorInt.CS_Type.VL_INT16) {
-                                        // Sign-extends a 16-bit value, so 0xFFFE is shown as -2
-                                        // instead of 65534.
-                                        values = (Int16)values;
-                                    }
+                                    // Bitfields are cut out with the shift and mask like the
+                                    // unsigned types; plain types use shift 0 and a full mask.
+                                    int values = (int)((value.ULInteger >> (int)_BitShift) & _BitAnd);
+                                    // Sign-extends from the field's width, so a 16-bit 0xFFFE is
+                                    // shown as -2 instead of 65534.
+                                    values = (values << (32 - _BitSize)) >> (32 - _BitSize);
                                     switch (_dispFormat) {
                                         case DISPFORMATS.DHEX:
-                                            _valueStr = "0x" + values.ToString("X" + digits.ToString());
+                                            // Only the field's own bits, so -2 in 16 bits is 0xFFFE.
+                                            _valueStr = "0x" + ((uint)values & _BitAnd).ToString("X" + digits.ToString());
                                             break;
                                         case DISPFORMATS.DBINARY:
                                             // Masks to _BitSize so a negative value shows only its
@@ -771,7 +772,7 @@ namespace SolmeMex {
                 }
 
 
-                if ((_baseType == ValnedorInt.CS_Type.VL_UINT16) || (_baseType == ValnedorInt.CS_Type.VL_UINT32)) {
+                if ((_baseType == ValnedorInt.CS_Type.VL_UINT16) || (_baseType == ValnedorInt.CS_Type.VL_UINT32) || (_baseType == ValnedorInt.CS_Type.VL_INT16) || (_baseType == ValnedorInt.CS_Type.VL_INT32)) {
                     //old value should be masked out by already shifted _BitAnd
                     newValue.ULInteger = _value & ~(_BitAnd << (int)_BitShift);
                 } else {
@@ -787,9 +788,9 @@ namespace SolmeMex {
                             writeASword = true;
                         }
                     } else if ((string.Compare(value, 0, "0b", 0, 2) == 0)) {  //Binary value
-                        // Binary input replaces the whole value, without masking or shifting; a
-                        // 16-bit type is written as one word like the hex input.
-                        newValue.ULInteger =  Convert.ToUInt32(value.Substring(2), 2);
+                        // Binary input is masked and shifted into the field like the hex input; a
+                        // 16-bit type is written as one word.
+                        newValue.ULInteger = newValue.ULInteger | ((Convert.ToUInt32(value.Substring(2), 2) & _BitAnd) << (int)_BitShift);
                         writeASword = (_baseType == ValnedorInt.CS_Type.VL_UINT16) || (_baseType == ValnedorInt.CS_Type.VL_INT16);
                      } else {
                         switch (_baseType) {
@@ -801,11 +802,11 @@ namespace SolmeMex {
                                 newValue.ULInteger = newValue.ULInteger | ((Convert.ToUInt32(value) & _BitAnd) << (int)_BitShift);
                                 break;
                             case ValnedorInt.CS_Type.VL_INT16:
-                                newValue.LInteger = Convert.ToInt32(value);
+                                newValue.ULInteger = newValue.ULInteger | (((uint)Convert.ToInt32(value) & _BitAnd) << (int)_BitShift);
                                 writeASword = true;
                                 break;
                             case ValnedorInt.CS_Type.VL_INT32:
-                                newValue.LInteger = Convert.ToInt32(value);
+                                newValue.ULInteger = newValue.ULInteger | (((uint)Convert.ToInt32(value) & _BitAnd) << (int)_BitShift);
                                 break;
                             case ValnedorInt.CS_Type.VL_FLOAT:
                                 newValue.FloatVal = (float)Convert.ToDouble(value);

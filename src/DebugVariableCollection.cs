@@ -43,11 +43,11 @@ namespace SolmeMex
                 return null;
             }
 
-            // Skips leading comments and whitespace so the reader rests on the first real node,
-            // which is expected to be the root element.
+            // Skips a leading XML declaration, comments and whitespace so the reader rests on the
+            // first real node, which is expected to be the root element.
             do
             {
-            } while (r.Read() && (r.NodeType == System.Xml.XmlNodeType.Comment || r.NodeType == System.Xml.XmlNodeType.Whitespace));
+            } while (r.Read() && (r.NodeType == System.Xml.XmlNodeType.XmlDeclaration || r.NodeType == System.Xml.XmlNodeType.Comment || r.NodeType == System.Xml.XmlNodeType.Whitespace));
 
 
             // The root element must be either CC-Flash version 1.0 or CC-FW_Script version 1.0 or
@@ -62,11 +62,17 @@ namespace SolmeMex
 
                 }
 
-            DebugParser.parseUnknownBranch(ref r, ref VarList, ref StructList, ref PointerList, ref BaseTypeList, ref EnumList, ref ArrayList, celDevice.ConverterInfos);
-
-            r.Close();
-            f.Close();
-            LanbezaDevice.DisposeObject(f);
+            // Both readers are closed also when the parser throws on malformed content.
+            try
+            {
+                DebugParser.parseUnknownBranch(ref r, ref VarList, ref StructList, ref PointerList, ref BaseTypeList, ref EnumList, ref ArrayList, celDevice.ConverterInfos);
+            }
+            finally
+            {
+                r.Close();
+                f.Close();
+                LanbezaDevice.DisposeObject(f);
+            }
             return new DebugVariableCollection(ref celDevice, ref VarList, ref BaseTypeList, ref PointerList, ref StructList, ref EnumList, ref ArrayList, ref Owner);
         }
 
