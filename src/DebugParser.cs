@@ -531,8 +531,8 @@ namespace SolmeMex
             {
                 case REQTYPES.REQ_INTEGER:
                     {
-                        res1 = (int)reqVal1[0];
-                        res2 = (int)reqVal1[0];
+                        res1 = Convert.ToInt32(reqValArray1[0]);
+                        res2 = Convert.ToInt32(reqValArray2[0]);
                     }
                     break;
                 // Each dot part fills one nibble from the top, so "1.2.3" gives 0x1230. Parts are
