@@ -174,6 +174,9 @@ namespace SolmeMex
         void IDisposable.Dispose()
         {
             Log("Dispose LanbezaDevice");
+            // A device still open is closed first, so its handle and native callbacks go too.
+            if (IsConnected)
+                closeDevice(false, true);
             // Kill thread first
             DisablePolling();
 
