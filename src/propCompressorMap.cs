@@ -6,6 +6,7 @@ using OxyPlot.Series;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -666,7 +667,7 @@ namespace SolmeMex
                                 arr_powerLstMinInd[arrlen] = -1;
                                 arr_powerLstMaxInd[arrlen] = -1;
                                 arr_pressureRatioLst[arrlen] = new List<double>(2000);
-                                arr_speeds_red[arrlen++] = Convert.ToDouble(str);
+                                arr_speeds_red[arrlen++] = Convert.ToDouble(str, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -704,7 +705,7 @@ namespace SolmeMex
                                 double massflow_red;
                                 try
                                 {
-                                    massflow_red = Convert.ToDouble(strlist[0]);
+                                    massflow_red = Convert.ToDouble(strlist[0], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -730,7 +731,7 @@ namespace SolmeMex
                                         }
                                         else
                                         {
-                                            pressureratio = Convert.ToDouble(strlist[speedind + 1]);
+                                            pressureratio = Convert.ToDouble(strlist[speedind + 1], CultureInfo.InvariantCulture);
                                         }
                                     }
                                     catch
@@ -764,7 +765,7 @@ namespace SolmeMex
                                     // The mass flow in a power row is only checked for being
                                     // numeric; its value is discarded. Power row n is therefore
                                     // paired with the mass flow from pressure-ratio row n.
-                                    Convert.ToDouble(strlist[0]);
+                                    Convert.ToDouble(strlist[0], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -783,7 +784,7 @@ namespace SolmeMex
                                         }
                                         else
                                         {
-                                            power = Convert.ToDouble(strlist[speedind + 1]);
+                                            power = Convert.ToDouble(strlist[speedind + 1], CultureInfo.InvariantCulture);
                                         }
                                     }
                                     catch
@@ -825,7 +826,7 @@ namespace SolmeMex
                             {
                                 // The loss coefficients are stored highest power first. The live
                                 // handler walks them from the end of the array.
-                                arr_losscoeffs[numinList++] = Convert.ToDouble(str);
+                                arr_losscoeffs[numinList++] = Convert.ToDouble(str, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -855,7 +856,7 @@ namespace SolmeMex
                         {
                             try
                             {
-                                arr_surge_mfVsSpeed_red_opt[numinList++] = Convert.ToDouble(str);
+                                arr_surge_mfVsSpeed_red_opt[numinList++] = Convert.ToDouble(str, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -885,7 +886,7 @@ namespace SolmeMex
                         {
                             try
                             {
-                                arr_surge_mfVsSpeed_red_real[numinList++] = Convert.ToDouble(str);
+                                arr_surge_mfVsSpeed_red_real[numinList++] = Convert.ToDouble(str, CultureInfo.InvariantCulture);
                             }
                             catch
                             {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.WindowsForms;
@@ -61,6 +62,24 @@ public class CompressorMapTests
         // The curves of the earlier map are replaced, not stacked.
         Assert.True(map.loadCompressorMap(MapFile));
         Assert.Equal(series, pvMap.Model.Series.Count);
+    }
+
+    [Fact]
+    public void MapNumbersAreReadWithTheirDecimalPointInACommaCulture()
+    {
+        using var t = new TestDevice();
+        var map = MapWithPlots(t, out var pvMap, out _);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.True(map.loadCompressorMap(MapFile));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Contains(pvMap.Model.Series, s => s.Title == "30 krpm");
     }
 
     /// <summary>
