@@ -897,6 +897,9 @@ namespace SolmeMex
                         break;
                 }                
             }
+            // The reader is closed once the file is read, before the plots are built. An
+            // exception raised by the StreamReader itself escapes before reaching it.
+            sr.Close();
             // Curves are plotted before surge lines. plotSurgeLine only needs the map arrays, but
             // both methods depend on setPlot having been called first, because they use the
             // PlotView fields.
@@ -926,9 +929,6 @@ namespace SolmeMex
                 arr_powerLstMinInd = null;
                 arr_powerLstMaxInd = null;
             }
-            // The reader is closed only at this point. An exception raised by the StreamReader
-            // itself escapes before reaching it.
-            sr.Close();
             return flag;
         }
 
