@@ -1320,10 +1320,6 @@ namespace SolmeMex
                                 motLoss += arr_losscoeffs[arr_losscoeffs.Length - 1 - prinInd] * speedMult;
                                 speedMult *= (_speedVal * 0.001);
                             }
-                            _motlossesVal = motLoss;
-                            // Compressor power is the measured output power minus the motor loss
-                            // computed from the current speed.
-                            _comppowerVal = _outpowerVal - motLoss;
                             // The live marker colour is blended from the two neighbouring speed
                             // curves, so its colour indicates where the current speed sits between
                             // them.
@@ -1331,6 +1327,10 @@ namespace SolmeMex
                             curG = (byte)(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.G + upperWeight * ls_powerMassflow[upperInd].ActualColor.G);
                             curB = (byte)(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.B + upperWeight * ls_powerMassflow[upperInd].ActualColor.B);
                         }
+                        _motlossesVal = motLoss;
+                        // Compressor power is the measured output power minus the motor loss
+                        // computed from the current speed (0 without a loaded map).
+                        _comppowerVal = _outpowerVal - motLoss;
                         // Without a loaded map, the marker stays pure red.
                         OxyColor curCol = OxyColor.FromRgb(curR, curG, curB);
 
