@@ -1216,13 +1216,13 @@ namespace SolmeMex
                         {
                             try
                             {
-                                // A failing read here detaches the variable for the rest of the
-                                // session, without unsubscribing it.
+                                // A failing read here detaches and unsubscribes the variable for
+                                // the rest of the session.
                                 _massflowVal = _massflow.CacheFltValue * _massflowScaleFactor + _massflowOffset;
                             }
                             catch
                             {
-                                _massflow = null;
+                                MassflowVariable = null;
                             }
                         }
                         else
@@ -1237,7 +1237,7 @@ namespace SolmeMex
                             }
                             catch
                             {
-                                _inletPressure = null;
+                                InletPressureVariable = null;
                             }
                         }
                         else
@@ -1254,7 +1254,7 @@ namespace SolmeMex
                             }
                             catch
                             {
-                                _outletPressure = null;
+                                OutletPressureVariable = null;
                             }
                         }
                         else
