@@ -1279,15 +1279,16 @@ namespace SolmeMex
                             }
                             int lowerInd, upperInd;
                             double lowerWeight, upperWeight;
-                            // Below the lowest map speed, the colour is scaled from that first
-                            // curve alone: lowerWeight is 0 and upperWeight is speed divided by
-                            // the first speed. For example, 15000 against 30000 gives 0.5.
-                            if (prinInd == 0)
+                            // Below the lowest map speed, or in a map of one speed, the colour is
+                            // scaled from that first curve alone: lowerWeight is 0 and upperWeight
+                            // is speed divided by the first speed. For example, 15000 against
+                            // 30000 gives 0.5.
+                            if (prinInd == 0 || arr_speeds_red.Length == 1)
                             {
                                 lowerInd = 0;
                                 upperInd = 0;
                                 lowerWeight = 0;
-                                upperWeight = _speedVal / speed_expandX(arr_speeds_red[prinInd]);
+                                upperWeight = _speedVal / speed_expandX(arr_speeds_red[0]);
                             }
                             else
                             {
