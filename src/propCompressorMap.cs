@@ -1323,10 +1323,10 @@ namespace SolmeMex
                             }
                             // The live marker colour is blended from the two neighbouring speed
                             // curves, so its colour indicates where the current speed sits between
-                            // them.
-                            curR = (byte)(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.R + upperWeight * ls_powerMassflow[upperInd].ActualColor.R);
-                            curG = (byte)(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.G + upperWeight * ls_powerMassflow[upperInd].ActualColor.G);
-                            curB = (byte)(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.B + upperWeight * ls_powerMassflow[upperInd].ActualColor.B);
+                            // them. Weights extrapolated past 1 are held to the byte range.
+                            curR = (byte)Math.Min(Math.Max(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.R + upperWeight * ls_powerMassflow[upperInd].ActualColor.R, 0), 255);
+                            curG = (byte)Math.Min(Math.Max(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.G + upperWeight * ls_powerMassflow[upperInd].ActualColor.G, 0), 255);
+                            curB = (byte)Math.Min(Math.Max(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.B + upperWeight * ls_powerMassflow[upperInd].ActualColor.B, 0), 255);
                         }
                         _motlossesVal = motLoss;
                         // Compressor power is the measured output power minus the motor loss
