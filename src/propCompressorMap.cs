@@ -6,6 +6,7 @@ using OxyPlot.Series;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -666,7 +667,7 @@ namespace SolmeMex
                                 arr_powerLstMinInd[arrlen] = -1;
                                 arr_powerLstMaxInd[arrlen] = -1;
                                 arr_pressureRatioLst[arrlen] = new List<double>(2000);
-                                arr_speeds_red[arrlen++] = Convert.ToDouble(str);
+                                arr_speeds_red[arrlen++] = Convert.ToDouble(str, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -704,7 +705,7 @@ namespace SolmeMex
                                 double massflow_red;
                                 try
                                 {
-                                    massflow_red = Convert.ToDouble(strlist[0]);
+                                    massflow_red = Convert.ToDouble(strlist[0], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -730,7 +731,7 @@ namespace SolmeMex
                                         }
                                         else
                                         {
-                                            pressureratio = Convert.ToDouble(strlist[speedind + 1]);
+                                            pressureratio = Convert.ToDouble(strlist[speedind + 1], CultureInfo.InvariantCulture);
                                         }
                                     }
                                     catch
@@ -764,7 +765,7 @@ namespace SolmeMex
                                     // The mass flow in a power row is only checked for being
                                     // numeric; its value is discarded. Power row n is therefore
                                     // paired with the mass flow from pressure-ratio row n.
-                                    Convert.ToDouble(strlist[0]);
+                                    Convert.ToDouble(strlist[0], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -783,7 +784,7 @@ namespace SolmeMex
                                         }
                                         else
                                         {
-                                            power = Convert.ToDouble(strlist[speedind + 1]);
+                                            power = Convert.ToDouble(strlist[speedind + 1], CultureInfo.InvariantCulture);
                                         }
                                     }
                                     catch
@@ -825,7 +826,7 @@ namespace SolmeMex
                             {
                                 // The loss coefficients are stored highest power first. The live
                                 // handler walks them from the end of the array.
-                                arr_losscoeffs[numinList++] = Convert.ToDouble(str);
+                                arr_losscoeffs[numinList++] = Convert.ToDouble(str, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -855,7 +856,7 @@ namespace SolmeMex
                         {
                             try
                             {
-                                arr_surge_mfVsSpeed_red_opt[numinList++] = Convert.ToDouble(str);
+                                arr_surge_mfVsSpeed_red_opt[numinList++] = Convert.ToDouble(str, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -885,7 +886,7 @@ namespace SolmeMex
                         {
                             try
                             {
-                                arr_surge_mfVsSpeed_red_real[numinList++] = Convert.ToDouble(str);
+                                arr_surge_mfVsSpeed_red_real[numinList++] = Convert.ToDouble(str, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -896,6 +897,9 @@ namespace SolmeMex
                         break;
                 }                
             }
+            // The reader is closed once the file is read, before the plots are built. An
+            // exception raised by the StreamReader itself escapes before reaching it.
+            sr.Close();
             // Curves are plotted before surge lines. plotSurgeLine only needs the map arrays, but
             // both methods depend on setPlot having been called first, because they use the
             // PlotView fields.
@@ -925,9 +929,6 @@ namespace SolmeMex
                 arr_powerLstMinInd = null;
                 arr_powerLstMaxInd = null;
             }
-            // The reader is closed only at this point. An exception raised by the StreamReader
-            // itself escapes before reaching it.
-            sr.Close();
             return flag;
         }
 
@@ -1215,13 +1216,13 @@ namespace SolmeMex
                         {
                             try
                             {
-                                // A failing read here detaches the variable for the rest of the
-                                // session, without unsubscribing it.
+                                // A failing read here detaches and unsubscribes the variable for
+                                // the rest of the session.
                                 _massflowVal = _massflow.CacheFltValue * _massflowScaleFactor + _massflowOffset;
                             }
                             catch
                             {
-                                _massflow = null;
+                                MassflowVariable = null;
                             }
                         }
                         else
@@ -1236,7 +1237,7 @@ namespace SolmeMex
                             }
                             catch
                             {
-                                _inletPressure = null;
+                                InletPressureVariable = null;
                             }
                         }
                         else
@@ -1253,7 +1254,7 @@ namespace SolmeMex
                             }
                             catch
                             {
-                                _outletPressure = null;
+                                OutletPressureVariable = null;
                             }
                         }
                         else
@@ -1278,15 +1279,16 @@ namespace SolmeMex
                             }
                             int lowerInd, upperInd;
                             double lowerWeight, upperWeight;
-                            // Below the lowest map speed, the colour is scaled from that first
-                            // curve alone: lowerWeight is 0 and upperWeight is speed divided by
-                            // the first speed. For example, 15000 against 30000 gives 0.5.
-                            if (prinInd == 0)
+                            // Below the lowest map speed, or in a map of one speed, the colour is
+                            // scaled from that first curve alone: lowerWeight is 0 and upperWeight
+                            // is speed divided by the first speed. For example, 15000 against
+                            // 30000 gives 0.5.
+                            if (prinInd == 0 || arr_speeds_red.Length == 1)
                             {
                                 lowerInd = 0;
                                 upperInd = 0;
                                 lowerWeight = 0;
-                                upperWeight = _speedVal / speed_expandX(arr_speeds_red[prinInd]);
+                                upperWeight = _speedVal / speed_expandX(arr_speeds_red[0]);
                             }
                             else
                             {
@@ -1319,17 +1321,17 @@ namespace SolmeMex
                                 motLoss += arr_losscoeffs[arr_losscoeffs.Length - 1 - prinInd] * speedMult;
                                 speedMult *= (_speedVal * 0.001);
                             }
-                            _motlossesVal = motLoss;
-                            // Compressor power is the measured output power minus the motor loss
-                            // computed from the current speed.
-                            _comppowerVal = _outpowerVal - motLoss;
                             // The live marker colour is blended from the two neighbouring speed
                             // curves, so its colour indicates where the current speed sits between
-                            // them.
-                            curR = (byte)(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.R + upperWeight * ls_powerMassflow[upperInd].ActualColor.R);
-                            curG = (byte)(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.G + upperWeight * ls_powerMassflow[upperInd].ActualColor.G);
-                            curB = (byte)(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.B + upperWeight * ls_powerMassflow[upperInd].ActualColor.B);
+                            // them. Weights extrapolated past 1 are held to the byte range.
+                            curR = (byte)Math.Min(Math.Max(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.R + upperWeight * ls_powerMassflow[upperInd].ActualColor.R, 0), 255);
+                            curG = (byte)Math.Min(Math.Max(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.G + upperWeight * ls_powerMassflow[upperInd].ActualColor.G, 0), 255);
+                            curB = (byte)Math.Min(Math.Max(lowerWeight * ls_powerMassflow[lowerInd].ActualColor.B + upperWeight * ls_powerMassflow[upperInd].ActualColor.B, 0), 255);
                         }
+                        _motlossesVal = motLoss;
+                        // Compressor power is the measured output power minus the motor loss
+                        // computed from the current speed (0 without a loaded map).
+                        _comppowerVal = _outpowerVal - motLoss;
                         // Without a loaded map, the marker stays pure red.
                         OxyColor curCol = OxyColor.FromRgb(curR, curG, curB);
 
