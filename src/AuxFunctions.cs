@@ -47,7 +47,7 @@ class AuxFunctions
         if (val.Length > width)
         {
             delta_start = (val[width - 1] - val[0]) / width;
-            delta_end = (val[val.Length - 1] - val[val.Length - width - 2]) / width;
+            delta_end = (val[val.Length - 1] - val[val.Length - width - 1]) / width;
         }
         else
         {

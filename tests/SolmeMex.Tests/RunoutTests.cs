@@ -61,6 +61,14 @@ public class RunoutTests
     }
 
     [Fact]
+    public void Lowpass_KeepsTheEndOfARampOneSampleLongerThanTheFilter()
+    {
+        // a straight spin-down of 26 samples through the page's filter of width 25
+        double[] speed = Enumerable.Range(0, 26).Select(i => 10000.0 - 100 * i).ToArray();
+        Assert.Equal(7500, AuxFunctions.lowpass(speed, 25, 1)[25], 6);
+    }
+
+    [Fact]
     public void CalcLosses_FitsTheLossPolynomialOutsideAnIgnoreBandReachingTheEnd()
     {
         // losses 2 W/krpm * s + 0.05 W/krpm^2 * s^2 of a rotor with J = 1e-4 kg m2, from 40000 rpm
