@@ -76,8 +76,7 @@ namespace SolmeMex
             // device.
             tb_accRatio.Text = "1";
 
-            // The handler is removed in Destroy; the default branch of the completion handler
-            // closes the form without calling it.
+            // The handler is removed in Destroy, which every close reaches through FormClosing.
             _celDevice.evnt_DeviceConnected += new CelDeviceConnectedFunc(evnthndl_DeviceConnected);
             
 
@@ -96,7 +95,7 @@ namespace SolmeMex
 
         /// <summary>
         /// Unhooks the connection event so the device no longer calls into this form after it has
-        /// closed; the Close, Accept and disconnect paths call it.
+        /// closed; FormClosing calls it on every close, the Close, Accept and disconnect paths too.
         /// </summary>
         private void Destroy()
         {
@@ -400,13 +399,14 @@ namespace SolmeMex
         
 
         /// <summary>
-        /// Closing by any path, including the Cancel button or the window frame, stops the poller
-        /// and clears Start on the drive.
+        /// Closing by any path, including the Cancel button or the window frame, stops the poller,
+        /// clears Start on the drive and unhooks the connection event.
         /// </summary>
         private void frmParamEst_FormClosing(object sender, FormClosingEventArgs e)
         {
             backgroundWorker.CancelAsync();
             _celDevice.Default.Start = false;
+            this.Destroy();
         }
 
 

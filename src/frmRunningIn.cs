@@ -42,8 +42,8 @@ namespace SolmeMex
         }
 
         /// <summary>
-        /// Unsubscribing here only runs in the finalizer. While the device still holds the handler,
-        /// the form stays reachable.
+        /// The handler is removed in Destroy when the form closes; removing it again here does
+        /// nothing.
         /// </summary>
         ~frmRunningIn()
         {
@@ -233,6 +233,7 @@ namespace SolmeMex
         private void frmRunningIn_FormClosing(object sender, FormClosingEventArgs e)
         {
             backgroundWorker.CancelAsync();
+            Destroy();
         }
 
         private void frmRunningIn_Load(object sender, EventArgs e)
@@ -272,7 +273,7 @@ namespace SolmeMex
 
         void Destroy()
         {
-            
+            _celDevice.evnt_DeviceConnected -= new CelDeviceConnectedFunc(evnthndl_DeviceConnected);
         }
 
         private OxyPlot.PlotModel pmmodel;

@@ -105,6 +105,19 @@ public class MotorToolsTests
     }
 
     [Fact]
+    public void MotorToolDialogsClosedByTheWindowFrameLeaveTheDevice()
+    {
+        using var t = new TestDevice();
+        var handlers = typeof(LanbezaDevice).GetField("evnt_DeviceConnected", BindingFlags.NonPublic | BindingFlags.Instance);
+        foreach (Form f in new Form[] { new frmParamEst(t.Device), new frmRunningIn(t.Device) })
+        {
+            f.Show();
+            f.Close();
+            Assert.DoesNotContain(((Delegate)handlers.GetValue(t.Device)).GetInvocationList(), h => h.Target == f);
+        }
+    }
+
+    [Fact]
     public void RunningIn_TwoStepProfileDrivesTheDeviceThroughBoth()
     {
         using var t = Stopped();
