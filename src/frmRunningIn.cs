@@ -623,6 +623,7 @@ namespace SolmeMex
                         }
                         @lasttime = time;
                         laststep = speed;
+                        rwp = new RuninWorkProgress();
                         rwp.time = (DateTime.Now - starttime).TotalSeconds;
                         rwp.speed = (lastccw ? -1 : 1) * 0.001 * speed;
                         rwp.power = power;
@@ -709,6 +710,7 @@ namespace SolmeMex
                     }
                     @lasttime = time;
                     laststep = speed;
+                    rwp = new RuninWorkProgress();
                     rwp.time = (DateTime.Now - starttime).TotalSeconds;
                     rwp.speed = (lastccw ? -1 : 1) * 0.001 * speed;
                     rwp.power = power;

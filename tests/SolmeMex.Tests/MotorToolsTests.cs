@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.Reflection;
+using OxyPlot.Series;
+using OxyPlot.WindowsForms;
 
 namespace SolmeMex.Tests;
 
@@ -140,6 +142,24 @@ public class MotorToolsTests
         // the revolutions counted match those planned, the slow-down from 4000 to 2000 rpm included
         double[] revolutions = Ctl<Label>(f, "lab_nrOfRotations").Text.Split('/').Select(double.Parse).ToArray();
         Assert.InRange(revolutions[0], 0.85 * revolutions[1], 1.15 * revolutions[1]);
+    }
+
+    [Fact]
+    public void RunningIn_AWindowThatLagsGetsEachSampleOnce()
+    {
+        using var t = Stopped();
+        using var f = new frmRunningIn(t.Device);
+        f.Show();
+        string profile = Path.GetTempFileName();
+        File.WriteAllText(profile, "3000\tCW\t1\n");
+        Assert.True((bool)typeof(frmRunningIn).GetMethod("LoadRuninProfile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { profile }));
+        File.Delete(profile);
+        Ctl<Button>(f, "b_startstop").PerformClick();
+        // the window is busy for a second while the run reports every 100 ms
+        Thread.Sleep(1000);
+        Assert.True(TestDevice.WaitFor(() => Ctl<Button>(f, "b_saveResults").Enabled, 30000));
+        var times = ((LineSeries)Ctl<PlotView>(f, "plot_runin").Model.Series[0]).Points.Select(p => p.X).ToList();
+        Assert.All(times.Zip(times.Skip(1), (a, b) => b - a), step => Assert.True(step > 0));
     }
 
     [Fact]
