@@ -763,8 +763,8 @@ namespace SolmeMex
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Any unsuccessful result that was not a cancel is reported as a speed deviation,
-            // including timeouts and device errors.
-            if ((!e.Cancelled) && (!((bool)e.Result)))
+            // including timeouts, device errors and an exception in the worker (no Result then).
+            if ((!e.Cancelled) && (e.Error != null || !((bool)e.Result)))
             {
                 MessageBox.Show("Runin was aborted because speed deviation was too high.", "SolmeMex"
                     , MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
