@@ -201,6 +201,7 @@ namespace SolmeMex
                 // set and non-zero before evaluate is called.
                 Result = AuxFunctions.findFundamental(ref _phaseVolts, 1 / dTMeas[meas], meas);
 
+                meanResult.Frequency += Result[0, 0];
                 meanResult.FluxA += Result[0, 3];
                 meanResult.FluxB += Result[1, 3];
                 meanResult.FluxC += Result[2, 3];
@@ -213,8 +214,8 @@ namespace SolmeMex
                 meanResult.AngleB += (Result[1, 2] - Result[0, 2] + 360) % 360;
                 meanResult.AngleC += (Result[2, 2] - Result[0, 2] + 360) % 360;
             }
-            // Frequency is never summed here, so the averaged result keeps it at 0. With no runs
-            // the divisions are 0/0 and every field becomes NaN.
+            // With no runs the divisions are 0/0 and every field becomes NaN.
+            meanResult.Frequency /= _nrOfMeasurements;
             meanResult.FluxA /= _nrOfMeasurements;
             meanResult.FluxB /= _nrOfMeasurements;
             meanResult.FluxC /= _nrOfMeasurements;

@@ -120,6 +120,26 @@ public class MotorToolsTests
     }
 
     [Fact]
+    public void FluxLinkage_AveragesTheFrequencyOfItsRuns()
+    {
+        var plot = new PlotView();
+        var flux = new FluxLinkage(ref plot);
+        // two runs of 256 samples, 20 us apart, of a three-phase voltage at 500 Hz
+        flux.InitArrays(2, 256);
+        for (int run = 0; run < 2; run++)
+        {
+            flux.dTMeas[run] = 20e-6;
+            for (int i = 0; i < 256; i++)
+            {
+                double a = 2 * Math.PI * 500 * 20e-6 * i;
+                flux.setPhaseVolt(run, i, 10 * Math.Sin(a), 10 * Math.Sin(a - 2 * Math.PI / 3), 10 * Math.Sin(a + 2 * Math.PI / 3));
+            }
+        }
+        // the nearest line of the transform, 48.8 Hz apart
+        Assert.InRange(flux.evaluate().Frequency, 450, 550);
+    }
+
+    [Fact]
     public void RunningIn_TwoStepProfileDrivesTheDeviceThroughBoth()
     {
         using var t = Stopped();
