@@ -270,7 +270,7 @@ namespace SolmeMex
         {
             try
             {
-                StreamWriter str = new StreamWriter(path);
+                using StreamWriter str = new StreamWriter(path);
 
                 for (int meas = 0; meas < _nrOfMeasurements; meas++)
                 {
@@ -292,7 +292,7 @@ namespace SolmeMex
                     str.WriteLine("\n");
                 }
 
-                // If an exception occurs before this point, the writer is never closed.
+                // An exception before this point closes the writer too, on leaving the block.
                 str.Close();
 
                 return true;

@@ -26,8 +26,7 @@ namespace SolmeMex
         /// </summary>
         private const double MIN_LIFTOFF_SPEED = 1000.0;
         /// <summary>
-        /// Compared against speed already scaled to krpm, so only points under this many krpm go on
-        /// the deceleration plot.
+        /// Speed in rpm. Only points under this speed go on the deceleration plot.
         /// </summary>
         private const double MAX_LIFTOFF_SPEED_PLOT = 10000.0;
 
@@ -283,8 +282,8 @@ namespace SolmeMex
             try
             {
                 // If writing throws, the exception is swallowed, false is returned and the writer
-                // is not closed. A null arr_speed also ends up returning false.
-                StreamWriter sw = new StreamWriter(path);
+                // is closed on leaving the block. A null arr_speed also ends up returning false.
+                using StreamWriter sw = new StreamWriter(path);
                 sw.WriteLine("Time [s]\tSpeed [rpm]");
                 for (int i = 0; i < arr_speed.Length; i++)
                 {
@@ -638,7 +637,7 @@ namespace SolmeMex
             ls_torque.Points.Clear();
             for (int i = startLiftoff; i < speedLiftoff.Length; i++)
             {
-                if (speedLiftoff[i] * 0.001 < MAX_LIFTOFF_SPEED_PLOT)
+                if (speedLiftoff[i] < MAX_LIFTOFF_SPEED_PLOT)
                 {
                     // Deceleration is the negated acceleration in krpm/s, so it plots as positive
                     // on an axis whose minimum is 0.

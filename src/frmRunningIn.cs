@@ -796,7 +796,7 @@ namespace SolmeMex
         {
             try
             {
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
+                using System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
                 sw.WriteLine("Time [s]\tSpeed [rpm]\tPower[W]");
                 // An empty series throws here, and the catch turns that into a false return. Speed
                 // is written back in rpm, and the power points are taken to line up one to one
@@ -822,7 +822,7 @@ namespace SolmeMex
         {
             try
             {
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
+                using System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
                 // The extra stop slot at the end is left out, so only the rows the user entered
                 // are saved.
                 for (int i = 0; i < runinSpeeds.Length - 1; i++)
