@@ -121,7 +121,7 @@ namespace SolmeMex
                 try
                 {
                     // Every field is parsed before anything is written to the device; a bad entry
-                    // throws here and the empty catch leaves the device and the dialog unchanged.
+                    // throws here, the device stays unchanged and the catch shows why.
                     polePairs = Convert.ToInt32(tb_polePairs.Text);
                     maxCurrent = Convert.ToInt32(tb_maxPhaseCurrent.Text);
                     maxSpeed = Convert.ToInt32(tb_maxRotSpeed.Text);
@@ -149,10 +149,9 @@ namespace SolmeMex
                     gb_parameters.Enabled = false;
                 
                 }
-                catch
+                catch (Exception ex)
                 {
-
-                    // do nothing
+                    lab_info.Text = "The tuning could not be started: " + ex.Message;
                 }
             }
             else
