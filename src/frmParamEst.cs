@@ -76,8 +76,7 @@ namespace SolmeMex
             // device.
             tb_accRatio.Text = "1";
 
-            // The handler is removed in Destroy; the default branch of the completion handler
-            // closes the form without calling it.
+            // The handler is removed in Destroy, which every close reaches through FormClosing.
             _celDevice.evnt_DeviceConnected += new CelDeviceConnectedFunc(evnthndl_DeviceConnected);
             
 
@@ -96,7 +95,7 @@ namespace SolmeMex
 
         /// <summary>
         /// Unhooks the connection event so the device no longer calls into this form after it has
-        /// closed; the Close, Accept and disconnect paths call it.
+        /// closed; FormClosing calls it on every close, the Close, Accept and disconnect paths too.
         /// </summary>
         private void Destroy()
         {
@@ -122,7 +121,7 @@ namespace SolmeMex
                 try
                 {
                     // Every field is parsed before anything is written to the device; a bad entry
-                    // throws here and the empty catch leaves the device and the dialog unchanged.
+                    // throws here, the device stays unchanged and the catch shows why.
                     polePairs = Convert.ToInt32(tb_polePairs.Text);
                     maxCurrent = Convert.ToInt32(tb_maxPhaseCurrent.Text);
                     maxSpeed = Convert.ToInt32(tb_maxRotSpeed.Text);
@@ -150,10 +149,9 @@ namespace SolmeMex
                     gb_parameters.Enabled = false;
                 
                 }
-                catch
+                catch (Exception ex)
                 {
-
-                    // do nothing
+                    lab_info.Text = "The tuning could not be started: " + ex.Message;
                 }
             }
             else
@@ -400,13 +398,14 @@ namespace SolmeMex
         
 
         /// <summary>
-        /// Closing by any path, including the Cancel button or the window frame, stops the poller
-        /// and clears Start on the drive.
+        /// Closing by any path, including the Cancel button or the window frame, stops the poller,
+        /// clears Start on the drive and unhooks the connection event.
         /// </summary>
         private void frmParamEst_FormClosing(object sender, FormClosingEventArgs e)
         {
             backgroundWorker.CancelAsync();
             _celDevice.Default.Start = false;
+            this.Destroy();
         }
 
 

@@ -42,8 +42,8 @@ namespace SolmeMex
         }
 
         /// <summary>
-        /// Unsubscribing here only runs in the finalizer. While the device still holds the handler,
-        /// the form stays reachable.
+        /// The handler is removed in Destroy when the form closes; removing it again here does
+        /// nothing.
         /// </summary>
         ~frmRunningIn()
         {
@@ -233,6 +233,7 @@ namespace SolmeMex
         private void frmRunningIn_FormClosing(object sender, FormClosingEventArgs e)
         {
             backgroundWorker.CancelAsync();
+            Destroy();
         }
 
         private void frmRunningIn_Load(object sender, EventArgs e)
@@ -272,7 +273,7 @@ namespace SolmeMex
 
         void Destroy()
         {
-            
+            _celDevice.evnt_DeviceConnected -= new CelDeviceConnectedFunc(evnthndl_DeviceConnected);
         }
 
         private OxyPlot.PlotModel pmmodel;
@@ -622,6 +623,7 @@ namespace SolmeMex
                         }
                         @lasttime = time;
                         laststep = speed;
+                        rwp = new RuninWorkProgress();
                         rwp.time = (DateTime.Now - starttime).TotalSeconds;
                         rwp.speed = (lastccw ? -1 : 1) * 0.001 * speed;
                         rwp.power = power;
@@ -708,6 +710,7 @@ namespace SolmeMex
                     }
                     @lasttime = time;
                     laststep = speed;
+                    rwp = new RuninWorkProgress();
                     rwp.time = (DateTime.Now - starttime).TotalSeconds;
                     rwp.speed = (lastccw ? -1 : 1) * 0.001 * speed;
                     rwp.power = power;
@@ -760,8 +763,8 @@ namespace SolmeMex
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Any unsuccessful result that was not a cancel is reported as a speed deviation,
-            // including timeouts and device errors.
-            if ((!e.Cancelled) && (!((bool)e.Result)))
+            // including timeouts, device errors and an exception in the worker (no Result then).
+            if ((!e.Cancelled) && (e.Error != null || !((bool)e.Result)))
             {
                 MessageBox.Show("Runin was aborted because speed deviation was too high.", "SolmeMex"
                     , MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -793,7 +796,7 @@ namespace SolmeMex
         {
             try
             {
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
+                using System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
                 sw.WriteLine("Time [s]\tSpeed [rpm]\tPower[W]");
                 // An empty series throws here, and the catch turns that into a false return. Speed
                 // is written back in rpm, and the power points are taken to line up one to one
@@ -819,7 +822,7 @@ namespace SolmeMex
         {
             try
             {
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
+                using System.IO.StreamWriter sw = new System.IO.StreamWriter(path);
                 // The extra stop slot at the end is left out, so only the rows the user entered
                 // are saved.
                 for (int i = 0; i < runinSpeeds.Length - 1; i++)

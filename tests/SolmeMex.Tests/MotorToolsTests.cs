@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.Reflection;
+using OxyPlot.Series;
+using OxyPlot.WindowsForms;
 
 namespace SolmeMex.Tests;
 
@@ -105,6 +107,39 @@ public class MotorToolsTests
     }
 
     [Fact]
+    public void MotorToolDialogsClosedByTheWindowFrameLeaveTheDevice()
+    {
+        using var t = new TestDevice();
+        var handlers = typeof(LanbezaDevice).GetField("evnt_DeviceConnected", BindingFlags.NonPublic | BindingFlags.Instance);
+        foreach (Form f in new Form[] { new frmParamEst(t.Device), new frmRunningIn(t.Device) })
+        {
+            f.Show();
+            f.Close();
+            Assert.DoesNotContain(((Delegate)handlers.GetValue(t.Device)).GetInvocationList(), h => h.Target == f);
+        }
+    }
+
+    [Fact]
+    public void FluxLinkage_AveragesTheFrequencyOfItsRuns()
+    {
+        var plot = new PlotView();
+        var flux = new FluxLinkage(ref plot);
+        // two runs of 256 samples, 20 us apart, of a three-phase voltage at 500 Hz
+        flux.InitArrays(2, 256);
+        for (int run = 0; run < 2; run++)
+        {
+            flux.dTMeas[run] = 20e-6;
+            for (int i = 0; i < 256; i++)
+            {
+                double a = 2 * Math.PI * 500 * 20e-6 * i;
+                flux.setPhaseVolt(run, i, 10 * Math.Sin(a), 10 * Math.Sin(a - 2 * Math.PI / 3), 10 * Math.Sin(a + 2 * Math.PI / 3));
+            }
+        }
+        // the nearest line of the transform, 48.8 Hz apart
+        Assert.InRange(flux.evaluate().Frequency, 450, 550);
+    }
+
+    [Fact]
     public void RunningIn_TwoStepProfileDrivesTheDeviceThroughBoth()
     {
         using var t = Stopped();
@@ -127,6 +162,24 @@ public class MotorToolsTests
         // the revolutions counted match those planned, the slow-down from 4000 to 2000 rpm included
         double[] revolutions = Ctl<Label>(f, "lab_nrOfRotations").Text.Split('/').Select(double.Parse).ToArray();
         Assert.InRange(revolutions[0], 0.85 * revolutions[1], 1.15 * revolutions[1]);
+    }
+
+    [Fact]
+    public void RunningIn_AWindowThatLagsGetsEachSampleOnce()
+    {
+        using var t = Stopped();
+        using var f = new frmRunningIn(t.Device);
+        f.Show();
+        string profile = Path.GetTempFileName();
+        File.WriteAllText(profile, "3000\tCW\t1\n");
+        Assert.True((bool)typeof(frmRunningIn).GetMethod("LoadRuninProfile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { profile }));
+        File.Delete(profile);
+        Ctl<Button>(f, "b_startstop").PerformClick();
+        // the window is busy for a second while the run reports every 100 ms
+        Thread.Sleep(1000);
+        Assert.True(TestDevice.WaitFor(() => Ctl<Button>(f, "b_saveResults").Enabled, 30000));
+        var times = ((LineSeries)Ctl<PlotView>(f, "plot_runin").Model.Series[0]).Points.Select(p => p.X).ToList();
+        Assert.All(times.Zip(times.Skip(1), (a, b) => b - a), step => Assert.True(step > 0));
     }
 
     [Fact]
