@@ -104,7 +104,7 @@ namespace SolmeMex
             _ramBufferGate.WaitOne();
             for (int ts_idx = 0; ts_idx < nr_of_timestamps; ts_idx++)
             { //Save all values belonging to one or more timestamps
-                double ts_s = TimeStamps_ms[ts_idx] * 0.001f;
+                double ts_s = TimeStamps_ms[ts_idx] * 0.001;
                 if (ts_idx > 0)
                 { //This function assumes equidistant sequential values starting with a arbitrary timestamp. So don't use the first timestamp to update the average
                     double interval = (TimeStamps_ms[ts_idx] - TimeStamps_ms[ts_idx - 1]);
@@ -162,25 +162,25 @@ namespace SolmeMex
                         throw new Exception("Unexprected ids");
                     }
                 }
-            }
-            /* updating buffer variables to earlier subset */
-            cur_ramBuffer_ptr++;
-            if (cur_ramBuffer_ptr >= MAX_TEMP_POINTS)
-            {
-                cur_ramBuffer_ptr = 0;
-            }
-            // After wrapping around, the next slot holds the oldest surviving row.
-            _oldest_ramBuffer_ts = _ramBufferTimeStamps[cur_ramBuffer_ptr];
+                /* updating buffer variables to earlier subset */
+                cur_ramBuffer_ptr++;
+                if (cur_ramBuffer_ptr >= MAX_TEMP_POINTS)
+                {
+                    cur_ramBuffer_ptr = 0;
+                }
+                // After wrapping around, the next slot holds the oldest surviving row.
+                _oldest_ramBuffer_ts = _ramBufferTimeStamps[cur_ramBuffer_ptr];
 
-            // The 5000-row ring buffer is split into two halves. When the pointer enters one half,
-            // the other half is complete and is written out.
-            if (cur_ramBuffer_ptr == 0)
-            { //Store subset 1/2 of the RAM table (temporarily) to the HDD
-                saveTemporaryData(2500, 4999);
-            }
-            else if (cur_ramBuffer_ptr == 2500)
-            { //Store subset 2/2 of the RAM table (temporarily) to the HDD
-                saveTemporaryData(0, 2499);
+                // The 5000-row ring buffer is split into two halves. When the pointer enters one
+                // half, the other half is complete and is written out.
+                if (cur_ramBuffer_ptr == 0)
+                { //Store subset 1/2 of the RAM table (temporarily) to the HDD
+                    saveTemporaryData(2500, 4999);
+                }
+                else if (cur_ramBuffer_ptr == 2500)
+                { //Store subset 2/2 of the RAM table (temporarily) to the HDD
+                    saveTemporaryData(0, 2499);
+                }
             }
             _ramBufferGate.ReleaseMutex();
 

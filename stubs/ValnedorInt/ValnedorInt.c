@@ -167,6 +167,7 @@ static const vdef sens_vars[] = {
 #define FL_SETS 6
 #define FL_MAX 1500
 #define FL_VARS 4
+#define FL_BATCH 4                  /* timestamps per flash read callback */
 #define NSETS 2
 
 typedef struct { uint32_t id, t0; int n; double ts[FL_MAX]; tu v[FL_MAX][FL_VARS]; } fset;
@@ -1462,17 +1463,17 @@ uint32_t CS_EraseEntireLoggingFlash(void *h)
 
 typedef struct { dev *d; uint32_t id; flash_cb cb; void *arg; int gen; } fl_read;
 
-/* reads one set back: one timestamp per callback, the last one with success; no lock is held
-   while calling back, so the callback may start the next read */
+/* reads one set back: up to FL_BATCH timestamps per callback (their values row by row), the last
+   one with success; no lock is held while calling back, so the callback may start the next read */
 static void *fl_reader(void *p)
 {
     fl_read r = *(fl_read *)p;
     dev *d = r.d;
     free(p);
-    for (int i = 0;; i++) {
-        uint32_t ids[FL_VARS], nv, op, prog;
-        tu vals[FL_VARS];
-        double ts = 0;
+    for (int i = 0;; i += FL_BATCH) {
+        uint32_t ids[FL_VARS], nv, nts = 0, op, prog;
+        tu vals[FL_BATCH * FL_VARS];
+        double ts[FL_BATCH] = { 0 };
         fset *s;
         pthread_mutex_lock(&d->mx);
         s = d->open && d->gen == r.gen ? fl_find(d, r.id, NULL) : NULL;
@@ -1481,15 +1482,17 @@ static void *fl_reader(void *p)
             break;
         }
         nv = s && i < s->n ? (uint32_t)d->fl_nv : 0;
-        op = !nv ? OP_FAILED : i == s->n - 1 ? OP_SUCCESS : OP_INPROGRESS;
-        prog = nv ? (uint32_t)((i + 1) * 100 / s->n) : 100;
+        if (nv)
+            nts = s->n - i < FL_BATCH ? (uint32_t)(s->n - i) : FL_BATCH;
+        op = !nv ? OP_FAILED : i + (int)nts == s->n ? OP_SUCCESS : OP_INPROGRESS;
+        prog = nv ? (uint32_t)((i + nts) * 100 / s->n) : 100;
         memcpy(ids, d->fl_ids, sizeof ids);
-        if (nv) {
-            ts = s->ts[i];
-            memcpy(vals, s->v[i], sizeof vals);
+        for (uint32_t j = 0; j < nts; j++) {
+            ts[j] = s->ts[i + j];
+            memcpy(&vals[j * nv], s->v[i + j], nv * sizeof(tu));
         }
         pthread_mutex_unlock(&d->mx);
-        if (!r.cb(r.arg, r.id, op, prog, nv, ids, nv ? 1 : 0, &ts, nv, vals) || op != OP_INPROGRESS)
+        if (!r.cb(r.arg, r.id, op, prog, nv, ids, nts, ts, nts * nv, vals) || op != OP_INPROGRESS)
             break;
     }
     return NULL;

@@ -135,6 +135,9 @@ public class LoggingTests
             Click(form, "b_loadFlashLogging");
 
             Assert.True(TestDevice.WaitFor(() => set.Status == FlashLoggingData.LoggingSetStatus.Loaded));
+            // The device sends several samples a call and records one every 200 ms: each is a row.
+            set.WriteRemainingData();
+            Assert.Equal(200, new LoggingData(set.TemporaryFileName).LogIntervalMs, 0);
             LineSeries series = t.LoggingControl.active_vars_axis1[0].seriesX;
             Assert.True(TestDevice.WaitFor(() => series.Points.Count > 0));
         }
