@@ -102,87 +102,93 @@ namespace SolmeMex
             // The buffer mutex is held for the whole batch, so other users of the RAM buffer never
             // see a half-written row.
             _ramBufferGate.WaitOne();
-            for (int ts_idx = 0; ts_idx < nr_of_timestamps; ts_idx++)
-            { //Save all values belonging to one or more timestamps
-                double ts_s = TimeStamps_ms[ts_idx] * 0.001;
-                if (ts_idx > 0)
-                { //This function assumes equidistant sequential values starting with a arbitrary timestamp. So don't use the first timestamp to update the average
-                    double interval = (TimeStamps_ms[ts_idx] - TimeStamps_ms[ts_idx - 1]);
-                    // This is an exponential moving average weighted 0.9 old and 0.1 new. For
-                    // example, 0.001 s followed by a 10 ms gap gives 0.0009 + 0.001 = 0.0019 s.
-                    _logInterval_s = _logInterval_s * 0.9 + 0.1 * interval * 0.001;
-                }
-                _newest_ramBuffer_ts = ts_s;
-                _ramBufferTimeStamps[cur_ramBuffer_ptr] = ts_s;  //Save timestamp for this row
+            try
+            {
+                for (int ts_idx = 0; ts_idx < nr_of_timestamps; ts_idx++)
+                { //Save all values belonging to one or more timestamps
+                    double ts_s = TimeStamps_ms[ts_idx] * 0.001;
+                    if (ts_idx > 0)
+                    { //This function assumes equidistant sequential values starting with a arbitrary timestamp. So don't use the first timestamp to update the average
+                        double interval = (TimeStamps_ms[ts_idx] - TimeStamps_ms[ts_idx - 1]);
+                        // This is an exponential moving average weighted 0.9 old and 0.1 new. For
+                        // example, 0.001 s followed by a 10 ms gap gives 0.0009 + 0.001 = 0.0019 s.
+                        _logInterval_s = _logInterval_s * 0.9 + 0.1 * interval * 0.001;
+                    }
+                    _newest_ramBuffer_ts = ts_s;
+                    _ramBufferTimeStamps[cur_ramBuffer_ptr] = ts_s;  //Save timestamp for this row
 
-                //save values array from the current timestamp
-                for (int var_idx = 0; var_idx < varCount; var_idx++)
-                { //the values arrive in an unknow storage order(index relating to the varIds array) 
-                    int index;
+                    //save values array from the current timestamp
+                    for (int var_idx = 0; var_idx < varCount; var_idx++)
+                    { //the values arrive in an unknow storage order(index relating to the varIds array) 
+                        int index;
 
-                    //try to avoid looping by storing for knowned ids
-                    if (index_for_id.TryGetValue(var_idx, out index) == false)
-                    {
-                        for (int i = 0; i < _LoggingVars.Count; i++)
+                        //try to avoid looping by storing for knowned ids
+                        if (index_for_id.TryGetValue(var_idx, out index) == false)
                         {
-                            if (varIds[var_idx] == _LoggingVars[i].ID)
+                            for (int i = 0; i < _LoggingVars.Count; i++)
                             {
-                                index = i;
-                                index_for_id.Add(var_idx, i);
-                                break;
+                                if (varIds[var_idx] == _LoggingVars[i].ID)
+                                {
+                                    index = i;
+                                    index_for_id.Add(var_idx, i);
+                                    break;
+                                }
                             }
                         }
-                    }
 
-                    //Log only if id is found in the local list of logging var ids
-                    if (varIds[var_idx] == _LoggingVars[index].ID)
-                    {
-                        //Check type and copy to correct union
-                        switch (_LoggingVars[index].Type)
+                        //Log only if id is found in the local list of logging var ids
+                        if (varIds[var_idx] == _LoggingVars[index].ID)
                         {
-                            case ValnedorInt.CS_Type.VL_FLOAT:
-                                _ramBufferData[cur_ramBuffer_ptr, index] = values[(ts_idx * varCount) + var_idx].FloatVal;
-                                break;
-                            case ValnedorInt.CS_Type.VL_INT16:
-                            case ValnedorInt.CS_Type.VL_INT32:
-                                _ramBufferData[cur_ramBuffer_ptr, index] = values[(ts_idx * varCount) + var_idx].LInteger;
-                                break;
-                            case ValnedorInt.CS_Type.VL_UINT16:
-                            case ValnedorInt.CS_Type.VL_UINT32:
-                            case ValnedorInt.CS_Type.VL_BOOL:
-                            default:
-                                // Unsigned, byte-sized and bool types are all read from the
-                                // ULInteger member of the union.
-                                _ramBufferData[cur_ramBuffer_ptr, index] = values[(ts_idx * varCount) + var_idx].ULInteger;
-                                break;
+                            //Check type and copy to correct union
+                            switch (_LoggingVars[index].Type)
+                            {
+                                case ValnedorInt.CS_Type.VL_FLOAT:
+                                    _ramBufferData[cur_ramBuffer_ptr, index] = values[(ts_idx * varCount) + var_idx].FloatVal;
+                                    break;
+                                case ValnedorInt.CS_Type.VL_INT16:
+                                case ValnedorInt.CS_Type.VL_INT32:
+                                    _ramBufferData[cur_ramBuffer_ptr, index] = values[(ts_idx * varCount) + var_idx].LInteger;
+                                    break;
+                                case ValnedorInt.CS_Type.VL_UINT16:
+                                case ValnedorInt.CS_Type.VL_UINT32:
+                                case ValnedorInt.CS_Type.VL_BOOL:
+                                default:
+                                    // Unsigned, byte-sized and bool types are all read from the
+                                    // ULInteger member of the union.
+                                    _ramBufferData[cur_ramBuffer_ptr, index] = values[(ts_idx * varCount) + var_idx].ULInteger;
+                                    break;
+                            }
+                        }
+                        else
+                        {
+                            throw new Exception("Unexprected ids");
                         }
                     }
-                    else
+                    /* updating buffer variables to earlier subset */
+                    cur_ramBuffer_ptr++;
+                    if (cur_ramBuffer_ptr >= MAX_TEMP_POINTS)
                     {
-                        throw new Exception("Unexprected ids");
+                        cur_ramBuffer_ptr = 0;
+                    }
+                    // After wrapping around, the next slot holds the oldest surviving row.
+                    _oldest_ramBuffer_ts = _ramBufferTimeStamps[cur_ramBuffer_ptr];
+
+                    // The 5000-row ring buffer is split into two halves. When the pointer enters
+                    // one half, the other half is complete and is written out.
+                    if (cur_ramBuffer_ptr == 0)
+                    { //Store subset 1/2 of the RAM table (temporarily) to the HDD
+                        saveTemporaryData(2500, 4999);
+                    }
+                    else if (cur_ramBuffer_ptr == 2500)
+                    { //Store subset 2/2 of the RAM table (temporarily) to the HDD
+                        saveTemporaryData(0, 2499);
                     }
                 }
-                /* updating buffer variables to earlier subset */
-                cur_ramBuffer_ptr++;
-                if (cur_ramBuffer_ptr >= MAX_TEMP_POINTS)
-                {
-                    cur_ramBuffer_ptr = 0;
-                }
-                // After wrapping around, the next slot holds the oldest surviving row.
-                _oldest_ramBuffer_ts = _ramBufferTimeStamps[cur_ramBuffer_ptr];
-
-                // The 5000-row ring buffer is split into two halves. When the pointer enters one
-                // half, the other half is complete and is written out.
-                if (cur_ramBuffer_ptr == 0)
-                { //Store subset 1/2 of the RAM table (temporarily) to the HDD
-                    saveTemporaryData(2500, 4999);
-                }
-                else if (cur_ramBuffer_ptr == 2500)
-                { //Store subset 2/2 of the RAM table (temporarily) to the HDD
-                    saveTemporaryData(0, 2499);
-                }
             }
-            _ramBufferGate.ReleaseMutex();
+            finally
+            {
+                _ramBufferGate.ReleaseMutex();
+            }
 
             /* updating progress bar ----------------------------*/
             switch (status)
