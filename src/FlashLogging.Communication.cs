@@ -263,6 +263,7 @@ namespace SolmeMex
                             else
                             {
                                 reading = false;
+                                reading_all = false;
                             }
                         }
                         else
