@@ -220,8 +220,12 @@ namespace SolmeMex
                 }
             }
 
-            // Returning false tells the native reader to stop. This is how Abort takes effect.
-            return this.abort == false;
+            // Returning false tells the native reader to stop. This is how Abort takes effect, and
+            // a set still being read is then left unread.
+            bool go_on = this.abort == false;
+            if (!go_on && Status == LoggingSetStatus.Reading)
+                Status = LoggingSetStatus.Idle;
+            return go_on;
         }
     }
 }

@@ -132,6 +132,10 @@ public class LoggingTests
 
             var set = (FlashLoggingData)list.Items[0].Tag;
             list.Items[0].Selected = true;
+            // A read aborted at once leaves the set unread and the flash logging free again.
+            Assert.True(form.FlashLogging.ReadDataset(set));
+            form.FlashLogging.Abort();
+            Assert.True(TestDevice.WaitFor(() => !form.FlashLogging.IsBusy));
             Click(form, "b_loadFlashLogging");
 
             Assert.True(TestDevice.WaitFor(() => set.Status == FlashLoggingData.LoggingSetStatus.Loaded));
