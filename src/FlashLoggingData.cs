@@ -67,8 +67,8 @@ namespace SolmeMex
         /// <returns>True on success</returns>
         public bool StartReading()
         {
-            // Already loaded sets are not read again, and for them StartReading returns true
-            // without doing anything.
+            // Already loaded sets are not read again: for them StartReading only reports the end
+            // and returns true.
             if (this.Status != LoggingSetStatus.Loaded)
             {
                 cur_ramBuffer_ptr = 0;
@@ -85,6 +85,12 @@ namespace SolmeMex
                     this.Status = LoggingSetStatus.Error;
                     return false;
                 }
+            }
+            else
+            {
+                // No callback reports a loaded set, and a read-all goes on with the next set only
+                // at the end of this one.
+                this.ProgressReport?.Invoke(this, false, false, "Reading", 100);
             }
             return true;
         }

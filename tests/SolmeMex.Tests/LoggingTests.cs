@@ -150,4 +150,38 @@ public class LoggingTests
             form.Close();
         }
     }
+
+    [Fact]
+    public void J18_LoadAllGoesOnPastASetAlreadyShown()
+    {
+        using var t = OpenShown();
+        Click(t.LoggingControl, "b_flashLogging");
+        frmFlashLogging form = Application.OpenForms.OfType<frmFlashLogging>().Single();
+        try
+        {
+            var list = (ListView)form.Controls.Find("lv_flashLogging", true)[0];
+            var startStop = (Button)form.Controls.Find("b_startLogging", true)[0];
+            var loadAll = (Button)form.Controls.Find("b_loadAll", true)[0];
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(TestDevice.WaitFor(() => startStop.Enabled && startStop.Text == "Resume logging"));
+                startStop.PerformClick();
+                Assert.True(TestDevice.WaitFor(() => startStop.Enabled && startStop.Text == "Pause logging"));
+                TestDevice.WaitFor(() => false, 1000);
+                startStop.PerformClick();
+                Assert.True(TestDevice.WaitFor(() => list.Items.Count > i && list.Items[0].Tag is FlashLoggingData));
+            }
+            List<FlashLoggingData> sets = form.FlashLogging.LoggingSets;
+            list.Items[0].Selected = true;
+            Click(form, "b_loadFlashLogging");
+            Assert.True(TestDevice.WaitFor(() => sets[0].Status == FlashLoggingData.LoggingSetStatus.Loaded && loadAll.Enabled));
+
+            loadAll.PerformClick();
+            Assert.True(TestDevice.WaitFor(() => sets.All(s => s.Status == FlashLoggingData.LoggingSetStatus.Loaded)));
+        }
+        finally
+        {
+            form.Close();
+        }
+    }
 }
