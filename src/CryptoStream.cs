@@ -17,7 +17,7 @@ class CryptoStream : System.IO.Stream, IDisposable
         {
             if (write)
             {
-                _sReader = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                _sReader = new FileStream(file, FileMode.Create, FileAccess.ReadWrite);
             }
             else
             {

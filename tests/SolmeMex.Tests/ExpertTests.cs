@@ -75,4 +75,19 @@ public class ExpertTests
         f.b_addDebugVariableToLogging.PerformClick();
         Assert.Contains(w.Device.LoggingDataObject.LoggingVariables, v => v.Name == "__g_ticks");
     }
+
+    // CryptoStream, which reads the debug symbol file, as a unit.
+    [Fact]
+    public void CryptoStreamWritingLessLeavesNothingOfTheEarlierContent()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "<CC-FW_Script version=\"2.0\"></CC-FW_Script>");
+        using (var s = new CryptoStream(file, true))
+            s.Write(new byte[] { 1, 2, 3 }, 0, 3);
+        var back = new byte[16];
+        using (var s = new CryptoStream(file, false))
+            Assert.Equal(3, s.Read(back, 0, back.Length));
+        Assert.Equal(new byte[] { 1, 2, 3 }, back.Take(3));
+        File.Delete(file);
+    }
 }
