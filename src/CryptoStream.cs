@@ -47,6 +47,16 @@ class CryptoStream : System.IO.Stream, IDisposable
         Dispose();
     }
 
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && _sReader != null)
+        {
+            _sReader.Close();
+            _sReader = null;
+        }
+        base.Dispose(disposing);
+    }
+
     public override bool CanSeek
     {
         get { return _sReader.CanSeek; }

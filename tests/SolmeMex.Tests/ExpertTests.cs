@@ -90,4 +90,14 @@ public class ExpertTests
         Assert.Equal(new byte[] { 1, 2, 3 }, back.Take(3));
         File.Delete(file);
     }
+
+    [Fact]
+    public void CryptoStreamClosedLeavesItsFileFree()
+    {
+        string file = Path.GetTempFileName();
+        var s = new CryptoStream(file, false);
+        s.Close();
+        using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        File.Delete(file);
+    }
 }
