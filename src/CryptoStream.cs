@@ -86,6 +86,7 @@ class CryptoStream : System.IO.Stream, IDisposable
         set
         {
             _sReader.Position = value;
+            _offset = (int)(value % encode_pw.Length);
         }
     }
 
@@ -96,7 +97,9 @@ class CryptoStream : System.IO.Stream, IDisposable
 
     public override long Seek(long val, SeekOrigin val2)
     {
-        return _sReader.Seek(val, val2);
+        long pos = _sReader.Seek(val, val2);
+        _offset = (int)(pos % encode_pw.Length);
+        return pos;
     }
 
     public override void SetLength(long val)
