@@ -27,6 +27,7 @@ class CryptoStream : System.IO.Stream, IDisposable
         catch
         {
             _sReader = null;
+            throw;
         }
         _offset = 0;
     }
