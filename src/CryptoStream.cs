@@ -122,12 +122,13 @@ class CryptoStream : System.IO.Stream, IDisposable
 
     public override void Write(byte[] buffer, int offset, int count)
     {
-        for (int c = offset; c < (offset + count); c++)
+        byte[] coded = new byte[count];
+        for (int c = 0; c < count; c++)
         {
-            buffer[c] = (byte)((buffer[c] + encode_pw[_offset]) % 256);
+            coded[c] = (byte)((buffer[offset + c] + encode_pw[_offset]) % 256);
             _offset = (_offset + 1) % (encode_pw.Length);
         }
-        _sReader.Write(buffer, offset, count);
+        _sReader.Write(coded, 0, count);
 
     }
 }
