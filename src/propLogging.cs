@@ -76,13 +76,13 @@ internal class propLogging : IDisposable
 		LanbezaDevice.Log("Dispose logging properties.");
 		if (_celDev != null)
 			_celDev.evnt_LoggingObjectReseted -= evnthndl_LoggingObjectReseted;
-		// Since all objects below are "owned by someone else" we don't need to dispose them
+		// Since the axes and the model are "owned by someone else" we don't need to dispose them
 		ax_primary = null!;
 		ax_secondary = null!;
 		ax_time = null!;
 		pmmodel = null!;
+		LanbezaDevice.DisposeObject(_plotUpdateTimer);
 		_plotUpdateTimer = null;
-		_plotData = null;
 
 		LanbezaDevice.DisposeObject(_restoredLoggingData);
 		_restoredLoggingData = null;
