@@ -386,9 +386,9 @@ internal class propLogging : IDisposable
 
 	private void logCntrl_AxisTitleChanged(object? sender, LoggingControl.AxisTitleChangedEventArgs e)
 	{
-		// This is true only when both units are equal and empty, and only then are the two value
-		// axes given a common range.
-		sameUnit = e.PrimaryUnit == e.SecondaryUnit && string.IsNullOrEmpty(e.PrimaryUnit);
+		// This is true only when both units are equal and not empty, and only then are the two
+		// value axes given a common range.
+		sameUnit = e.PrimaryUnit == e.SecondaryUnit && !string.IsNullOrEmpty(e.PrimaryUnit);
 		ax_primary.Unit = e.PrimaryUnit;
 		ax_primary.Title = e.PrimaryTitle;
 		ax_secondary!.Unit = e.SecondaryUnit;
