@@ -147,6 +147,7 @@ namespace SolmeMex
 
 
 // resize list
+            _plotDataMutex.WaitOne();
             // channel axis 1
             if( _plotsAxis1.Count != active_vars_axis1.Count) {
                 // A negative resize adds nothing, and RemoveRange then trims the extra channels; a
@@ -194,6 +195,7 @@ namespace SolmeMex
                     _plotsAxis2[i].ChannelId = active_vars_axis2[i].VarIndexX;
                 }
             }
+            _plotDataMutex.ReleaseMutex();
 // now repolulate data buffer if necessary
             if (process_again || interval_changed || time_changed) {
                 _plotDataMutex.WaitOne();
