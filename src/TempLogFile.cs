@@ -47,7 +47,7 @@ namespace SolmeMex
                     Sr.Close();
 
                     Fs = new FileStream(FilePath, FileMode.Open);
-                    BinaryReader Br = new BinaryReader(Fs);
+                    using BinaryReader Br = new BinaryReader(Fs);
                     if (Fs.Length > TextFileHeaderSize)
                     {
                         // Reads the timestamp of the last record, which is taken as the log length
