@@ -32,31 +32,37 @@ namespace SolmeMex
             // нужно временно указать зип-у, где искать
             string oldEnvPath = Environment.CurrentDirectory;
             // Changes the working directory for the whole process because source files are opened
-            // by relative name. If anything in the loop throws, the old directory is not restored.
+            // by relative name. The finally below restores it even if anything in the loop throws.
             Environment.CurrentDirectory = pathtoFolder;
-
-            // получить массив файлов по маске
-            FileInfo[] fiArr = di.GetFiles(mask);
-
-            foreach (FileInfo file in fiArr)
+            try
             {
-                if (file.Exists)
+                // получить массив файлов по маске
+                FileInfo[] fiArr = di.GetFiles(mask);
+
+                foreach (FileInfo file in fiArr)
                 {
-                    // имя внутри архива
-                    string sFileNameInArchive = Path.Combine(".", file.Name);
+                    if (file.Exists)
+                    {
+                        // имя внутри архива
+                        string sFileNameInArchive = Path.Combine(".", file.Name);
 
-                    Uri uriFileInArchive = PackUriHelper.CreatePartUri(new Uri(sFileNameInArchive, UriKind.Relative));
-                    // Part names must be unique; zipping the same file name twice throws.
-                    PackagePart packagePart = zip.CreatePart(uriFileInArchive, "", CompressionOption.Maximum);
+                        Uri uriFileInArchive = PackUriHelper.CreatePartUri(new Uri(sFileNameInArchive, UriKind.Relative));
+                        // Part names must be unique; zipping the same file name twice throws.
+                        PackagePart packagePart = zip.CreatePart(uriFileInArchive, "", CompressionOption.Maximum);
 
-                    FileStream fileStream = new FileStream(sFileNameInArchive, FileMode.Open, FileAccess.Read);
-                    copyStream(ref fileStream, packagePart.GetStream());
-                    fileStream.Close();
+                        FileStream fileStream = new FileStream(sFileNameInArchive, FileMode.Open, FileAccess.Read);
+                        Stream partStream = packagePart.GetStream();
+                        copyStream(ref fileStream, partStream);
+                        partStream.Close();
+                        fileStream.Close();
+                    }
                 }
             }
-
-            // восстановить прежнее значение рабочего каталога
-            Environment.CurrentDirectory = oldEnvPath;
+            finally
+            {
+                // восстановить прежнее значение рабочего каталога
+                Environment.CurrentDirectory = oldEnvPath;
+            }
         }
 
         public void Close()
