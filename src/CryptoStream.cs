@@ -17,7 +17,7 @@ class CryptoStream : System.IO.Stream, IDisposable
         {
             if (write)
             {
-                _sReader = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                _sReader = new FileStream(file, FileMode.Create, FileAccess.ReadWrite);
             }
             else
             {
@@ -27,6 +27,7 @@ class CryptoStream : System.IO.Stream, IDisposable
         catch
         {
             _sReader = null;
+            throw;
         }
         _offset = 0;
     }
@@ -45,6 +46,16 @@ class CryptoStream : System.IO.Stream, IDisposable
             _sReader = null;
         }
         Dispose();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && _sReader != null)
+        {
+            _sReader.Close();
+            _sReader = null;
+        }
+        base.Dispose(disposing);
     }
 
     public override bool CanSeek
@@ -76,6 +87,7 @@ class CryptoStream : System.IO.Stream, IDisposable
         set
         {
             _sReader.Position = value;
+            _offset = (int)(value % encode_pw.Length);
         }
     }
 
@@ -86,7 +98,9 @@ class CryptoStream : System.IO.Stream, IDisposable
 
     public override long Seek(long val, SeekOrigin val2)
     {
-        return _sReader.Seek(val, val2);
+        long pos = _sReader.Seek(val, val2);
+        _offset = (int)(pos % encode_pw.Length);
+        return pos;
     }
 
     public override void SetLength(long val)
@@ -108,12 +122,13 @@ class CryptoStream : System.IO.Stream, IDisposable
 
     public override void Write(byte[] buffer, int offset, int count)
     {
-        for (int c = offset; c < (offset + count); c++)
+        byte[] coded = new byte[count];
+        for (int c = 0; c < count; c++)
         {
-            buffer[c] = (byte)((buffer[c] + encode_pw[_offset]) % 256);
+            coded[c] = (byte)((buffer[offset + c] + encode_pw[_offset]) % 256);
             _offset = (_offset + 1) % (encode_pw.Length);
         }
-        _sReader.Write(buffer, offset, count);
+        _sReader.Write(coded, 0, count);
 
     }
 }

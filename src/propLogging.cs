@@ -76,13 +76,13 @@ internal class propLogging : IDisposable
 		LanbezaDevice.Log("Dispose logging properties.");
 		if (_celDev != null)
 			_celDev.evnt_LoggingObjectReseted -= evnthndl_LoggingObjectReseted;
-		// Since all objects below are "owned by someone else" we don't need to dispose them
+		// Since the axes and the model are "owned by someone else" we don't need to dispose them
 		ax_primary = null!;
 		ax_secondary = null!;
 		ax_time = null!;
 		pmmodel = null!;
+		LanbezaDevice.DisposeObject(_plotUpdateTimer);
 		_plotUpdateTimer = null;
-		_plotData = null;
 
 		LanbezaDevice.DisposeObject(_restoredLoggingData);
 		_restoredLoggingData = null;
@@ -386,9 +386,9 @@ internal class propLogging : IDisposable
 
 	private void logCntrl_AxisTitleChanged(object? sender, LoggingControl.AxisTitleChangedEventArgs e)
 	{
-		// This is true only when both units are equal and empty, and only then are the two value
-		// axes given a common range.
-		sameUnit = e.PrimaryUnit == e.SecondaryUnit && string.IsNullOrEmpty(e.PrimaryUnit);
+		// This is true only when both units are equal and not empty, and only then are the two
+		// value axes given a common range.
+		sameUnit = e.PrimaryUnit == e.SecondaryUnit && !string.IsNullOrEmpty(e.PrimaryUnit);
 		ax_primary.Unit = e.PrimaryUnit;
 		ax_primary.Title = e.PrimaryTitle;
 		ax_secondary!.Unit = e.SecondaryUnit;

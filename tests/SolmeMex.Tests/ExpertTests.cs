@@ -141,4 +141,29 @@ public class ExpertTests
         c.Update(0, -1);
         Assert.Equal((0x8553).ToString(), Value(lv, 0));
     }
+
+    // CryptoStream, which reads the debug symbol file, as a unit.
+    [Fact]
+    public void CryptoStreamWritingLessLeavesNothingOfTheEarlierContent()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "<CC-FW_Script version=\"2.0\"></CC-FW_Script>");
+        using (var s = new CryptoStream(file, true))
+            s.Write(new byte[] { 1, 2, 3 }, 0, 3);
+        var back = new byte[16];
+        using (var s = new CryptoStream(file, false))
+            Assert.Equal(3, s.Read(back, 0, back.Length));
+        Assert.Equal(new byte[] { 1, 2, 3 }, back.Take(3));
+        File.Delete(file);
+    }
+
+    [Fact]
+    public void CryptoStreamClosedLeavesItsFileFree()
+    {
+        string file = Path.GetTempFileName();
+        var s = new CryptoStream(file, false);
+        s.Close();
+        using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        File.Delete(file);
+    }
 }

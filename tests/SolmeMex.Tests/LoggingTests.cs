@@ -132,9 +132,16 @@ public class LoggingTests
 
             var set = (FlashLoggingData)list.Items[0].Tag;
             list.Items[0].Selected = true;
+            // A read aborted at once leaves the set unread and the flash logging free again.
+            Assert.True(form.FlashLogging.ReadDataset(set));
+            form.FlashLogging.Abort();
+            Assert.True(TestDevice.WaitFor(() => !form.FlashLogging.IsBusy));
             Click(form, "b_loadFlashLogging");
 
             Assert.True(TestDevice.WaitFor(() => set.Status == FlashLoggingData.LoggingSetStatus.Loaded));
+            // The device sends several samples a call and records one every 200 ms: each is a row.
+            set.WriteRemainingData();
+            Assert.Equal(200, new LoggingData(set.TemporaryFileName).LogIntervalMs, 0);
             LineSeries series = t.LoggingControl.active_vars_axis1[0].seriesX;
             Assert.True(TestDevice.WaitFor(() => series.Points.Count > 0));
         }
@@ -165,5 +172,39 @@ public class LoggingTests
         Log(a, 0x1001, b, 0x1002);
         Log(b, 0x1003, a, 0x1004);
         Assert.True(TestDevice.WaitFor(() => { lock (seen) return seen.Contains((a, 0x1004u)) && seen.Contains((b, 0x1003u)); }));
+    }
+
+    [Fact]
+    public void J18_LoadAllGoesOnPastASetAlreadyShown()
+    {
+        using var t = OpenShown();
+        Click(t.LoggingControl, "b_flashLogging");
+        frmFlashLogging form = Application.OpenForms.OfType<frmFlashLogging>().Single();
+        try
+        {
+            var list = (ListView)form.Controls.Find("lv_flashLogging", true)[0];
+            var startStop = (Button)form.Controls.Find("b_startLogging", true)[0];
+            var loadAll = (Button)form.Controls.Find("b_loadAll", true)[0];
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(TestDevice.WaitFor(() => startStop.Enabled && startStop.Text == "Resume logging"));
+                startStop.PerformClick();
+                Assert.True(TestDevice.WaitFor(() => startStop.Enabled && startStop.Text == "Pause logging"));
+                TestDevice.WaitFor(() => false, 1000);
+                startStop.PerformClick();
+                Assert.True(TestDevice.WaitFor(() => list.Items.Count > i && list.Items[0].Tag is FlashLoggingData));
+            }
+            List<FlashLoggingData> sets = form.FlashLogging.LoggingSets;
+            list.Items[0].Selected = true;
+            Click(form, "b_loadFlashLogging");
+            Assert.True(TestDevice.WaitFor(() => sets[0].Status == FlashLoggingData.LoggingSetStatus.Loaded && loadAll.Enabled));
+
+            loadAll.PerformClick();
+            Assert.True(TestDevice.WaitFor(() => sets.All(s => s.Status == FlashLoggingData.LoggingSetStatus.Loaded)));
+        }
+        finally
+        {
+            form.Close();
+        }
     }
 }
