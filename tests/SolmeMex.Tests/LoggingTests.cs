@@ -1,17 +1,18 @@
 using System.IO.Packaging;
+using PriviDex.ValnedorIntLib;
 using OxyPlot.Series;
 using SolmeMex.Properties;
 
 namespace SolmeMex.Tests;
 
 /// <summary>
-/// Logging jobs (J14-J18) through propLogging, LoggingControl and the logging data classes as the
-/// program joins them, against the device stand-in.
+/// Logging (live plot, saved and earlier logs, support export, flash logging) through propLogging,
+/// LoggingControl and the logging data classes as the program joins them, against the device stand-in.
 /// </summary>
 public class LoggingTests
 {
-    const uint ActualSpeed = 8257;
-    const uint SpeedReference = 12290;
+    const uint ActualSpeed = (uint)ValnedorIntVarList.VL_IDS.VL_ACTUALSPEED;
+    const uint SpeedReference = (uint)ValnedorIntVarList.VL_IDS.VL_SPEEDREF;
 
     static TestDevice OpenShown()
     {
@@ -26,7 +27,7 @@ public class LoggingTests
     static void Click(Control parent, string name) => ((Button)parent.Controls.Find(name, true)[0]).PerformClick();
 
     [Fact]
-    public void J14_LiveSamplesReachTheSeriesOfTheChosenAxis()
+    public void LiveSamplesReachTheSeriesOfTheChosenAxis()
     {
         using var t = OpenShown();
         var vars = t.Device.LoggingDataObject.LoggingVariables;
@@ -55,7 +56,7 @@ public class LoggingTests
     }
 
     [Fact]
-    public void J15_ExportWritesTheChosenSpanWithOneColumnPerVariable()
+    public void ExportWritesTheChosenSpanWithOneColumnPerVariable()
     {
         using var t = OpenShown();
         LoggingData log = t.Device.LoggingDataObject;
@@ -71,7 +72,7 @@ public class LoggingTests
     }
 
     [Fact]
-    public void J16_EarlierLogReopensFromTheTempFolder()
+    public void EarlierLogReopensFromTheTempFolder()
     {
         using var t = OpenShown();
         t.Device.Logging.EnableReset = true;
@@ -93,7 +94,7 @@ public class LoggingTests
     }
 
     [Fact]
-    public void J17_SupportExportZipsTheLogs()
+    public void SupportExportZipsTheLogs()
     {
         using var t = OpenShown();
         Assert.True(TestDevice.WaitFor(() => t.Device.LoggingDataObject.NewestTs > 1));
@@ -114,7 +115,7 @@ public class LoggingTests
     }
 
     [Fact]
-    public void J18_FlashLoggingListsTheSetsAndShowsOneInThePlot()
+    public void FlashLoggingListsTheSetsAndShowsOneInThePlot()
     {
         using var t = OpenShown();
         Click(t.LoggingControl, "b_flashLogging");
@@ -152,7 +153,7 @@ public class LoggingTests
     }
 
     [Fact]
-    public void J14_LoggedIdsChangingAtTheSameCountReachTheirOwnVariables()
+    public void LoggedIdsChangingAtTheSameCountReachTheirOwnVariables()
     {
         using var t = new TestDevice();
         t.Device.DisablePolling();
@@ -175,7 +176,7 @@ public class LoggingTests
     }
 
     [Fact]
-    public void J18_LoadAllGoesOnPastASetAlreadyShown()
+    public void LoadAllGoesOnPastASetAlreadyShown()
     {
         using var t = OpenShown();
         Click(t.LoggingControl, "b_flashLogging");

@@ -106,7 +106,7 @@ internal sealed class MessageBoxes : IDisposable
 
 public class MainWindowTests
 {
-    const uint MAX_ROT_SPEED = 0x4002;
+    const uint MAX_ROT_SPEED = (uint)ValnedorIntVarList.VL_IDS.VL_MAXROTSPEED;
 
     [Fact]
     public void Connects_to_device_0_shows_its_name_versions_and_parameters_and_disconnects()
