@@ -431,7 +431,7 @@ namespace SolmeMex
             // A version 2 bootloader gets only ConverterInfos and polling. VarCollection, Monitor
             // and Default are not built, so polling must go through the LimitedConnected branch of
             // getStatus.
-            if (DSPStatus != 0 && (ConverterInfos.BLVersionDigits.MajMaj < 3))
+            if (DSPStatus != ValnedorInt.DSP_STATUS_t.DSP_STAT_FIRMWARE && (ConverterInfos.BLVersionDigits.MajMaj < 3))
             {
                 DevStatus = DeviceStatus.BOOTLOADER_V2;
 
@@ -446,7 +446,7 @@ namespace SolmeMex
             }
 
 
-            if(DSPStatus != 0)
+            if(DSPStatus != ValnedorInt.DSP_STATUS_t.DSP_STAT_FIRMWARE)
             {
                 DevStatus = DeviceStatus.BOOTLOADER_V3;
             }
@@ -755,7 +755,7 @@ namespace SolmeMex
                 uint[] tempVal = new uint[1];
                 Status = PriviDex.ValnedorIntLib.ValnedorInt.ReadULInteger(Handle, devId, tempVal, 1, Addr);
                 value = new PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion();
-                value.ULInteger = (uint)tempVal[0];
+                value.ULInteger = tempVal[0];
             }
 
             if (Status != PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CC_OK)
@@ -768,10 +768,8 @@ namespace SolmeMex
         {
             // The element count comes from the array length. An empty array requests zero
             // elements.
-            int count = value.Length;
-
             PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS Status =
-                PriviDex.ValnedorIntLib.ValnedorInt.ReadUInteger(Handle, devId, value, (uint)count, address);
+                PriviDex.ValnedorIntLib.ValnedorInt.ReadUInteger(Handle, devId, value, (uint)value.Length, address);
 
             if (Status != PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CC_OK)
                 evnthndl_Error(this, Status);
@@ -781,9 +779,7 @@ namespace SolmeMex
 
         public PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS readWordfromAddress(uint devId, uint address, ref uint[] value)
         {
-            int count = value.Length;
-
-            var Status = PriviDex.ValnedorIntLib.ValnedorInt.ReadULInteger(Handle, devId, value, (uint)count, address);
+            var Status = PriviDex.ValnedorIntLib.ValnedorInt.ReadULInteger(Handle, devId, value, (uint)value.Length, address);
 
             if (Status != PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CC_OK)
                 evnthndl_Error(this, Status);
@@ -793,9 +789,7 @@ namespace SolmeMex
 
         public PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS readWordfromAddress(uint devId, uint address, ref float[] value)
         {
-            int count = value.Length;
-
-            var Status = PriviDex.ValnedorIntLib.ValnedorInt.ReadFloat(Handle, devId, value, (uint)count, address);
+            var Status = PriviDex.ValnedorIntLib.ValnedorInt.ReadFloat(Handle, devId, value, (uint)value.Length, address);
 
             if (Status != PriviDex.ValnedorIntLib.ValnedorInt.CS_STATUS.CC_OK)
                 evnthndl_Error(this, Status);
@@ -1042,7 +1036,6 @@ namespace SolmeMex
                 {
                     ((IDisposable)obj).Dispose();
                     GC.SuppressFinalize(obj);
-                    obj = null;
                 }
             }
         }
