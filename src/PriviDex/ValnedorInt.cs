@@ -725,8 +725,8 @@ namespace PriviDex
                 {
                     if (obj is CS_Error)
                     {
-                        CS_Error obj1 = (CS_Error)obj;
-                        return (indepError == obj1.indepError) && (depError == obj1.depError) && (depWarning == obj1.depWarning) && (depInfo == obj1.depInfo);
+                        CS_Error other = (CS_Error)obj;
+                        return (indepError == other.indepError) && (depError == other.depError) && (depWarning == other.depWarning) && (depInfo == other.depInfo);
                     }
                     else
                         return false;
