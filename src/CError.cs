@@ -130,7 +130,7 @@ namespace SolmeMex
         return ( ((1UL << (Int32)bitNr) & depError) != 0 );
     }
 
-    public Boolean WarningBitNrX(Int32 bitNr)
+    public Boolean WarningBitNr(Int32 bitNr)
     {
       return ( ((1UL << bitNr) & warning) != 0 );
     }
