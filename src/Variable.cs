@@ -197,16 +197,16 @@ internal class Variable
     /// <summary>
     /// Sets Variable Argument for coditional visibility/enabledness
     /// </summary>
-    /// <param name="tmpVar"></param>
-    public void SetConditionVar(Variable tmpVar)
+    /// <param name="conditionVar"></param>
+    public void SetConditionVar(Variable conditionVar)
     {
         // A variable cannot be its own condition; this would make it react to its own value
         // changes.
-        if (this == tmpVar)
+        if (this == conditionVar)
         {
             return;
         }
-        _condVar = tmpVar;
+        _condVar = conditionVar;
         // Real value changes of the argument always drive this variable's visibility and
         // enabledness.
         _condVar!.evnt_ValueChanged += new VariableValueChangedFunc(evnthndl_ArgValChanged);
@@ -224,7 +224,7 @@ internal class Variable
     public void RefreshUserAccessibility()
     {
         PriviDex.ValnedorIntLib.ValnedorInt.PL_USER_DISP tmp;
-        bool isUpdated = checkError(_invVar.getUserAccessLevel(out tmp));
+        checkError(_invVar.getUserAccessLevel(out tmp));
         // The cap is applied even when the read fails; tmp then holds whatever the out parameter
         // was given.
         if (tmp > PriviDex.ValnedorIntLib.ValnedorInt.PL_USER_DISP.PL_USER_READWRITE)
@@ -398,7 +398,7 @@ internal class Variable
 
             // On a failed cache read the error event is raised, and the value from the union is
             // still converted and returned.
-            bool isUpdated = checkError(_invVar.GetCache(out tmp));
+            checkError(_invVar.GetCache(out tmp));
             switch (VarType)
             {
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_FLOAT:
@@ -419,7 +419,7 @@ internal class Variable
         get
         {
             PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion tmp;
-            bool isUpdated = checkError(_invVar.GetCache(out tmp));
+            checkError(_invVar.GetCache(out tmp));
             switch (VarType)
             {
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_FLOAT:
@@ -442,7 +442,7 @@ internal class Variable
         get
         {
             PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion tmp;
-            bool isUpdated = checkError(_invVar.GetCache(out tmp));
+            checkError(_invVar.GetCache(out tmp));
             switch (VarType)
             {
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_FLOAT:
@@ -496,11 +496,11 @@ internal class Variable
             _virtualValSet = false;
             PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion tmp;
 
-            bool isUpdated = checkError(_invVar.Get(out tmp));
+            checkError(_invVar.Get(out tmp));
             switch (VarType)
             {
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_FLOAT:
-                    return (float)tmp.FloatVal;
+                    return tmp.FloatVal;
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_INT16:
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_INT32:
                     return tmp.LInteger;
@@ -515,7 +515,7 @@ internal class Variable
             switch (VarType)
             {
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_FLOAT:
-                    tmp.FloatVal = (float)value;
+                    tmp.FloatVal = value;
                     break;
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_INT16:
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_INT32:
@@ -529,7 +529,7 @@ internal class Variable
                     tmp.ULInteger = (uint)value;
                     break;
             }
-            bool isUpdate = checkError(_invVar.Set(tmp, null));
+            checkError(_invVar.Set(tmp, null));
         }
     }
     /// <summary>
@@ -542,7 +542,7 @@ internal class Variable
             _virtualValSet = false;
             PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion tmp;
 
-            bool isUpdated = checkError(_invVar.Get(out tmp));
+            checkError(_invVar.Get(out tmp));
 
             switch (VarType)
             {
@@ -575,7 +575,7 @@ internal class Variable
                     break;
 
             }
-            bool isUpdate = checkError(_invVar.Set(tmp, null));
+            checkError(_invVar.Set(tmp, null));
         }
     }
     /// <summary>
@@ -588,7 +588,7 @@ internal class Variable
             _virtualValSet = false;
             PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion tmp;
 
-            bool isUpdated = checkError(_invVar.Get(out tmp));
+            checkError(_invVar.Get(out tmp));
             switch (VarType)
             {
                 case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_FLOAT:
@@ -619,7 +619,7 @@ internal class Variable
                     break;
 
             }
-            bool isUpdate = checkError(_invVar.Set(tmp, null));
+            checkError(_invVar.Set(tmp, null));
         }
     }
     /// <summary>
@@ -910,7 +910,7 @@ internal class Variable
             }
 
             PriviDex.ValnedorIntLib.ValnedorInt.CS_TypeUnion tmp;
-            bool isUpdate = checkError(_invVar.GetCache(out tmp));
+            checkError(_invVar.GetCache(out tmp));
             return tmp;
         }
     }
@@ -932,7 +932,7 @@ internal class Variable
                 }
                 else
                 {
-                    bool isUpdate = checkError(_invVar.GetCache(out tmpFlt));
+                    checkError(_invVar.GetCache(out tmpFlt));
                     return tmpFlt;
                 }
             case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_INT16:
@@ -943,7 +943,7 @@ internal class Variable
                 }
                 else
                 {
-                    bool isUpdate = checkError(_invVar.GetCache(out tmpInt));
+                    checkError(_invVar.GetCache(out tmpInt));
                     return tmpInt;
                 }
             default: // also is VL_UNIT
@@ -953,7 +953,7 @@ internal class Variable
                 }
                 else
                 {
-                    bool isUpdate = checkError(_invVar.GetCache(out tmpUInt));
+                    checkError(_invVar.GetCache(out tmpUInt));
                     return tmpUInt;
                 }
         }
@@ -974,35 +974,28 @@ internal class Variable
     /// <returns>Byte array as name or value as string.</returns>
     public string ToString(bool fullFloat)
     {
-        float tmpFlt;
-        int tmpInt;
         switch (VarType)
         {
             case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_FLOAT:
                 if (fullFloat)
                 {
-                    tmpFlt = CacheFltValue;
-                    return tmpFlt.ToString();
+                    return CacheFltValue.ToString();
                 }
                 else
                 {
-                    tmpFlt = CacheFltValue;
                     // Floats are shown with one decimal place by default, for example 12.345 is
                     // shown as "12.3".
-                    return tmpFlt.ToString("F1");
+                    return CacheFltValue.ToString("F1");
                 }
             case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_INT16:
             case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_INT32:
-                tmpInt = CacheIntValue;
-                return tmpInt.ToString();
+                return CacheIntValue.ToString();
             case PriviDex.ValnedorIntLib.ValnedorInt.CS_Type.VL_ENUM:
                 // Enumerations are shown by entry name; bool variables fall through to the
                 // unsigned number.
                 return getNameForVal(CacheUIntValue);
             default:
-                uint tmpUInt;
-                tmpUInt = CacheUIntValue;
-                return tmpUInt.ToString();
+                return CacheUIntValue.ToString();
         }
     }
 
