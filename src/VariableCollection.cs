@@ -234,13 +234,13 @@ namespace SolmeMex
             {
                 loadVariables();
             }
-            List<Variable> param = new List<Variable>();
+            List<Variable> vars = new List<Variable>();
             foreach (Variable var in _variables)
             {
                 if (!var.IsParameter)
-                    param.Add(var);
+                    vars.Add(var);
             }
-            return param;
+            return vars;
         }
 
         /// <summary>
@@ -268,13 +268,13 @@ namespace SolmeMex
             {
                 loadVariables();
             }
-            List<Variable> param = new List<Variable>();
+            List<Variable> vars = new List<Variable>();
             foreach (Variable var in _variables)
             {
                 if (!var.IsParameter && (var.Flags & Flags) != 0)
-                    param.Add(var);
+                    vars.Add(var);
             }
-            return param;
+            return vars;
         }
 
         public void EnableLogging()
