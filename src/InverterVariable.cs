@@ -87,7 +87,7 @@ namespace SolmeMex
         public ValnedorInt.CS_STATUS Get(out int locValue)
         {
             var iRetVal = Get(out ValnedorInt.CS_TypeUnion CSvalue);
-            if (iRetVal == 0) { locValue = CSvalue.LInteger; return iRetVal; }
+            if (iRetVal == ValnedorInt.CS_STATUS.CC_OK) { locValue = CSvalue.LInteger; return iRetVal; }
 
             // On a failed read the last cached value is returned alongside the error status.
             locValue = _value.LInteger;
@@ -96,7 +96,7 @@ namespace SolmeMex
         public ValnedorInt.CS_STATUS Get(out uint locValue)
         {
             var iRetVal = Get(out ValnedorInt.CS_TypeUnion CSvalue);
-            if (iRetVal == 0) { locValue = CSvalue.ULInteger; return iRetVal; }
+            if (iRetVal == ValnedorInt.CS_STATUS.CC_OK) { locValue = CSvalue.ULInteger; return iRetVal; }
 
             locValue = _value.ULInteger;
             return iRetVal;
@@ -105,7 +105,7 @@ namespace SolmeMex
         public ValnedorInt.CS_STATUS Get(out float locValue)
         {
             var iRetVal = Get(out ValnedorInt.CS_TypeUnion CSvalue);
-            if (iRetVal == 0) { locValue = CSvalue.FloatVal; return iRetVal; }
+            if (iRetVal == ValnedorInt.CS_STATUS.CC_OK) { locValue = CSvalue.FloatVal; return iRetVal; }
 
             locValue = _value.FloatVal;
             return iRetVal;
@@ -122,7 +122,7 @@ namespace SolmeMex
                 return Get(out val);
             }
             val = _value.FloatVal;
-            return 0;
+            return ValnedorInt.CS_STATUS.CC_OK;
         }
 
         public ValnedorInt.CS_STATUS GetCache(out int val)
@@ -132,7 +132,7 @@ namespace SolmeMex
                 return Get(out val);
             }
             val = _value.LInteger;
-            return 0;
+            return ValnedorInt.CS_STATUS.CC_OK;
         }
 
         public ValnedorInt.CS_STATUS GetCache(out uint val)
@@ -142,7 +142,7 @@ namespace SolmeMex
                 return Get(out val);
             }
             val = _value.ULInteger;
-            return 0;
+            return ValnedorInt.CS_STATUS.CC_OK;
         }
 
         public ValnedorInt.CS_STATUS GetCache(out bool val)
@@ -152,13 +152,13 @@ namespace SolmeMex
                 return Get(out val);
             }
             val = _value.ULInteger != 0;
-            return 0;
+            return ValnedorInt.CS_STATUS.CC_OK;
         }
 
         private ValnedorInt.CS_STATUS Get(out bool locValue)
         {
             var iRetVal = Get(out ValnedorInt.CS_TypeUnion CSvalue);
-            if (iRetVal == 0) { locValue = CSvalue.ULInteger != 0; return iRetVal; }
+            if (iRetVal == ValnedorInt.CS_STATUS.CC_OK) { locValue = CSvalue.ULInteger != 0; return iRetVal; }
 
             locValue = _value.ULInteger != 0;
             return iRetVal;
@@ -219,7 +219,7 @@ namespace SolmeMex
         {
             var iRetVal = ValnedorInt.ReadValueById(_csHandle, this._id, out val, out var dwType);
 
-            if (iRetVal == 0) { ValueUpdated(val, dwType); }
+            if (iRetVal == ValnedorInt.CS_STATUS.CC_OK) { ValueUpdated(val, dwType); }
             return iRetVal;
         }
 
@@ -230,7 +230,7 @@ namespace SolmeMex
                 return Get(out val);
             }
             val = _value;
-            return 0;
+            return ValnedorInt.CS_STATUS.CC_OK;
         }
 
         public ValnedorInt.CS_STATUS getUserAccessLevel(out ValnedorInt.PL_USER_DISP level)
@@ -240,12 +240,12 @@ namespace SolmeMex
 
         public ValnedorInt.CS_STATUS Set(ValnedorInt.CS_TypeUnion val, ValnedorInt.PL_USER_DISP? access)
         {
-            ValnedorInt.CS_STATUS iRetVal = 0;
+            ValnedorInt.CS_STATUS iRetVal = ValnedorInt.CS_STATUS.CC_OK;
             // The write needs the device type, which only a successful read supplies.
             if (_dwType == ValnedorInt.CS_Type.VL_INVALID)
             {
                 iRetVal = Get(out ValnedorInt.CS_TypeUnion _);
-                if (iRetVal != 0)
+                if (iRetVal != ValnedorInt.CS_STATUS.CC_OK)
                 {
                     return iRetVal;
                 }
@@ -267,9 +267,9 @@ namespace SolmeMex
             if (iRetVal == ValnedorInt.CS_STATUS.CC_ERR_OUT_OF_RANGE)
             {
                 // Don't do anything if it's funky.
-                iRetVal = 0;
+                iRetVal = ValnedorInt.CS_STATUS.CC_OK;
             }
-            if (iRetVal == 0)
+            if (iRetVal == ValnedorInt.CS_STATUS.CC_OK)
                 ValueUpdated(val);
             return iRetVal;
         }
