@@ -29,7 +29,7 @@ namespace SolmeMex
         /// Latest formatted value, written by the variable event and read on the UI thread, so a
         /// throttled update can still show it later.
         /// </summary>
-        volatile string _tmpString;
+        volatile string _valueText;
 
         public event BoolValueChangedFunc evnt_VisibleChanged;
         public event MonitorItemChanged evnt_Activated;
@@ -83,7 +83,7 @@ namespace SolmeMex
             IntPtr tbHandle = this.monitorTB.Handle;
 
             _lastUpdate = DateTime.MinValue;
-            _tmpString = "- - - ";
+            _valueText = "- - - ";
             this.var.evnt_ValueChanged += new VariableValueChangedFunc(evnthndl_VariableChangedHandler);
             this.var.evnt_ConditionalVisibleChanged += new BoolValueChangedFunc(evnthndl_VisibilityChangedHandler);
             this.var.evnt_Destructing += new VoidFunction(evnthndl_VariableDestructioHandler);
@@ -213,10 +213,10 @@ namespace SolmeMex
                 else
                 {
                     _lastUpdate = DateTime.Now;
-                    monitorTB.Text = _tmpString;
+                    monitorTB.Text = _valueText;
                     if (_bigActive && (_tb_bigView != null))
                     {
-                        _tb_bigView.Text = _tmpString + " " + monitorUL.Text;
+                        _tb_bigView.Text = _valueText + " " + monitorUL.Text;
                     }
                 }
             }
@@ -238,8 +238,8 @@ namespace SolmeMex
         {
             if (var != null)
             {
-                _tmpString = var.ToString();
-                // Redraws at most every 200 ms; values arriving faster only refresh _tmpString.
+                _valueText = var.ToString();
+                // Redraws at most every 200 ms; values arriving faster only refresh _valueText.
                 if (TimeSpan.Compare(DateTime.Now.Subtract(_lastUpdate), TimeSpan.FromMilliseconds(200)) >= 0)
                 {
                     this.Update(this, EventArgs.Empty);
