@@ -240,7 +240,7 @@ namespace SolmeMex
         private static int ParseList(ref XmlReader pReader, ref parse_item[] parseList)
         {
             parse_item.PARSE_TYPES DataType = parse_item.PARSE_TYPES.PARSE_IDLE;
-            parse_item actSubItemList = null;
+            parse_item actItem = null;
 
             while (pReader.Read())
             {
@@ -253,7 +253,7 @@ namespace SolmeMex
                                 if (String.Compare(pReader.Name, item.Name) == 0)
                                 {
                                     DataType = item.Type;
-                                    actSubItemList = item;
+                                    actItem = item;
                                     break;
                                 }
                                      
@@ -264,17 +264,17 @@ namespace SolmeMex
                             if (DataType == parse_item.PARSE_TYPES.PARSE_SUBITEM)
                             {
                                 
-                                parse_item[] subItemList = new parse_item[actSubItemList.subItemParseList.Length];
-                                for (int i = 0; i < actSubItemList.subItemParseList.Length; i++)
-                                    subItemList[i] = new parse_item(actSubItemList.subItemParseList[i].Name, 
-                                        actSubItemList.subItemParseList[i].Type, ref actSubItemList.subItemParseList[i].subItemParseList);
+                                parse_item[] subItemList = new parse_item[actItem.subItemParseList.Length];
+                                for (int i = 0; i < actItem.subItemParseList.Length; i++)
+                                    subItemList[i] = new parse_item(actItem.subItemParseList[i].Name, 
+                                        actItem.subItemParseList[i].Type, ref actItem.subItemParseList[i].subItemParseList);
 
                                 // The recursive call consumes the child's end tag, so the state
                                 // must return to idle here. Otherwise the parent's own end tag
                                 // would be taken as closing a field.
                                 if (ParseList(ref pReader, ref subItemList) == 0)
                                 {
-                                    actSubItemList.subItems.Add(subItemList);
+                                    actItem.subItems.Add(subItemList);
                                 }
                                 DataType = parse_item.PARSE_TYPES.PARSE_IDLE;
                             }
@@ -288,7 +288,7 @@ namespace SolmeMex
                             if (DataType != parse_item.PARSE_TYPES.PARSE_IDLE)
                             {
                                 DataType = parse_item.PARSE_TYPES.PARSE_IDLE;
-                                actSubItemList = null;
+                                actItem = null;
                             }
                             else
                                 return 0;
@@ -302,21 +302,21 @@ namespace SolmeMex
                                 case parse_item.PARSE_TYPES.PARSE_INT:
                                     // A field whose element is absent keeps -1. Callers cast it to
                                     // uint, which gives 4294967295.
-                                    actSubItemList.intValue = Convert.ToInt32(pReader.Value);
+                                    actItem.intValue = Convert.ToInt32(pReader.Value);
                                     break;
                                 case parse_item.PARSE_TYPES.PARSE_UINTX:
                                     // Hex text is read unsigned and kept bit for bit in the int.
                                     // "80001000" is stored as -2147479552 and becomes 0x80001000
                                     // again when cast back to uint.
-                                    actSubItemList.intValue = (Int32)Convert.ToUInt32(pReader.Value, 16);
+                                    actItem.intValue = (Int32)Convert.ToUInt32(pReader.Value, 16);
                                     break;
                                 case parse_item.PARSE_TYPES.PARSE_STRING:
-                                    actSubItemList.strValue = pReader.Value;
+                                    actItem.strValue = pReader.Value;
                                     break;
                                 case parse_item.PARSE_TYPES.PARSE_BOOLEAN:
                                     // The match is case-sensitive: only exactly "TRUE" gives true,
                                     // and "true" gives false.
-                                    actSubItemList.boolValue = ((pReader.Value.CompareTo("TRUE")) == 0);
+                                    actItem.boolValue = ((pReader.Value.CompareTo("TRUE")) == 0);
                                     break;
                             }
                             break;
@@ -757,7 +757,7 @@ namespace SolmeMex
                                     arrayItem.size = (uint)arrayListParseList[0].intValue;
                                     arrayItem.upper_bound = (uint)arrayListParseList[1].intValue;
                                     arrayItem.TypeId = (uint)arrayListParseList[2].intValue;
-                                    arrayItem.TypeDesc = (string)arrayListParseList[3].strValue;
+                                    arrayItem.TypeDesc = arrayListParseList[3].strValue;
                                     arrayItem.VarType = (OFD_TYPE)arrayListParseList[4].intValue;
                                     ArrayList.Add(arrayItem.Id, arrayItem);
                                 }
