@@ -237,13 +237,13 @@ namespace SolmeMex {
                     }
                     setBaseType(StructMember._basetype);
                     if (StructMember.bitsize >= 0) {
-                        _BitOffset = (int)StructMember.bitoffset;
-                        _BitSize = (int)StructMember.bitsize;
+                        _BitOffset = StructMember.bitoffset;
+                        _BitSize = StructMember.bitsize;
                         // Bit offsets count from the most significant bit of the base type. For
                         // example, a 16-bit type with bitoffset 3 and bitsize 4 gives shift
                         // 16-3-4=9 and mask 0xF, so the field is (raw >> 9) & 0xF.
                         _BitShift = (uint)(StructMember._basetype.Size * 16 - StructMember.bitoffset - StructMember.bitsize); 
-                        _BitAnd = (uint)((1 << (int)StructMember.bitsize) - 1);
+                        _BitAnd = (uint)((1 << StructMember.bitsize) - 1);
                     }
                     break;
                 case DebugParser.OFD_TYPE.OFD_POINTER:
@@ -561,11 +561,11 @@ namespace SolmeMex {
         }
 
         public int Update(int StartIndex, int Remaining) {
-            ushort[] _baseDataBuffer = new ushort[MAX_UPDATE_LENGTH];
-            uint _baseDataBufferPos = 0;
-            uint _lastAbsReadAddr = 0;
-            uint _remaining_words = 0;
-            return Update(StartIndex, Remaining, _baseDataBuffer, out _baseDataBuffer, ref _baseDataBufferPos, ref _lastAbsReadAddr, ref _remaining_words);
+            ushort[] baseDataBuffer = new ushort[MAX_UPDATE_LENGTH];
+            uint baseDataBufferPos = 0;
+            uint lastAbsReadAddr = 0;
+            uint remaining_words = 0;
+            return Update(StartIndex, Remaining, baseDataBuffer, out baseDataBuffer, ref baseDataBufferPos, ref lastAbsReadAddr, ref remaining_words);
         }
 
         private int Update(int StartIndex, int Remaining, ushort[] baseDataBufferIn, out ushort[] baseDataBufferOut, ref uint baseDataBufferPos, ref uint lastReadAddr, ref uint remaining_words) {
@@ -592,19 +592,19 @@ namespace SolmeMex {
                     if (lastReadAddr != _Address) {
                         if ((_baseType != ValnedorInt.CS_Type.VL_NOTYPE) || ((_varType == DebugParser.OFD_TYPE.OFD_STRUCT) || (_varType == DebugParser.OFD_TYPE.OFD_ARRAY))) {
                             uint structsize;
-                            DebugVariable var = this;
+                            DebugVariable root = this;
                             // The block read is sized by the outermost ancestor, so one read
                             // covers a whole top-level struct or array and its members are served
                             // from the buffer.
-                            while (var._parent != null) {
-                                var = var._parent;
+                            while (root._parent != null) {
+                                root = root._parent;
                             }
-                            switch (var._varType) {
+                            switch (root._varType) {
                                 case DebugParser.OFD_TYPE.OFD_STRUCT:
-                                    structsize = var._struct.Size;
+                                    structsize = root._struct.Size;
                                     break;
                                 case DebugParser.OFD_TYPE.OFD_ARRAY:
-                                    structsize = var._array.size;
+                                    structsize = root._array.size;
                                     break;
                                 default:
                                     structsize = 2;
@@ -645,7 +645,6 @@ namespace SolmeMex {
                         // The text is rebuilt only on a change or the first read. The first read
                         // is not highlighted because _valueRead is still false.
                         if ((oldValue != _value) || (_valueRead == false)) {
-                            char[] text = new char[1];
                             uint digits = (uint)(_BitSize / 4);
                             if (_valueRead == true) {
                                 _row.UseItemStyleForSubItems = false;
@@ -680,33 +679,32 @@ namespace SolmeMex {
                                 case ValnedorInt.CS_Type.VL_INT32:
                                     // Bitfields are cut out with the shift and mask like the
                                     // unsigned types; plain types use shift 0 and a full mask.
-                                    int values = (int)((value.ULInteger >> (int)_BitShift) & _BitAnd);
+                                    int signedValue = (int)((value.ULInteger >> (int)_BitShift) & _BitAnd);
                                     // Sign-extends from the field's width, so a 16-bit 0xFFFE is
                                     // shown as -2 instead of 65534.
-                                    values = (values << (32 - _BitSize)) >> (32 - _BitSize);
+                                    signedValue = (signedValue << (32 - _BitSize)) >> (32 - _BitSize);
                                     switch (_dispFormat) {
                                         case DISPFORMATS.DHEX:
                                             // Only the field's own bits, so -2 in 16 bits is 0xFFFE.
-                                            _valueStr = "0x" + ((uint)values & _BitAnd).ToString("X" + digits.ToString());
+                                            _valueStr = "0x" + ((uint)signedValue & _BitAnd).ToString("X" + digits.ToString());
                                             break;
                                         case DISPFORMATS.DBINARY:
                                             // Masks to _BitSize so a negative value shows only its
                                             // own bits, for example -2 as 16 bits is
                                             // 0b1111111111111110.
-                                            string binValue = Convert.ToString((long)values & ((1L << _BitSize) - 1), 2);
+                                            string binValue = Convert.ToString((long)signedValue & ((1L << _BitSize) - 1), 2);
                                             _valueStr = "0b" + new string('0', _BitSize - binValue.Length) + binValue;
                                             break;
                                         case DISPFORMATS.DCHAR:
                                             // Only the low byte is shown as the character.
-                                            text[0] = Convert.ToChar((byte)values);
-                                            _valueStr = text[0].ToString();
+                                            _valueStr = Convert.ToChar((byte)signedValue).ToString();
                                             break;
                                         default:
-                                            _valueStr = values.ToString();
+                                            _valueStr = signedValue.ToString();
                                             break;
                                     }
                                     if (_varType == DebugParser.OFD_TYPE.OFD_ENUM) {
-                                        _row.SubItems[1].Text = _enum.getNameForValue(values) + "(" + _valueStr + ")";
+                                        _row.SubItems[1].Text = _enum.getNameForValue(signedValue) + "(" + _valueStr + ")";
                                     } else {
                                         _row.SubItems[1].Text = _valueStr;
                                     }
