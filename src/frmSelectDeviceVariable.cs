@@ -139,16 +139,16 @@ namespace SolmeMex
             {
                 bool lopen, lused;
 
-                string tmp = LanbezaDevice.getDeviceName(i, out lopen, out lused);
+                string devName = LanbezaDevice.getDeviceName(i, out lopen, out lused);
                 // Devices are matched by name. Names already listed as main or aux are skipped so
                 // each device appears once.
-                if (tmp.CompareTo(_mainCelDevice.getActualDeviceName()) != 0) // if not main device
+                if (devName.CompareTo(_mainCelDevice.getActualDeviceName()) != 0) // if not main device
                 {
                     bool found = false;
                     // check for all added devices
                     for (int j = 0; j < _mainCelDevice.auxDevices.Count; j++)
                     {
-                        if (tmp.CompareTo(_mainCelDevice.auxDevices[j].getActualDeviceName()) == 0)
+                        if (devName.CompareTo(_mainCelDevice.auxDevices[j].getActualDeviceName()) == 0)
                         {
                             found = true;
                             break; // aux dev found
