@@ -386,25 +386,24 @@ namespace SolmeMex
             foreach (double speed_red in arr_speeds_red)
             {
                 double speedMult = 1;
-                double massflow_surgeAct_red = 0;
                 double massflow_surgeOpt_red = 0;
+                double massflow_surgeReal_red = 0;
                 double surgepr_opt = double.NaN;
                 double surgepr_real = double.NaN;
                 double surgepwr_opt = double.NaN;
                 double surgepwr_real = double.NaN;
-                speedMult = 1;
                 // The coefficients are in ascending powers of reduced speed: c0 + c1*s + c2*s^2 +
                 // .... For example, coefficients [0.001, 0.0002] at s = 50 give 0.001 + 0.0002*50
                 // = 0.011.
-                foreach (double scalefac in arr_surge_mfVsSpeed_red_opt)
+                foreach (double coeff in arr_surge_mfVsSpeed_red_opt)
                 {
-                    massflow_surgeAct_red += scalefac * speedMult;
+                    massflow_surgeOpt_red += coeff * speedMult;
                     speedMult *= speed_red;
                 }
                 speedMult = 1;
-                foreach (double scalefac in arr_surge_mfVsSpeed_red_real)
+                foreach (double coeff in arr_surge_mfVsSpeed_red_real)
                 {
-                    massflow_surgeOpt_red += scalefac * speedMult;
+                    massflow_surgeReal_red += coeff * speedMult;
                     speedMult *= speed_red;
                 }
 
@@ -413,7 +412,7 @@ namespace SolmeMex
                 // inner loops move forward to the next valid value for the same speed.
                 for (int massflowInd = 0; massflowInd < lst_massflow_red.Count; massflowInd++)
                 {
-                    if (lst_massflow_red[massflowInd] >= massflow_surgeAct_red)
+                    if (lst_massflow_red[massflowInd] >= massflow_surgeOpt_red)
                     {
                         if (double.IsNaN(surgepr_opt))
                         {
@@ -438,7 +437,7 @@ namespace SolmeMex
                             }
                         }
                     }
-                    if (lst_massflow_red[massflowInd] >= massflow_surgeOpt_red)
+                    if (lst_massflow_red[massflowInd] >= massflow_surgeReal_red)
                     {
                         if (double.IsNaN(surgepr_real))
                         {
@@ -474,23 +473,23 @@ namespace SolmeMex
                 // The surge x values are expanded from the reduced flow. They are not taken from
                 // the map row where the y value was found, so a point can sit slightly left of the
                 // value it was taken from.
-                double massflowAct = massflow_expandX(massflow_surgeAct_red);
-                double massflowSurge = massflow_expandX(massflow_surgeOpt_red);
+                double massflowSurgeOpt = massflow_expandX(massflow_surgeOpt_red);
+                double massflowSurgeReal = massflow_expandX(massflow_surgeReal_red);
                 if (!double.IsNaN(surgepr_opt))
                 {
-                    ls_pr_surgeline_opt.Points.Add(new OxyPlot.DataPoint(1000 * massflowAct, surgepr_opt));
+                    ls_pr_surgeline_opt.Points.Add(new OxyPlot.DataPoint(1000 * massflowSurgeOpt, surgepr_opt));
                 }
                 if (!double.IsNaN(surgepwr_opt))
                 {
-                    ls_pwr_surgeline_opt.Points.Add(new OxyPlot.DataPoint(1000 * massflowAct, surgepwr_opt));
+                    ls_pwr_surgeline_opt.Points.Add(new OxyPlot.DataPoint(1000 * massflowSurgeOpt, surgepwr_opt));
                 }
                 if (!double.IsNaN(surgepr_real))
                 {
-                    ls_pr_surgeline_real.Points.Add(new OxyPlot.DataPoint(1000 * massflowSurge, surgepr_real));
+                    ls_pr_surgeline_real.Points.Add(new OxyPlot.DataPoint(1000 * massflowSurgeReal, surgepr_real));
                 }
                 if (!double.IsNaN(surgepwr_real))
                 {
-                    ls_pwr_surgeline_real.Points.Add(new OxyPlot.DataPoint(1000 * massflowSurge, surgepwr_real));
+                    ls_pwr_surgeline_real.Points.Add(new OxyPlot.DataPoint(1000 * massflowSurgeReal, surgepwr_real));
                 }
                 ind++;                
             }
