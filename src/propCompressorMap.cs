@@ -621,10 +621,10 @@ namespace SolmeMex
         {
             StreamReader sr = new StreamReader(path);
             int stage = 0;
-            bool flag = true;
+            bool valid = true;
             int numinList = 0;
             int arrlen;
-            while (flag && !sr.EndOfStream)
+            while (valid && !sr.EndOfStream)
             {
                 string[] strlist;
                 string curLine = sr.ReadLine();
@@ -637,7 +637,7 @@ namespace SolmeMex
                         }
                         else
                         {
-                            flag = false;
+                            valid = false;
                         }
                         break;
 
@@ -670,7 +670,7 @@ namespace SolmeMex
                             }
                             catch
                             {
-                                flag = false;
+                                valid = false;
                             }
                         }
                         stage++;
@@ -683,7 +683,7 @@ namespace SolmeMex
                         }
                         else
                         {
-                            flag = false;
+                            valid = false;
                         }
                         break;
 
@@ -697,7 +697,7 @@ namespace SolmeMex
                             strlist = curLine.Split(new char[] { ',' });
                             if (strlist.Length != numinList + 1)
                             {
-                                flag = false;
+                                valid = false;
                             }
                             else
                             {
@@ -708,7 +708,7 @@ namespace SolmeMex
                                 }
                                 catch
                                 {
-                                    flag = false;
+                                    valid = false;
                                     break;
                                 }
                                 // The mass flow is taken only from the pressure-ratio rows. The
@@ -735,7 +735,7 @@ namespace SolmeMex
                                     }
                                     catch
                                     {
-                                        flag = false;
+                                        valid = false;
                                         break;
                                     }
                                     arr_pressureRatioLst[speedind].Add(pressureratio);
@@ -755,7 +755,7 @@ namespace SolmeMex
                             strlist = curLine.Split(new char[] { ',' });
                             if (strlist.Length != numinList + 1)
                             {
-                                flag = false;
+                                valid = false;
                             }
                             else
                             {
@@ -768,7 +768,7 @@ namespace SolmeMex
                                 }
                                 catch
                                 {
-                                    flag = false;
+                                    valid = false;
                                     break;
                                 }
 
@@ -788,7 +788,7 @@ namespace SolmeMex
                                     }
                                     catch
                                     {
-                                        flag = false;
+                                        valid = false;
                                         break;
                                     }
                                     arr_powerLst[speedind].Add(power);
@@ -829,7 +829,7 @@ namespace SolmeMex
                             }
                             catch
                             {
-                                flag = false;
+                                valid = false;
                             }
                         }
                         stage++;
@@ -842,7 +842,7 @@ namespace SolmeMex
                         }
                         else
                         {
-                            flag = false;
+                            valid = false;
                         }
                         break;
 
@@ -859,7 +859,7 @@ namespace SolmeMex
                             }
                             catch
                             {
-                                flag = false;
+                                valid = false;
                             }
                         }
                         stage++;
@@ -872,7 +872,7 @@ namespace SolmeMex
                         }
                         else
                         {
-                            flag = false;
+                            valid = false;
                         }
                         break;
 
@@ -889,7 +889,7 @@ namespace SolmeMex
                             }
                             catch
                             {
-                                flag = false;
+                                valid = false;
                             }
                         }
                         stage++;
@@ -903,8 +903,8 @@ namespace SolmeMex
             // both methods depend on setPlot having been called first, because they use the
             // PlotView fields.
             // A file that ends before its last section is no map either.
-            flag = flag && stage == 10;
-            if (flag)
+            valid = valid && stage == 10;
+            if (valid)
             {
                 _cmFilePath = path;
                 plotCompressorMap();
@@ -928,7 +928,7 @@ namespace SolmeMex
                 arr_powerLstMinInd = null;
                 arr_powerLstMaxInd = null;
             }
-            return flag;
+            return valid;
         }
 
         private int interpolateMap(double yVal, List<double> yLower, int minyLowerInd, int maxyLowerInd, List<double> yUpper, int minyUpperInd, int maxyUpperInd, double lowerWeight, double upperWeight, int prevXInd)
