@@ -944,9 +944,7 @@ namespace SolmeMex
             double yValLastXLower = yLower[lastFromRightXIndexLower];
             double yValNextXUpper = yUpper[nextXIndexUpper];
             double yValLastXUpper = yUpper[lastFromRightXIndexUpper];
-            double mPosXLower = yLower[nextXIndexLower];
-            double mNegXLower = yLower[lastFromRightXIndexLower];
-            double mLower = (mPosXLower - mNegXLower) / (nextXIndexLower - lastFromRightXIndexLower);
+            double mLower = (yValNextXLower - yValLastXLower) / (nextXIndexLower - lastFromRightXIndexLower);
             double mUpper = (yValNextXUpper - yValLastXUpper) / (nextXIndexUpper - lastFromRightXIndexUpper);
             double mIdeal = mLower * lowerWeight + mUpper * upperWeight;
             double yValIdeal = upperWeight * yUpper[curXIndexUpper] + lowerWeight * yLower[curXIndexLower];
