@@ -102,20 +102,20 @@ namespace SolmeMex
             plot_speed.Margin = new System.Windows.Forms.Padding(0, 0, 0, 0);
 
             pm_speed.IsLegendVisible = false;
-            LinearAxis xAxis = new LinearAxis();
-            xAxis.Title = "Speed";
-            xAxis.Unit = "krpm";
-            xAxis.MajorGridlineStyle = LineStyle.Solid;
-            xAxis.MinorGridlineStyle = LineStyle.Dot;
-            pm_speed.Axes.Add(xAxis);
+            LinearAxis speedAxis = new LinearAxis();
+            speedAxis.Title = "Speed";
+            speedAxis.Unit = "krpm";
+            speedAxis.MajorGridlineStyle = LineStyle.Solid;
+            speedAxis.MinorGridlineStyle = LineStyle.Dot;
+            pm_speed.Axes.Add(speedAxis);
 
-            var xAxis2 = new LinearAxis();
-            xAxis2.Title = "Time";
-            xAxis2.Unit = "s";
-            xAxis2.MajorGridlineStyle = LineStyle.Solid;
-            xAxis2.MinorGridlineStyle = LineStyle.Dot;
-            xAxis2.Position = AxisPosition.Bottom;
-            pm_speed.Axes.Add(xAxis2);
+            var timeAxis = new LinearAxis();
+            timeAxis.Title = "Time";
+            timeAxis.Unit = "s";
+            timeAxis.MajorGridlineStyle = LineStyle.Solid;
+            timeAxis.MinorGridlineStyle = LineStyle.Dot;
+            timeAxis.Position = AxisPosition.Bottom;
+            pm_speed.Axes.Add(timeAxis);
 
             lineA = new LineAnnotation();
             lineA.Type = LineAnnotationType.Vertical;
@@ -183,19 +183,19 @@ namespace SolmeMex
             pm_losses.MouseUp += RectAnnotationBMouseUp;
             pm_losses.Annotations.Add(ra);
 
-            LinearAxis xAxisLosses = new LinearAxis();
-            xAxisLosses.Title = "Total losses";
-            xAxisLosses.Unit = "W";
-            xAxisLosses.MajorGridlineStyle = LineStyle.Solid;
-            xAxisLosses.MinorGridlineStyle = LineStyle.Dot;
-            pm_losses.Axes.Add(xAxisLosses);
-            LinearAxis yAxis2 = new LinearAxis();
-            yAxis2.Title = "Speed";
-            yAxis2.Unit = "krpm";
-            yAxis2.MajorGridlineStyle = LineStyle.Solid;
-            yAxis2.MinorGridlineStyle = LineStyle.Dot;
-            yAxis2.Position = AxisPosition.Bottom;
-            pm_losses.Axes.Add(yAxis2);
+            LinearAxis lossesAxis = new LinearAxis();
+            lossesAxis.Title = "Total losses";
+            lossesAxis.Unit = "W";
+            lossesAxis.MajorGridlineStyle = LineStyle.Solid;
+            lossesAxis.MinorGridlineStyle = LineStyle.Dot;
+            pm_losses.Axes.Add(lossesAxis);
+            LinearAxis speedAxis = new LinearAxis();
+            speedAxis.Title = "Speed";
+            speedAxis.Unit = "krpm";
+            speedAxis.MajorGridlineStyle = LineStyle.Solid;
+            speedAxis.MinorGridlineStyle = LineStyle.Dot;
+            speedAxis.Position = AxisPosition.Bottom;
+            pm_losses.Axes.Add(speedAxis);
 
             ls_losses = new LineSeries();
             ls_losses.Title = "Measured";
@@ -234,21 +234,21 @@ namespace SolmeMex
             pm_liftoff.Legends.Add(legend);
             pm_liftoff.IsLegendVisible = false;
 
-            LinearAxis xAxis2 = new LinearAxis();
-            xAxis2.Title = "Deceleration";
-            xAxis2.Unit = "krpm/s";
-            xAxis2.MajorGridlineStyle = LineStyle.Solid;
-            xAxis2.MinorGridlineStyle = LineStyle.Dot;
-            xAxis2.Minimum = 0;
-            pm_liftoff.Axes.Add(xAxis2);
+            LinearAxis decelAxis = new LinearAxis();
+            decelAxis.Title = "Deceleration";
+            decelAxis.Unit = "krpm/s";
+            decelAxis.MajorGridlineStyle = LineStyle.Solid;
+            decelAxis.MinorGridlineStyle = LineStyle.Dot;
+            decelAxis.Minimum = 0;
+            pm_liftoff.Axes.Add(decelAxis);
 
-            LinearAxis yAxis3 = new LinearAxis();
-            yAxis3.Title = "Speed";
-            yAxis3.Unit = "krpm";
-            yAxis3.MajorGridlineStyle = LineStyle.Solid;
-            yAxis3.MinorGridlineStyle = LineStyle.Dot;
-            yAxis3.Position = AxisPosition.Bottom;
-            pm_liftoff.Axes.Add(yAxis3);
+            LinearAxis speedAxis = new LinearAxis();
+            speedAxis.Title = "Speed";
+            speedAxis.Unit = "krpm";
+            speedAxis.MajorGridlineStyle = LineStyle.Solid;
+            speedAxis.MinorGridlineStyle = LineStyle.Dot;
+            speedAxis.Position = AxisPosition.Bottom;
+            pm_liftoff.Axes.Add(speedAxis);
 
             ls_torque = new LineSeries();
             ls_torque.Title = "Deceleration";
