@@ -45,7 +45,7 @@ namespace SolmeMex
         private RectangleAnnotation ra;
 
         private PlotModel pm_liftoff;
-        private LineSeries ls_torque, ls_liftoff;
+        private LineSeries ls_decel, ls_liftoff;
 
         public double dT;
         public double J;
@@ -178,9 +178,9 @@ namespace SolmeMex
             ra.MinimumX = 0;
             ra.MaximumX = 0;
 
-            pm_losses.MouseDown += RectAnnotationBMouseDown;
-            pm_losses.MouseMove += RectAnnotationBMouseMove;
-            pm_losses.MouseUp += RectAnnotationBMouseUp;
+            pm_losses.MouseDown += RectAnnotationMouseDown;
+            pm_losses.MouseMove += RectAnnotationMouseMove;
+            pm_losses.MouseUp += RectAnnotationMouseUp;
             pm_losses.Annotations.Add(ra);
 
             LinearAxis lossesAxis = new LinearAxis();
@@ -250,13 +250,13 @@ namespace SolmeMex
             speedAxis.Position = AxisPosition.Bottom;
             pm_liftoff.Axes.Add(speedAxis);
 
-            ls_torque = new LineSeries();
-            ls_torque.Title = "Deceleration";
-            ls_torque.CanTrackerInterpolatePoints = true;
-            ls_torque.Color = OxyColors.Black;
-            ls_torque.LineStyle = LineStyle.Solid;
-            ls_torque.StrokeThickness = 2.5;
-            ls_torque.MarkerType = MarkerType.None;
+            ls_decel = new LineSeries();
+            ls_decel.Title = "Deceleration";
+            ls_decel.CanTrackerInterpolatePoints = true;
+            ls_decel.Color = OxyColors.Black;
+            ls_decel.LineStyle = LineStyle.Solid;
+            ls_decel.StrokeThickness = 2.5;
+            ls_decel.MarkerType = MarkerType.None;
 
             ls_liftoff = new LineSeries();
             ls_liftoff.Title = "Lift-off";
@@ -270,7 +270,7 @@ namespace SolmeMex
             ls_liftoff.MarkerStrokeThickness = 4.0;
             ls_liftoff.MarkerSize = 10.0;
 
-            pm_liftoff.Series.Add(ls_torque);
+            pm_liftoff.Series.Add(ls_decel);
             pm_liftoff.Series.Add(ls_liftoff);
 
             plot_liftoff.Model = pm_liftoff;
@@ -379,7 +379,7 @@ namespace SolmeMex
             e.Handled = true;
         }
 
-        private void RectAnnotationBMouseDown(object s, OxyMouseDownEventArgs e)
+        private void RectAnnotationMouseDown(object s, OxyMouseDownEventArgs e)
         {
             if (e.ChangedButton == OxyMouseButton.Left)
             {
@@ -393,7 +393,7 @@ namespace SolmeMex
             }
         }
 
-        private void RectAnnotationBMouseMove(object s, OxyMouseEventArgs e)
+        private void RectAnnotationMouseMove(object s, OxyMouseEventArgs e)
         {
             if (!double.IsNaN(startIgnoreX))
             {
@@ -406,7 +406,7 @@ namespace SolmeMex
             }
         }
 
-        private void RectAnnotationBMouseUp(object s, OxyMouseEventArgs e)
+        private void RectAnnotationMouseUp(object s, OxyMouseEventArgs e)
         {
             // A click with no drag leaves a zero-width band; its label is cleared so nothing
             // shows.
@@ -634,14 +634,14 @@ namespace SolmeMex
             prevStartInd = startInd;
 
             //график зависимости крутящего момента от скорости
-            ls_torque.Points.Clear();
+            ls_decel.Points.Clear();
             for (int i = startLiftoff; i < speedLiftoff.Length; i++)
             {
                 if (speedLiftoff[i] < MAX_LIFTOFF_SPEED_PLOT)
                 {
                     // Deceleration is the negated acceleration in krpm/s, so it plots as positive
                     // on an axis whose minimum is 0.
-                    ls_torque.Points.Add(new DataPoint(speedLiftoff[i] * 0.001, accelLiftoff[i] * (-0.001)));
+                    ls_decel.Points.Add(new DataPoint(speedLiftoff[i] * 0.001, accelLiftoff[i] * (-0.001)));
                 }
             }
 
