@@ -57,7 +57,7 @@ class AuxFunctions
         start_val = val[0];
         end_val = val[val.Length - 1];
 
-        for (k = (int)0; k < (int)(2 * width + 1); k++)
+        for (k = 0; k < 2 * width + 1; k++)
         {
             double sinc_arg, win;
 
