@@ -97,16 +97,16 @@ namespace SolmeMex
             pm_phasevoltages.Legends.Add(new OxyPlot.Legends.Legend { LegendSymbolLength = 30, LegendPosition = OxyPlot.Legends.LegendPosition.RightTop });
             pm_phasevoltages.IsLegendVisible = false;
 
-            LinearAxis axis1 = new LinearAxis()
+            LinearAxis voltageAxis = new LinearAxis()
             {
                 Title = "Phase voltage",
                 Unit = "V",
                 MajorGridlineStyle = LineStyle.Solid,
                 MinorGridlineStyle = LineStyle.Dot
             };
-            pm_phasevoltages.Axes.Add(axis1);
+            pm_phasevoltages.Axes.Add(voltageAxis);
 
-            LinearAxis axis2 = new LinearAxis()
+            LinearAxis timeAxis = new LinearAxis()
             {
                 Title = "Time",
                 Unit = "ms",
@@ -114,7 +114,7 @@ namespace SolmeMex
                 MinorGridlineStyle = LineStyle.Dot,
                 Position = AxisPosition.Bottom
             };
-            pm_phasevoltages.Axes.Add(axis2);
+            pm_phasevoltages.Axes.Add(timeAxis);
 
 
             ls_pha = new LineSeries()
