@@ -173,11 +173,11 @@ namespace SolmeMex
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
 
-            int result;
+            int progress;
 
             // Polls once a second until the drive reports 100 or more; each pass checks for
             // cancellation first, so a stop request takes effect within about one second.
-            while ((result = _celDevice.Default.ExtFuncProgress) < 100)
+            while ((progress = _celDevice.Default.ExtFuncProgress) < 100)
             {
 
                 if (backgroundWorker.CancellationPending)
@@ -187,7 +187,7 @@ namespace SolmeMex
                 }
 
                 // The second argument is not read by the progress handler.
-                backgroundWorker.ReportProgress(result, 1);
+                backgroundWorker.ReportProgress(progress, 1);
                 Thread.Sleep(1000);
 
             }
