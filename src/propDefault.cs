@@ -58,14 +58,14 @@ namespace SolmeMex
             }
 
             // StartStop variable
-            this._StartStop = VarCollection.TryItemById(12291u);
+            this._StartStop = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_STARTSTOP);
             if (this._StartStop != null)
             {
                 VarCollection.addVariableForUpdate(this._StartStop);
             }
 
             // SpeedReference variable
-            this._SpeedReference = VarCollection.TryItemById(12290u);
+            this._SpeedReference = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_SPEEDREF);
             if (this._SpeedReference != null)
             {
                 VarCollection.addVariableForUpdate(this._SpeedReference);
@@ -73,7 +73,7 @@ namespace SolmeMex
             }
 
             // ActualSpeed variable
-            this._ActualSpeed = VarCollection.TryItemById(8257u);
+            this._ActualSpeed = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_ACTUALSPEED);
             if (this._ActualSpeed != null)
             {
                 VarCollection.addVariableForUpdate(this._ActualSpeed);
@@ -81,9 +81,9 @@ namespace SolmeMex
             }
 
             // Runout variables
-            this._RunoutLoggingDuration = VarCollection.TryItemById(12304u);
-            this._RunoutActSamplingTime = VarCollection.TryItemById(8194u);
-            this._RunoutSpeedArray = VarCollection.TryItemById(8192u);
+            this._RunoutLoggingDuration = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_RUNOUT_LOGGING_DUR);
+            this._RunoutActSamplingTime = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_RUNOUT_SAMPLE_TIME);
+            this._RunoutSpeedArray = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDS.VL_RUNOUT_SPEED_ARRAY);
 
             // Start-up state and extended function variables (auto-tuning)
             this._StateSelect = VarCollection.TryItemById((uint)ValnedorIntVarList.VL_IDs_legacy.VL_GENERIC_STATESEL);
@@ -196,7 +196,7 @@ namespace SolmeMex
             get { return (this._StartStop != null) && (this._StartStop.IntValue != 0); }
             // Any true value is written as 1 and false as 0; the getter treats every non-zero
             // value as started.
-            set { if (this._StartStop != null) { this._StartStop.UIntValue = (uint)(value ? 1 : 0); Boolean test2 = this.Start; } }
+            set { if (this._StartStop != null) { this._StartStop.UIntValue = (uint)(value ? 1 : 0); Boolean readBack = this.Start; } }
         }
         // Selects the start-up state (speed control, auto-tuning, ...) and starts the motor in it if start is set
         public void StartupState(ValnedorIntVarList.STARTUP_STATE_legacy state, bool start)
@@ -361,7 +361,7 @@ namespace SolmeMex
                 uint size = 10000;
                 double[]? retVal = null;
                 ValnedorInt.CS_TypeUnion[] values = new ValnedorInt.CS_TypeUnion[size];
-                if (ValnedorInt.CS_SUCCESS(ValnedorInt.CS_ReadArrayById(_csHandle, 8192u, values, ref size, out ValnedorInt.CS_Type varType)))
+                if (ValnedorInt.CS_SUCCESS(ValnedorInt.CS_ReadArrayById(_csHandle, (uint)ValnedorIntVarList.VL_IDS.VL_RUNOUT_SPEED_ARRAY, values, ref size, out ValnedorInt.CS_Type varType)))
                 {
                     retVal = new double[size];
                     for (int i = 0; i < (int)size; i++)
@@ -483,7 +483,7 @@ namespace SolmeMex
             }
 
             var description = new StringBuilder(100);
-            var tmpError = (ValnedorInt.CS_Error)this._error_shadow.CS_Error;
+            var tmpError = this._error_shadow.CS_Error;
             var Stat = ValnedorInt.GetErrorDescription(this._csHandle, ref tmpError, description, 100);
             if (Stat == ValnedorInt.CS_STATUS.CC_OK)
             {
