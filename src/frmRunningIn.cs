@@ -576,13 +576,13 @@ namespace SolmeMex
 
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            RuninWorkProgress rwp = new RuninWorkProgress();
+            RuninWorkProgress rwp;
             double nrOfRotations = 0;
             DateTime starttime = DateTime.Now;
             DateTime lastupdate = DateTime.Now;
-            DateTime @lasttime = DateTime.MinValue;
-            double laststep = 0;
-            bool condition;
+            DateTime lasttime = DateTime.MinValue;
+            double lastSpeed = 0;
+            bool speedReached;
             e.Result = true;
             // The first entry is read without a length check. PlotRuninCurve always allocates at
             // least one slot, even when the list is empty.
@@ -591,7 +591,7 @@ namespace SolmeMex
             for(int stepnr =0; stepnr < runinSpeeds.Length;stepnr++)
             {
                 lastupdate = DateTime.Now;
-                condition = false;
+                speedReached = false;
                 // The drive is stopped before the direction changes, and the loop waits until
                 // Status reads 1. After RUNIN_STOPTIMEOUT seconds the run fails. Speed and power
                 // are still sampled and reported while the drive runs down.
@@ -614,15 +614,15 @@ namespace SolmeMex
                         double speed = _celDevice.Default.ActualSpeed;
                         double power = _celDevice.VariableValueByID((uint)PriviDex.ValnedorIntLib.ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER);
                         DateTime time = DateTime.Now;
-                        if(@lasttime != DateTime.MinValue)
+                        if(lasttime != DateTime.MinValue)
                         {
                             // The revolution count adds up the area under the measured speed
                             // curve, using the trapezoid rule on successive samples. The first
                             // sample of the run has no earlier time, so it adds nothing.
-                            nrOfRotations += ((time - @lasttime).TotalSeconds) * 0.5 * (speed + laststep) / 60;
+                            nrOfRotations += ((time - lasttime).TotalSeconds) * 0.5 * (speed + lastSpeed) / 60;
                         }
-                        @lasttime = time;
-                        laststep = speed;
+                        lasttime = time;
+                        lastSpeed = speed;
                         rwp = new RuninWorkProgress();
                         rwp.time = (DateTime.Now - starttime).TotalSeconds;
                         rwp.speed = (lastccw ? -1 : 1) * 0.001 * speed;
@@ -662,9 +662,9 @@ namespace SolmeMex
                         e.Result = false;
                         break;
                     }
-                    // condition false means the drive is still ramping. condition true means the
+                    // speedReached false means the drive is still ramping. speedReached true means the
                     // dwell timer, restarted at lastupdate, is running for the step duration.
-                    if(condition) // warte bis Duration erfüllt
+                    if(speedReached) // warte bis Duration erfüllt
                     {
                         // While dwelling, a deviation of more than 500 rpm aborts the run.
                         // Reaching the set speed only needs a deviation of less than 100 rpm.
@@ -675,7 +675,7 @@ namespace SolmeMex
                         }
                         if (DateTime.Now.Subtract(lastupdate) >= TimeSpan.FromSeconds(runinDuration[stepnr]))
                         {
-                            condition = false;
+                            speedReached = false;
                             break;
                         }
                     }
@@ -686,7 +686,7 @@ namespace SolmeMex
                             if (Math.Abs(_celDevice.Default.ActualSpeed - runinSpeeds[stepnr]) < 100)
                             {
                                 lastupdate = DateTime.Now;
-                                condition = true;
+                                speedReached = true;
                             }
                             else
                             {
@@ -704,12 +704,12 @@ namespace SolmeMex
                     double speed = _celDevice.Default.ActualSpeed;
                     double power = _celDevice.VariableValueByID((uint)PriviDex.ValnedorIntLib.ValnedorIntVarList.VL_IDS.VL_OUTPUTPOWER);
                     DateTime time = DateTime.Now;
-                    if (@lasttime != DateTime.MinValue)
+                    if (lasttime != DateTime.MinValue)
                     {
-                        nrOfRotations += ((time - @lasttime).TotalSeconds) * 0.5 * (speed + laststep) / 60;
+                        nrOfRotations += ((time - lasttime).TotalSeconds) * 0.5 * (speed + lastSpeed) / 60;
                     }
-                    @lasttime = time;
-                    laststep = speed;
+                    lasttime = time;
+                    lastSpeed = speed;
                     rwp = new RuninWorkProgress();
                     rwp.time = (DateTime.Now - starttime).TotalSeconds;
                     rwp.speed = (lastccw ? -1 : 1) * 0.001 * speed;
