@@ -95,7 +95,7 @@ namespace SolmeMex
         {
             if (_dev != null)
             {
-                ValnedorInt.CS_STATUS status = ValnedorInt.GetFlashLoggingState(_dev.Handle, out ValnedorInt.LOGGING_STATUS_t state, out UInt32 pages_total);
+                ValnedorInt.CS_STATUS status = ValnedorInt.GetFlashLoggingState(_dev.Handle, out ValnedorInt.LOGGING_STATUS_t state, out UInt32 progress);
                 if (ValnedorInt.CS_SUCCESS(status))
                 {
                     // The previous state has to be captured before it is overwritten. Without it,
@@ -117,9 +117,9 @@ namespace SolmeMex
                 }
                 if (LoggingState == ValnedorInt.LOGGING_STATUS_t.CC_LOGGING_ERASING)
                 {
-                    // While erasing, the pages_total value from the device is passed on as the
+                    // While erasing, the progress value from the device is passed on as the
                     // progress figure.
-                    OperationgProgressReport?.Invoke(state != ValnedorInt.LOGGING_STATUS_t.CC_LOGGING_STOPPED, false, "Erasing", pages_total);
+                    OperationgProgressReport?.Invoke(state != ValnedorInt.LOGGING_STATUS_t.CC_LOGGING_STOPPED, false, "Erasing", progress);
                 }
             }
         }
@@ -131,8 +131,8 @@ namespace SolmeMex
         {
             ValnedorInt.CS_STATUS status;
             ValnedorInt.LOGGING_STATUS_t logging_state;
-            UInt32 page_index, page_count, nr_of_sets;
-            status = ValnedorInt.GetFlashLoggingInfo(_dev.Handle, out logging_state, out page_count, out nr_of_sets, out page_index);
+            UInt32 last_set_id, progress, nr_of_sets;
+            status = ValnedorInt.GetFlashLoggingInfo(_dev.Handle, out logging_state, out progress, out nr_of_sets, out last_set_id);
 
             // This sets _supported directly, so the IsLoggingSupported check below reflects this
             // call rather than triggering a fresh UpdateStatus.
@@ -156,10 +156,10 @@ namespace SolmeMex
                         ValnedorInt.CS_LoggingSetInfo info;
                         do
                         {
-                            // Sets are walked backwards from page_index, one per step. For
-                            // example, with page_index 7 and 3 sets, the pages read are 7, 6 and
+                            // Sets are walked backwards from last_set_id, one per step. For
+                            // example, with last_set_id 7 and 3 sets, the set ids read are 7, 6 and
                             // 5.
-                            status = ValnedorInt.GetFlashLoggingSetInfo(_dev.Handle, (UInt32)(page_index - j), out info);
+                            status = ValnedorInt.GetFlashLoggingSetInfo(_dev.Handle, (UInt32)(last_set_id - j), out info);
                             retry++;
                         } while (status == ValnedorInt.CS_STATUS.CC_ERR_FLASH_IC_READ && retry < 10);
                         if (!ValnedorInt.CS_SUCCESS(status))
@@ -278,7 +278,7 @@ namespace SolmeMex
                     // In read-all mode, errors from individual sets are not forwarded as an
                     // operation error; only the busy flag and the combined percentage are sent.
                     if (OperationgProgressReport != null)
-                        OperationgProgressReport(reading, false, OperatingDescrption, (UInt32)cumulated_progress);
+                        OperationgProgressReport(reading, false, OperatingDescrption, cumulated_progress);
                 }
                 else
                 {
