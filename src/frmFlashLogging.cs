@@ -224,9 +224,9 @@ namespace SolmeMex
                 if (lv_flashLogging.SelectedItems.Count > 0)
                 {
                     ListViewItem lvi = lv_flashLogging.SelectedItems[0];
-                    if (lvi.Tag is FlashLoggingData fflogging)
+                    if (lvi.Tag is FlashLoggingData fld)
                     {
-                        return fflogging;
+                        return fld;
                     }
                 }
                 return null;
@@ -263,13 +263,13 @@ namespace SolmeMex
                 if (lv_flashLogging.SelectedItems.Count > 0)
                 {
                     ListViewItem lvi = lv_flashLogging.SelectedItems[0];
-                    if (lvi.Tag is FlashLoggingData fflogging)
+                    if (lvi.Tag is FlashLoggingData fld)
                     {
-                        prev_requested_dataset = fflogging;
-                        DisplayFlashDataset?.Invoke(this, fflogging);
+                        prev_requested_dataset = fld;
+                        DisplayFlashDataset?.Invoke(this, fld);
 
                         
-                        if (!FlashLogging.ReadDataset(fflogging))
+                        if (!FlashLogging.ReadDataset(fld))
                         {
                             MessageBox.Show("Loading could not be started.", "Flash error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
