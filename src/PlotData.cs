@@ -86,7 +86,7 @@ namespace SolmeMex
                     updateLatestTimestamp(TimeStamp);
                 }
             }
-            catch (Exception e) {
+            catch (Exception) {
                 // adding points could fail, when process is shutting down
             }
             // Released outside the try, so the mutex is freed even when the catch swallows an

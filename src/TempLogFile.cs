@@ -68,7 +68,7 @@ namespace SolmeMex
                     Sr.Close();
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 // Any read failure gives a zero duration instead of dropping the entry.
                 LogDuration = TimeSpan.FromSeconds(0);

@@ -76,12 +76,10 @@ namespace SolmeMex
             // returns 0 at once, and an empty part is written.
             byte[] buffer = new byte[(inputStream.Length < 4096) ? inputStream.Length : 4096];
             int bytesRead = 0;
-            long bytesWritten = 0;
 
             while ((bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
             {
                 outputStream.Write(buffer, 0, bytesRead);
-                bytesWritten += bytesRead;
             }
         }
     }

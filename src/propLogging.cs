@@ -106,11 +106,6 @@ internal class propLogging : IDisposable
 		evnt_DebugLoggingMessage?.Invoke(sender, DbgMsg);
 	}
 
-	void evnthndl_setEnable(object sender, bool value)
-	{
-		logCntrl.EnableReset = value;
-	}
-
 	public bool EnableReset { set => logCntrl.EnableReset = value; }
 
 	public bool SetTempLogFile(string filePath)
