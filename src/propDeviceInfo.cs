@@ -120,7 +120,7 @@ namespace SolmeMex
             {
                 if (!_upToDate) { Update(); }
                 // Printed as eight hex digits; for example, 0x1F gives "0x0000001F".
-                return "0x" + conv_assemblyVariant.ToString("X8"); ;
+                return "0x" + conv_assemblyVariant.ToString("X8");
             }
         }
 
@@ -356,10 +356,10 @@ namespace SolmeMex
                     this.extbrd_description[2] = ValnedorInt.FixedCharArrayToString(&systemInfo.Extbrd3Description.FixedElementField, 64);
                 else
                     this.extbrd_description[2] = null;
-                this.conv_assemblyVariant = (uint)systemInfo.AssemblyVariant;
-                this.extbrd_assemblyVariant[0] = (uint)systemInfo.Extbrd1AssemblyVariant;
-                this.extbrd_assemblyVariant[1] = (uint)systemInfo.Extbrd2AssemblyVariant;
-                this.extbrd_assemblyVariant[2] = (uint)systemInfo.Extbrd3AssemblyVariant;
+                this.conv_assemblyVariant = systemInfo.AssemblyVariant;
+                this.extbrd_assemblyVariant[0] = systemInfo.Extbrd1AssemblyVariant;
+                this.extbrd_assemblyVariant[1] = systemInfo.Extbrd2AssemblyVariant;
+                this.extbrd_assemblyVariant[2] = systemInfo.Extbrd3AssemblyVariant;
                 this.conv_SN = ValnedorInt.FixedCharArrayToString(&systemInfo.ConverterSerialNr.FixedElementField, 21);
                 this.mot_SN = ValnedorInt.FixedCharArrayToString(&systemInfo.MotorSerialNr.FixedElementField, 21);
                 this.sys_SN = ValnedorInt.FixedCharArrayToString(&systemInfo.SystemSerialNr.FixedElementField, 21);
