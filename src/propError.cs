@@ -96,7 +96,6 @@ internal class propError
 			ValnedorInt.CS_STATUS status = ValnedorInt.GetErrorCount(csHandle, i, out uint cnt);
 			if (status != ValnedorInt.CS_STATUS.CC_OK)
 			{
-				cnt = 0;
 				break;
 			}
 			_ErrorCountFull[i] = cnt;
