@@ -53,8 +53,7 @@ internal class propMonitor : IDisposable
 		// thread, so the call is marshalled.
 		if (_pnl_monitor != null && _pnl_monitor.InvokeRequired)
 		{
-			System.Windows.Forms.MethodInvoker add = new System.Windows.Forms.MethodInvoker(DisposeFunc);
-			_pnl_monitor.Invoke(add, null);
+			_pnl_monitor.Invoke(new System.Windows.Forms.MethodInvoker(DisposeFunc), null);
 		}
 		else
 		{
@@ -104,20 +103,13 @@ internal class propMonitor : IDisposable
 	void UpdateView(object? sender, bool dummy)
 	{
 		int pos = 0;
-		int c = 0;
 
-		foreach (MonitorItem m in _monItems)
-		{
-			if (m.Visible)
-				c++;
-		}
 		// Visible items are stacked 26 pixels apart from the top, in array order. Hidden items
 		// keep their old Top.
 		foreach (MonitorItem m in _monItems)
 		{
 			if (m.Visible)
 			{
-				c++;
 				m.Top = pos;
 				pos += 26;
 
