@@ -16,8 +16,8 @@ namespace SolmeMex
             /// <summary>
             /// Column of the variable in the logging data.
             /// </summary>
-            public int VarIndexX;
-            public LineSeries seriesX;
+            public int VarIndex;
+            public LineSeries series;
         }
 
         public class UpdatePlotEventArgs : EventArgs
@@ -189,7 +189,7 @@ namespace SolmeMex
                 OxyColor color = _model.DefaultColors[i % _model.DefaultColors.Count];
                 LineSeries series = new LineSeries { Title = _loggingData.LoggingVariables[i].Name, Color = color, YAxisKey = axis == "1" ? "ax_prim" : "ax_sec" };
                 _model.Series.Add(series);
-                (axis == "1" ? active_vars_axis1 : active_vars_axis2).Add(new ActiveLoggingVariable { VarIndexX = i, seriesX = series });
+                (axis == "1" ? active_vars_axis1 : active_vars_axis2).Add(new ActiveLoggingVariable { VarIndex = i, series = series });
                 // The legend is hidden: the variable's name shows the colour of its line.
                 nameStyle.ForeColor = nameStyle.SelectionForeColor = Color.FromArgb(color.A, color.R, color.G, color.B);
             }
@@ -205,12 +205,12 @@ namespace SolmeMex
 
         private string titleOf(List<ActiveLoggingVariable> vars)
         {
-            return string.Join(", ", vars.Select(v => _loggingData!.LoggingVariables[v.VarIndexX].Name));
+            return string.Join(", ", vars.Select(v => _loggingData!.LoggingVariables[v.VarIndex].Name));
         }
 
         private string unitOf(List<ActiveLoggingVariable> vars)
         {
-            return string.Join(", ", vars.Select(v => _loggingData!.LoggingVariables[v.VarIndexX].Unit).Distinct());
+            return string.Join(", ", vars.Select(v => _loggingData!.LoggingVariables[v.VarIndex].Unit).Distinct());
         }
 
         private void onUiThread(Action action)

@@ -383,7 +383,7 @@ namespace SolmeMex
         {
             if (e.ChangedButton == OxyMouseButton.Left)
             {
-                // The ignore band is drawn on the losses plot, where x is total losses in W, not
+                // The ignore band is drawn on the losses plot, where x is the speed in krpm, not
                 // time.
                 startIgnoreX = ra.InverseTransform(e.Position).X;
                 ra.MinimumX = startIgnoreX;
@@ -519,7 +519,7 @@ namespace SolmeMex
             int igrEnd = -1;
             double x1 = Math.Min(ra.MinimumX, ra.MaximumX);
             double x2 = Math.Max(ra.MinimumX, ra.MaximumX);
-            // Finds the losses-plot segments whose x-span (W) contains each edge of the ignore
+            // Finds the losses-plot segments whose x-span (krpm) contains each edge of the ignore
             // band. This uses the points from the previous display call, which is why prevStartInd
             // is added below. An edge that no segment reaches stays -1.
             for (int i = 0; i < (ls_losses.Points.Count - 1); i++)

@@ -662,8 +662,8 @@ namespace SolmeMex
                         e.Result = false;
                         break;
                     }
-                    // speedReached false means the drive is still ramping. speedReached true means the
-                    // dwell timer, restarted at lastupdate, is running for the step duration.
+                    // speedReached false means the drive is still ramping. speedReached true means
+                    // the dwell timer, restarted at lastupdate, is running for the step duration.
                     if(speedReached) // warte bis Duration erfüllt
                     {
                         // While dwelling, a deviation of more than 500 rpm aborts the run.

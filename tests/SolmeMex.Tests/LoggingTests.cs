@@ -39,8 +39,8 @@ public class LoggingTests
 
         Assert.Equal(ActualSpeed.ToString(), Settings.Default.Axis1Variables_ids);
         Assert.Equal(SpeedReference.ToString(), Settings.Default.Axis2Variables_ids);
-        Assert.Equal("ax_prim", t.LoggingControl.active_vars_axis1.Single().seriesX.YAxisKey);
-        LineSeries series = t.LoggingControl.active_vars_axis2.Single(v => v.VarIndexX == speedRef).seriesX;
+        Assert.Equal("ax_prim", t.LoggingControl.active_vars_axis1.Single().series.YAxisKey);
+        LineSeries series = t.LoggingControl.active_vars_axis2.Single(v => v.VarIndex == speedRef).series;
         Assert.Equal("ax_sec", series.YAxisKey);
         int before = t.Device.Default.SpeedReference;
         t.Device.Default.SpeedReference = before + 123;
@@ -49,7 +49,7 @@ public class LoggingTests
         // Both variables on axis 1: the plot still gets its points.
         grid.Rows[speedRef].Cells["colAxis"].Value = "1";
         Assert.Empty(t.LoggingControl.active_vars_axis2);
-        series = t.LoggingControl.active_vars_axis1.Single(v => v.VarIndexX == speedRef).seriesX;
+        series = t.LoggingControl.active_vars_axis1.Single(v => v.VarIndex == speedRef).series;
         t.Device.Default.SpeedReference = before + 456;
         Assert.True(TestDevice.WaitFor(() => series.Points.Any(p => p.Y == before + 456)));
         t.Device.Default.SpeedReference = before;
@@ -88,7 +88,7 @@ public class LoggingTests
         t.Device.Logging.EnableReset = false;
         Assert.True(t.Device.Logging.SetTempLogFile(file.FilePath));
 
-        LineSeries series = t.LoggingControl.active_vars_axis1[0].seriesX;
+        LineSeries series = t.LoggingControl.active_vars_axis1[0].series;
         Assert.True(series.Points.Count > 5);
         Assert.InRange(series.Points.Max(p => p.X), earlier.NewestTs - 0.1, earlier.NewestTs);
     }
@@ -143,7 +143,7 @@ public class LoggingTests
             // The device sends several samples a call and records one every 200 ms: each is a row.
             set.WriteRemainingData();
             Assert.Equal(200, new LoggingData(set.TemporaryFileName).LogIntervalMs, 0);
-            LineSeries series = t.LoggingControl.active_vars_axis1[0].seriesX;
+            LineSeries series = t.LoggingControl.active_vars_axis1[0].series;
             Assert.True(TestDevice.WaitFor(() => series.Points.Count > 0));
         }
         finally
