@@ -96,16 +96,16 @@ class CryptoStream : System.IO.Stream, IDisposable
         _sReader.Flush();
     }
 
-    public override long Seek(long val, SeekOrigin val2)
+    public override long Seek(long offset, SeekOrigin origin)
     {
-        long pos = _sReader.Seek(val, val2);
+        long pos = _sReader.Seek(offset, origin);
         _offset = (int)(pos % encode_pw.Length);
         return pos;
     }
 
-    public override void SetLength(long val)
+    public override void SetLength(long value)
     {
-        _sReader.SetLength(val);
+        _sReader.SetLength(value);
     }
 
     public override int Read(byte[] buffer, int offset, int count)
