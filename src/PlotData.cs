@@ -221,10 +221,10 @@ namespace SolmeMex
 // now use fill the plot
             // clear the points
             foreach (LoggingControl.ActiveLoggingVariable item in active_vars_axis1) {
-                ((OxyPlot.Series.DataPointSeries)item.series).Points.Clear();
+                item.series.Points.Clear();
             }
             foreach (LoggingControl.ActiveLoggingVariable item in active_vars_axis2) {
-                ((OxyPlot.Series.DataPointSeries)item.series).Points.Clear();
+                item.series.Points.Clear();
             }
 
             // then add points
@@ -273,13 +273,13 @@ namespace SolmeMex
                     double point_scaled_ts = point_ts/plotWindow.timeAxisPrescaler;
                     for(int j = 0;j < _plotsAxis1.Count ;j++) {
                         double val = _plotsAxis1[j].plotDataBuffer[ind];
-                        ((OxyPlot.Series.DataPointSeries)active_vars_axis1[j].series).Points.Add(new DataPoint(point_scaled_ts, val));
+                        active_vars_axis1[j].series.Points.Add(new DataPoint(point_scaled_ts, val));
                         if (val > plotWindow.max_prim) plotWindow.max_prim = val;
                         if (val < plotWindow.min_prim) plotWindow.min_prim = val;
                     }
                     for(int j = 0;j < _plotsAxis2.Count ;j++) {
                         double val = _plotsAxis2[j].plotDataBuffer[ind];
-                        ((OxyPlot.Series.DataPointSeries)active_vars_axis2[j].series).Points.Add(new DataPoint(point_scaled_ts, val));
+                        active_vars_axis2[j].series.Points.Add(new DataPoint(point_scaled_ts, val));
                         if (val > plotWindow.max_sec) plotWindow.max_sec = val;
                         if (val < plotWindow.min_sec) plotWindow.min_sec = val;
                     }
